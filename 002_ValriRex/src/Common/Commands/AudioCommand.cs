@@ -1,0 +1,46 @@
+using ValriRex.Common.RPCFunctions;
+using ValriRex.Devices;
+using ValriRex.Service;
+using Windows.Foundation.Collections;
+using ValriRex.Common.Communication;
+using SoftwareUpdateCenter;
+using System.Threading.Tasks;
+
+namespace ValriRex.Common.Commands
+{
+    public class AudioCommand : Command
+    {
+        public AudioCommandType CommandType { get; set; }
+        public object Parameter { get; set; }
+        protected override Task<ValueSet> RunAsync()
+        {
+            switch (CommandType)
+            {
+                case AudioCommandType.EnableHeadsetGameMonitoring:
+                    // Unboxing throws when Parameter is null or not a bool.
+                    if ((bool)Parameter)
+                    {
+                        AudioFunctions.StartHeadsetGameMonitoring();
+                    }
+                    else
+                    {
+                        AudioFunctions.StopHeadsetGameMonitoring();
+                    }
+                    break;
+                 
+                case AudioCommandType.CheckDiscord:
+                    // Not awaited: the reply is sent before the check finishes.
+                    AudioFunctions.CheckDiscordAsync();
+                    break;
+
+                case AudioCommandType.ChangeAudioDevice:
+                    // A null Parameter passes through as null. Any non-string value throws.
+                    AudioFunctions.ChangeDevice((string)Parameter);
+                    break;
+                default:
+                    break;
+            }
+            return base.RunAsync();
+        }
+    }
+}

@@ -1,0 +1,92 @@
+namespace ValriRex.Common.Devices
+{
+
+    /// <summary>
+    /// Every value is explicit, and the numbers follow no single grouping by key count or suffix.
+    /// For example, KEY_87_US is 8 but KEY_104_KR is 17, so look members up by name rather than by
+    /// numeric range.
+    /// </summary>
+    public enum CountryLayouts
+    {
+        KEY_104_RU = 0,
+        KEY_105_UK = 1,
+        KEY_105_LA = 2,
+        KEY_105_DE = 3,
+        KEY_105_NO = 4,
+        KEY_105_FR = 5,
+        KEY_106_BR = 6,
+        KEY_108_JP = 7,
+        KEY_87_US = 8,
+        KEY_87_RU = 9,
+        KEY_88_UK = 10,
+        KEY_88_LA = 11,
+        KEY_88_DE = 12,
+        KEY_88_NO = 13,
+        KEY_88_FR = 14,
+        KEY_89_BR = 15,
+        KEY_91_JP = 16,
+        KEY_104_KR = 17,
+        KEY_105_SWISS = 18,
+        KEY_105_TU = 19,
+        KEY_87_KR = 20,
+        KEY_88_SWISS = 21,
+        KEY_88_TU = 22,
+        KEY_104_TW = 23,
+        KEY_87_TW = 24,
+        KEY_104_TU = 25,
+        KEY_104_TH = 26,
+        KEY_104_AE = 27,
+        KEY_105_AE = 28,
+        KEY_105_IT = 29,
+        KEY_105_ES = 30,
+        KEY_87_TU = 31,
+        KEY_87_TH = 32,
+        KEY_87_AE = 33,
+        KEY_88_AE = 34,
+        KEY_88_IT = 35,
+        KEY_88_ES = 36,
+        KEY_61_US = 37,
+        KEY_61_RU = 38,
+        KEY_62_UK = 39,
+        KEY_62_LA = 40,
+        KEY_62_DE = 41,
+        KEY_62_NO = 42,
+        KEY_62_FR = 43,
+        KEY_63_BR = 44,
+        KEY_65_JP = 45,
+        KEY_61_KR = 46,
+        KEY_62_SWISS = 47,
+        KEY_62_TU = 48,
+        KEY_61_TW = 49,
+        KEY_61_TU = 50,
+        KEY_61_TH = 51,
+        KEY_61_AE = 52,
+        KEY_62_AE = 53,
+        KEY_62_IT = 54,
+        KEY_62_ES = 55,
+        KEY_67_US = 56,
+        KEY_67_RU = 57,
+        KEY_68_UK = 58,
+        KEY_68_LA = 59,
+        KEY_68_DE = 60,
+        KEY_68_NO = 61,
+        KEY_68_FR = 62,
+        KEY_69_BR = 63,
+        KEY_71_JP = 64,
+        KEY_67_KR = 65,
+        KEY_68_SWISS = 66,
+        KEY_68_TU = 67,
+        KEY_67_TW = 68,
+        KEY_67_TU = 69,
+        KEY_67_TH = 70,
+        KEY_67_AE = 71,
+        KEY_68_AE = 72,
+        KEY_68_IT = 73,
+        KEY_68_ES = 74,
+
+        /// <summary>
+        /// UNDEFINED is 255, the top of a byte's range and well apart from the layouts at 0 to 74.
+        /// </summary>
+        UNDEFINED = 255
+    }
+}

@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using ValriRex.Analytics;
+using ValriRex.Devices;
+using ValriRex.NGenuityForms;
+using ValriRex.QuadcastSForms;
+using ValriRex.Updater;
+using System;
+using System.Threading.Tasks;
+using ValriRex.VideoCaptureForms;
+
+namespace ValriRex.Common.RPCFunctions
+{
+    public class UpdaterFunctions
+    {
+        /// <summary>
+        /// Always returns null, so callers must handle a missing version.
+        /// </summary>
+        public static async Task<Version> GetQuadcastSMediaVersionAsync()
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace ValriRex.Devices.Keyboard
+{
+    /// <summary>
+    /// Sets only the GetAPData type; Execute comes from the base.
+    /// </summary>
+    public sealed class CMDAlloyEliteGetAPData : CMDAlloyEliteBase
+    {
+        public CMDAlloyEliteGetAPData()
+        {
+            Type = AlloyEliteCommandType.GetAPData;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace ValriRex.Devices.Keyboard
+{
+    /// <summary>
+    /// Sets only the GetLEDMa type; Execute comes from the base.
+    /// </summary>
+    public sealed class CMDAlloyEliteGetLEDMa : CMDAlloyEliteBase
+    {
+        public CMDAlloyEliteGetLEDMa()
+        {
+            Type = AlloyEliteCommandType.GetLEDMa;
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+
+namespace ValriRex.Devices.Keyboard
+{
+    /// <summary>
+    /// Same plane layout as CMDAlloyEliteSetAPLED, except byte 2 stays 1 and byte 3 numbers the
+    /// planes 1..4.
+    /// </summary>
+    public sealed class CMDAlloyEliteSetAllLED : CMDAlloyEliteBase
+    {
+        public byte[] ColorR { get; set; }
+        public byte[] ColorG { get; set; }
+        public byte[] ColorB { get; set; }
+        public byte[] ColorSpecial { get; set; }
+
+        public CMDAlloyEliteSetAllLED()
+        {
+            Type = AlloyEliteCommandType.SetAllLEDMode;
+            ColorR = new byte[144];
+            ColorG = new byte[144];
+            ColorB = new byte[144];
+            ColorSpecial = new byte[144];
+        }
+
+        public override void Execute(SelviTecDevice device)
+        {
+            byte[] buffer = device.CreateBuffer();
+
+            // A null plane is skipped. Each array needs at least 144 bytes or Array.Copy throws.
+            if (ColorR != null)
+            {
+                buffer[1] = (byte)this.Type;
+                buffer[2] = 1;
+                buffer[3] = 0x01;
+                // The buffer is reused; each copy overwrites all 144 payload bytes, so nothing
+                // from the previous plane remains.
+                Array.Copy(ColorR, 0, buffer, 8, 144);
+
+                device.RequestAck();
+                device.SetFeatureReport(buffer);
+                device.WaitAck();
+
+                // Delay applies only after the first three planes, never after the last.
+                if (Delay > 0)
+                {
+                    System.Threading.Thread.Sleep(Delay);
+                }
+            }
+
+            if (ColorG != null)
+            {
+                buffer[1] = (byte)this.Type;
+                buffer[2] = 1;
+                buffer[3] = 0x02;
+                Array.Copy(ColorG, 0, buffer, 8, 144);
+
+                device.RequestAck();
+                device.SetFeatureReport(buffer);
+                device.WaitAck();
+
+                if (Delay > 0)
+                {
+                    System.Threading.Thread.Sleep(Delay);
+                }
+            }
+
+            if (ColorB != null)
+            {
+                buffer[1] = (byte)this.Type;
+                buffer[2] = 1;
+                buffer[3] = 0x03;
+                Array.Copy(ColorB, 0, buffer, 8, 144);
+
+                device.RequestAck();
+                device.SetFeatureReport(buffer);
+                device.WaitAck();
+
+                if (Delay > 0)
+                {
+                    System.Threading.Thread.Sleep(Delay);
+                }
+            }
+
+            if (ColorSpecial != null)
+            {
+                buffer[1] = (byte)this.Type;
+                buffer[2] = 1;
+                buffer[3] = 0x04;
+                Array.Copy(ColorSpecial, 0, buffer, 8, 144);
+
+                device.RequestAck();
+                device.SetFeatureReport(buffer);
+                device.WaitAck();
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using ValriRex.Common;
+using ValriRex.Devices;
+using System.Collections.Generic;
+using System.IO;
+
+namespace ValriRex.Effects.Headset
+{
+    /// <summary>
+    /// Lighting effect for a headset. It keeps its effect type alongside the shared effect
+    /// settings.
+    /// </summary>
+    public class HeadsetEffect : EffectItemBase
+    {
+        public HeadsetEffectType Type { get; set; }
+
+
+        public HeadsetEffect(IReadOnlyList<KeyMap> keys) : base(keys)
+        {
+        }
+
+        public HeadsetEffect(BinaryReader reader, int version) : base(reader, version)
+        {
+        }
+
+        /// <summary>
+        /// Defaults follow the model of the headset device found, or Unknown when none is found.
+        /// </summary>
+        protected override void SetupDefaultValues()
+        {
+            var mouse = SelviTecCenter.Center.FindDevice<SelviTecHeadsetDevice>();
+            var model = mouse == null ? SelviTecDeviceModel.Unknown : mouse.Model;
+            SetupDefaultValues(model);
+        }
+    }
+}

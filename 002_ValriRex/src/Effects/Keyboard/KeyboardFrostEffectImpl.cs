@@ -1,0 +1,17 @@
+using ValriRex.Common;
+using ValriRex.Effects.Keyboard;
+using ValriRex.HP.Utils;
+using ValriRex.Profiles;
+
+namespace ValriRex.Effects.Keyboard
+{
+    /// <summary>
+    /// Adds no behaviour of its own; frames come from EffectImplBase.
+    /// </summary>
+    public class KeyboardFrostEffectImpl: EffectImplBase
+    {
+        public KeyboardFrostEffectImpl(KeyboardFrostEffect item) : base(item)
+        {
+        }
+    }
+}

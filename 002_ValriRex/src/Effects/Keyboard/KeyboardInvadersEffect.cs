@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using ValriRex.Common;
+
+namespace ValriRex.Effects.Keyboard
+{
+    /// <summary>
+    /// Reactive invaders effect. The constructors set only its type.
+    /// </summary>
+    public class KeyboardInvadersEffect : KeyboardEffect
+    {
+        public KeyboardInvadersEffect(IReadOnlyList<KeyMap> keys) : base(keys)
+        {
+            Type = KeyboardEffectType.ReactiveInvaders;
+        }
+
+        public KeyboardInvadersEffect(BinaryReader reader, int version) : base(reader, version)
+        {
+            Type = KeyboardEffectType.ReactiveInvaders;
+
+            Deserialize(reader, version);
+        }
+
+        public override void Deserialize(BinaryReader reader, int version)
+        {
+            base.Deserialize(reader, version);
+        }
+
+        /// <summary>
+        /// Writes only the base fields, in the same layout Deserialize reads back.
+        /// </summary>
+        public override void Serialize(BinaryWriter writer)
+        {
+            base.Serialize(writer);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.IO;
+using ValriRex.Common;
+
+namespace ValriRex.Effects.Keyboard
+{
+    /// <summary>
+    /// Triggered singularity effect. The constructors set only its type.
+    /// </summary>
+    public class KeyboardSingularityEffect : KeyboardEffect
+    {
+
+        public KeyboardSingularityEffect(IReadOnlyList<KeyMap> keys) : base(keys)
+        {
+            Type = KeyboardEffectType.TriggeredSingularity;
+        }
+
+        public KeyboardSingularityEffect(BinaryReader reader, int version) : base(reader, version)
+        {
+            Type = KeyboardEffectType.TriggeredSingularity;
+
+            Deserialize(reader, version);
+        }
+
+        public override void Deserialize(BinaryReader reader, int version)
+        {
+            base.Deserialize(reader, version);
+        }
+
+        /// <summary>
+        /// Writes only the base fields, in the same layout Deserialize reads back.
+        /// </summary>
+        public override void Serialize(BinaryWriter writer)
+        {
+            base.Serialize(writer);
+        }
+    }
+}
