@@ -19,7 +19,7 @@ using ValriRex.Model;
 using ValriRex.Monitors;
 using ValriRex.PublisherCache;
 using PublisherStorageLib.Models;
-using PublisherStorageLib.Utils;
+using static PublisherStorageLib.Utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -2321,7 +2321,7 @@ namespace ValriRex.Devices {
 
             // Only after the ownership change is written is the device set up, reported as
             // updated, started and given the current preset, in that order.
-            if (_publisherCacheHelper.SetDeviceControl(device.VendorID, device.ProductID, HostBy.NGenuity)) {
+            if (_publisherCacheHelper.SetDeviceControl(device.VendorID, device.ProductID, HostBy.NGENUITY)) {
                 device.SetupDevice();
                 Center.OnDeviceUpdated(device);
                 device.Start();

@@ -15,8 +15,7 @@ namespace ValriRex.Devices
     public sealed class Updater
     {
         /// <summary>
-        /// Assigned only in DoUpgrade. UpgradeUniversalDevice reuses it for analytics and failure
-        /// events.
+        /// The model being updated, for analytics and failure events.
         /// </summary>
         private SelviTecDeviceModel updateModel;
         private bool dialogIsPopup;
@@ -46,6 +45,7 @@ namespace ValriRex.Devices
             try
             {
                 UpgradeMode = true;
+                updateModel = Device.Model;
 
                 //### Tracking Start
                 AnalyticsCenter.ReportInfo("Update Firmware", new Dictionary<string, object> { { "device", SelviTecDeviceUtils.GetShortDeviceTitle(updateModel) },
@@ -117,9 +117,8 @@ namespace ValriRex.Devices
             try
             {
                 var helper = new FirmwareUpdaterHelper();
-                // Model-specific steps. For every model except MousePulsefireHasteWireless, the
-                // generic UpdateFirmware below still runs afterwards, and its result replaces ret,
-                // including for Headset_Ralphie.
+                // Model-specific steps. For every other model the generic UpdateFirmware below
+                // runs.
                 switch (updateModel)
                 {
                     case SelviTecDeviceModel.MousePulsefireHasteWireless:
@@ -138,9 +137,9 @@ namespace ValriRex.Devices
                         var headset = Device as SelviTecHeadsetDevice;
                         if (headset != null)
                         {
-                            // NoDevice updates only the module; any other remote model selects the
+                            // Unknown updates only the module; any other remote model selects the
                             // headset update for that model.
-                            if (headset.RemoteDeviceModel == SelviTecHeadsetModel.NoDevice)
+                            if (headset.RemoteDeviceModel == SelviTecRemoteDeviceModel.Unknown)
                             {
                                 ret = helper.UpdateRalphieModule(deviceInfo);
                             }
@@ -152,7 +151,7 @@ namespace ValriRex.Devices
                         break;
                 }
 
-                if (updateModel != SelviTecDeviceModel.MousePulsefireHasteWireless)
+                if (updateModel != SelviTecDeviceModel.MousePulsefireHasteWireless && updateModel != SelviTecDeviceModel.Headset_Ralphie)
                 {
                     ret = helper.UpdateFirmware(updateModel, deviceInfo, requiredVersions);
                 }

@@ -205,7 +205,7 @@ namespace ValriRex.Updaters
 
                     if(device.IsValid && ValriRex.Devices.SelviTecCenter.Center.DeviceHasNewerVersion(fwVersion, device.VendorId, device.ProductId))
                     {
-                        if (device.ProductId == (int)ValriRex.Devices.SelviTecProductId.Microphone_Duocast_Controller)
+                        if (device.ProductId == (int)ValriRex.Devices.SelviTecProductId.Microphone_Duocast_CODEC)
                         {
                             // The handle is closed before the device is handed to the external
                             // updater or reopened for DFU.
@@ -217,7 +217,7 @@ namespace ValriRex.Updaters
                             }
                         }
 
-                        if (device.ProductId == (int)ValriRex.Devices.SelviTecProductId.Microphone_Duocast_CODEC)                        
+                        if (device.ProductId == (int)ValriRex.Devices.SelviTecProductId.Microphone_Duocast_Controller)                        
                         {
                             device.Close();
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 
 namespace ValriRex.Updaters
 {

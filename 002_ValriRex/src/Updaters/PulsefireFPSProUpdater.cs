@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 using ValriRex.Common;
 
 namespace ValriRex.Updaters
@@ -35,8 +35,9 @@ namespace ValriRex.Updaters
                     var device = new HidDevice(p, 0xC0000000, 0x80000000);
                     if (device.IsValid)
                     {
+                        var featureLength = device.FeatureReportByteLength;
                         device.Dispose();
-                        if (device.FeatureReportByteLength == 65)
+                        if (featureLength == 65)
                         {
                             break;
                         }
@@ -90,7 +91,7 @@ namespace ValriRex.Updaters
                 buffer[3] = 0x55;
                 otaDevice.SetFeatureReport(buffer);
                 Thread.Sleep(20);
-                otaDevice.GetFeatureReport(2);
+                buffer = otaDevice.GetFeatureReport(buffer);
                 Thread.Sleep(30);
                 ++progressCount;
 

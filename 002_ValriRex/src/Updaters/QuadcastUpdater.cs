@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 using Sentry;
 
 namespace ValriRex.Updaters

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 using System.Linq;
 using System.Threading.Tasks;
 using ValriRex.Common.AirohaSDK_3_3_1;

@@ -1,6 +1,6 @@
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 using System;
 using System.Diagnostics;
 using System.IO;

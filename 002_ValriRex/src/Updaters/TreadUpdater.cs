@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using ValriRex.Common;
 using ValriRex.Common.AirohaSDK_2_10_2;
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 
 namespace ValriRex.Updaters
 {
@@ -529,7 +529,7 @@ namespace ValriRex.Updaters
         private void UpdateProgress(UpdateFirmwareState state, int progress)
         {
             // The dongle's progress is reported under the headset model as well.
-            Center.Updater.OnUpdating(SelviTecDeviceModel.Headset_Cloud2CoreWireless, state, progress);
+            Center.Updater.OnUpdating(SelviTecDeviceModel.Headset_Cloud2CoreWirelessTread, state, progress);
         }
         /// <summary>
         /// The lock makes close run once per initialisation, even when the callback's task and the

@@ -1,5 +1,5 @@
 using ValriRex.Devices;
-using ValriRex.Devices.SelviTecCenter;
+using static ValriRex.Devices.SelviTecCenter;
 using ValriRex.Devices.Universals;
 using System;
 using ValriRex.Updaters.Universals.FWs;
