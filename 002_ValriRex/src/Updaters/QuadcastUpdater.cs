@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ValriRex.Common;
+using ValriRex.Common.Native;
 using ValriRex.Devices;
 using static ValriRex.Devices.SelviTecCenter;
 using Sentry;
@@ -83,7 +84,7 @@ namespace ValriRex.Updaters
 			{
 				if (devices.Count > 0)
 				{
-					using (var device = new HidDevice(devices[0], Utils.GENERIC_READ | Utils.GENERIC_WRITE, Utils.FILE_SHARE_WRITE))
+					using (var device = new HidDevice(devices[0], Win32API.GENERIC_READ | Win32API.GENERIC_WRITE, Win32API.FILE_SHARE_WRITE))
 					{
 						if (device.IsValid)
 						{
@@ -233,7 +234,7 @@ namespace ValriRex.Updaters
 						throw new Exception();
 					}
 
-					using (var device = new HidDevice(devices[0], Utils.GENERIC_READ | Utils.GENERIC_WRITE, Utils.FILE_SHARE_WRITE))
+					using (var device = new HidDevice(devices[0], Win32API.GENERIC_READ | Win32API.GENERIC_WRITE, Win32API.FILE_SHARE_WRITE))
 					{
 						if (device.IsValid)
 						{
@@ -309,7 +310,7 @@ namespace ValriRex.Updaters
 					return false;
 				}
 
-				using (var device = new HidDevice(devices[0], Utils.GENERIC_READ | Utils.GENERIC_WRITE, Utils.FILE_SHARE_WRITE))
+				using (var device = new HidDevice(devices[0], Win32API.GENERIC_READ | Win32API.GENERIC_WRITE, Win32API.FILE_SHARE_WRITE))
 				{
 					//Command "Enter DFU Mode".
 					if (device.IsValid && !device.SetFeatureReport(new byte[] {0x00, 0xea}))
@@ -329,7 +330,7 @@ namespace ValriRex.Updaters
 				}
 			}
 
-			HidDevice dfuDevice = new HidDevice(paths[0], Utils.GENERIC_READ | Utils.GENERIC_WRITE, Utils.FILE_SHARE_WRITE);
+			HidDevice dfuDevice = new HidDevice(paths[0], Win32API.GENERIC_READ | Win32API.GENERIC_WRITE, Win32API.FILE_SHARE_WRITE);
 			if (!dfuDevice.IsValid)
 			{
 				Logger.WriteLine("Failed to initialize DFU device. Path: " + paths[0]);

@@ -1,0 +1,11 @@
+namespace ValriRex.Common.Updates
+{
+    /// <summary>
+    /// Who made the firmware of a command-set device.
+    /// </summary>
+    public enum FirmwareODM
+    {
+        InHouse,
+        HeatMoving,
+    }
+}
