@@ -8,7 +8,9 @@ using GoogleMeasurementProtocol.Parameters.General;
 using GoogleMeasurementProtocol.Parameters.SystemInfo;
 using GoogleMeasurementProtocol.Parameters.User;
 using GoogleMeasurementProtocol.Requests;
+using ApplicationId = GoogleMeasurementProtocol.Parameters.AppTracking.ApplicationId;
 using ValriRex.Common;
+using ValriRex.Common.Native;
 using ValriRex.Devices;
 using ValriRex.Effects;
 using System;
@@ -2440,9 +2442,9 @@ namespace ValriRex.Analytics
             SentrySdk.ConfigureScope(o =>
             {
                 Int64 v = 0;
-                if (String.IsNullOrEmpty(username))
+                if (!String.IsNullOrEmpty(username))
                 {
-                    o.User = new User() { Username = username };
+                    o.User = new SentryUser() { Username = username };
                 }
 
                 o.Contexts.App.StartTime = DateTime.Now;
@@ -2606,7 +2608,7 @@ namespace ValriRex.Analytics
         internal static void ReportUserFeedback(String message, String comments)
         {
             var id = SentrySdk.CaptureMessage(message, SentryLevel.Info);
-            SentrySdk.CaptureUserFeedback(id, "feedback@vendor.example", comments);
+            SentrySdk.CaptureFeedback(new SentryFeedback(comments, "feedback@vendor.example", null, null, null, id));
         }
 
         #endregion
@@ -2921,7 +2923,8 @@ namespace ValriRex.Analytics
             GetMachineInfo();
 
             var options = new SentryOptions();
-            options.Dsn = "<SENTRY_DSN>";
+            // An empty DSN turns Sentry off.
+            options.Dsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? "";
             // Keeps at most one event waiting in Sentry's background queue.
             options.MaxQueueItems = 1;
             options.Environment = ENVIRONMENT;
