@@ -155,5 +155,13 @@ namespace ValriRex.Effects.Composite
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new CompositeBreathingEffectImpl((CompositeBreathingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -208,5 +208,13 @@ namespace ValriRex.Effects.Composite
             return true;
 
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new CompositeConfettiEffectImpl((CompositeConfettiEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

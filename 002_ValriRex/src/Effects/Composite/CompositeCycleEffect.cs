@@ -69,5 +69,26 @@ namespace ValriRex.Effects.Composite
         {
             base.Serialize(writer);
         }
+
+        public override EffectItemBase Clone()
+        {
+            CompositeCycleEffect neffect = new CompositeCycleEffect((IReadOnlyList<KeyMap>)null);
+            neffect.AllowSelection = this.AllowSelection;
+            neffect.Color = this.Color;
+            neffect.Speed = this.Speed;
+            neffect.MaxInterval = this.MaxInterval;
+            neffect.MinInterval = this.MinInterval;
+            neffect.DefaultInterval = this.DefaultInterval;
+            neffect.Opacity = this.Opacity;
+            foreach (LightingItem item in InnerLightings)
+            {
+                neffect.InnerLightings.Add(item.Clone());
+            }
+            foreach (LightingItem item in InnerSelectedLightings)
+            {
+                neffect.InnerSelectedLightings.Add(item.Clone());
+            }
+            return neffect;
+        }
     }
 }

@@ -111,5 +111,13 @@ namespace ValriRex.Effects.Composite
 
 
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new CompositeCycleEffectImpl((CompositeCycleEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -48,5 +48,13 @@ namespace ValriRex.Effects.Composite
             }
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new CompositeSolidEffectImpl((CompositeSolidEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

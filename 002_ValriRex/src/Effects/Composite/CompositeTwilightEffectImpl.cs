@@ -219,5 +219,13 @@ namespace ValriRex.Effects.Composite
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new CompositeTwilightEffectImpl((CompositeTwilightEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -62,5 +62,13 @@ namespace ValriRex.Effects.DRAM
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramBlinkEffectImpl((DramBlinkEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

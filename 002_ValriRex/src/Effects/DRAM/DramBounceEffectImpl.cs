@@ -63,5 +63,13 @@ namespace ValriRex.Effects.DRAM
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramBounceEffectImpl((DramBounceEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -44,5 +44,27 @@ namespace ValriRex.Effects.DRAM
                 return $"{base.Description} Depth: {Depth}";
             }
         }
+
+        public override EffectItemBase Clone()
+        {
+            DramBreathingEffect neffect = new DramBreathingEffect((IReadOnlyList<KeyMap>)null);
+            neffect.AllowSelection = this.AllowSelection;
+            neffect.Color = this.Color;
+            neffect.Speed = this.Speed;
+            neffect.MaxInterval = this.MaxInterval;
+            neffect.MinInterval = this.MinInterval;
+            neffect.DefaultInterval = this.DefaultInterval;
+            neffect.Opacity = this.Opacity;
+            neffect.Depth = this.Depth;
+            foreach (LightingItem item in InnerLightings)
+            {
+                neffect.InnerLightings.Add(item.Clone());
+            }
+            foreach (LightingItem item in InnerSelectedLightings)
+            {
+                neffect.InnerSelectedLightings.Add(item.Clone());
+            }
+            return neffect;
+        }
     }
 }

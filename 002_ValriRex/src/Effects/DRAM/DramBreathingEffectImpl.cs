@@ -84,5 +84,13 @@ namespace ValriRex.Effects.DRAM
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramBreathingEffectImpl((DramBreathingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

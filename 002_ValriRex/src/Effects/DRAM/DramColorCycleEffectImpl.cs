@@ -108,5 +108,13 @@ namespace ValriRex.Effects.DRAM
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramColorCycleEffectImpl((DramColorCycleEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

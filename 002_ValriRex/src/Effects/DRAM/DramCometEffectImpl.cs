@@ -101,5 +101,13 @@ namespace ValriRex.Effects.DRAM
 
             return true;
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramCometEffectImpl((DramCometEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -45,5 +45,27 @@ namespace ValriRex.Effects.DRAM
                 return $"{base.Description} Delay: {Delay}";
             }
         }
+
+        public override EffectItemBase Clone()
+        {
+            DramHeartbeatEffect neffect = new DramHeartbeatEffect((IReadOnlyList<KeyMap>)null);
+            neffect.AllowSelection = this.AllowSelection;
+            neffect.Color = this.Color;
+            neffect.Speed = this.Speed;
+            neffect.MaxInterval = this.MaxInterval;
+            neffect.MinInterval = this.MinInterval;
+            neffect.DefaultInterval = this.DefaultInterval;
+            neffect.Opacity = this.Opacity;
+            neffect.Delay = this.Delay;
+            foreach (LightingItem item in InnerLightings)
+            {
+                neffect.InnerLightings.Add(item.Clone());
+            }
+            foreach (LightingItem item in InnerSelectedLightings)
+            {
+                neffect.InnerSelectedLightings.Add(item.Clone());
+            }
+            return neffect;
+        }
     }
 }

@@ -38,5 +38,26 @@ namespace ValriRex.Effects.DRAM
         {
             base.Deserialize(reader, version);
         }
+
+        public override EffectItemBase Clone()
+        {
+            DramRainbowEffect neffect = new DramRainbowEffect((IReadOnlyList<KeyMap>)null);
+            neffect.AllowSelection = this.AllowSelection;
+            neffect.Color = this.Color;
+            neffect.Speed = this.Speed;
+            neffect.MaxInterval = this.MaxInterval;
+            neffect.MinInterval = this.MinInterval;
+            neffect.DefaultInterval = this.DefaultInterval;
+            neffect.Opacity = this.Opacity;
+            foreach (LightingItem item in InnerLightings)
+            {
+                neffect.InnerLightings.Add(item.Clone());
+            }
+            foreach (LightingItem item in InnerSelectedLightings)
+            {
+                neffect.InnerSelectedLightings.Add(item.Clone());
+            }
+            return neffect;
+        }
     }
 }

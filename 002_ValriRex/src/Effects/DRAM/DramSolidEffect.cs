@@ -20,5 +20,26 @@ namespace ValriRex.Effects.DRAM
 
             this.Deserialize(reader, version);
         }
+
+        public override EffectItemBase Clone()
+        {
+            DramSolidEffect neffect = new DramSolidEffect((IReadOnlyList<KeyMap>)null);
+            neffect.AllowSelection = this.AllowSelection;
+            neffect.Color = this.Color;
+            neffect.Speed = this.Speed;
+            neffect.MaxInterval = this.MaxInterval;
+            neffect.MinInterval = this.MinInterval;
+            neffect.DefaultInterval = this.DefaultInterval;
+            neffect.Opacity = this.Opacity;
+            foreach (LightingItem item in InnerLightings)
+            {
+                neffect.InnerLightings.Add(item.Clone());
+            }
+            foreach (LightingItem item in InnerSelectedLightings)
+            {
+                neffect.InnerSelectedLightings.Add(item.Clone());
+            }
+            return neffect;
+        }
     }
 }
