@@ -1,12 +1,11 @@
 using MediaFoundation;
 using MediaFoundation.Misc;
 using ValriRex.Common;
-using ValriRex.Configs;
 using ValriRex.Devices.UVC;
-using ValriRex.Devices.UVC.DirectShow.Win32API;
-using ValriRex.Devices.UVC.WebcamModel;
+using static ValriRex.Devices.UVC.DirectShow.Win32API;
+using static ValriRex.Devices.UVC.WebcamModel;
 using ValriRex.Effects;
-using ValriRex.Model.CaptureAdvanceModel;
+using static ValriRex.Model.CaptureAdvanceModel;
 using ValriRex.Webcam;
 using System;
 using System.Collections.Generic;
@@ -228,8 +227,8 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// View is only recorded and never sent to the device. AutoFraming and Flip are recorded
-        /// and then forwarded. Any other command type throws.
+        /// View is only recorded and never sent to the device. AutoFraming, the background switches
+        /// and Flip are recorded and then forwarded. Any other command type throws.
         /// </summary>
         public virtual bool SetAdvanceBoolean(CommandType commandType, bool isOn)
         {
@@ -237,6 +236,10 @@ namespace ValriRex.Devices
             {
                 case CommandType.AutoFraming:
                     CaptureAdvancedConfig.WELDEVIKConfig.AutoFrame = isOn;
+                    break;
+                case CommandType.BackgroundBlur:
+                case CommandType.BackgroundMerge:
+                    CaptureAdvancedConfig.WELDEVIKConfig.BackgroundRender = isOn;
                     break;
                 case CommandType.Flip:
                     CaptureAdvancedConfig.Flip = isOn;
@@ -249,6 +252,47 @@ namespace ValriRex.Devices
             }
 
             return WebcamHelper.Instance.SetBoolean(commandType, isOn);
+        }
+
+        /// <summary>
+        /// View records the zoom value (ZOOMNARROW, ZOOMMEDIUM or ZOOMWIDE), the background
+        /// commands the transform type and Flip the flip axis; each is then forwarded. Any other
+        /// command type throws.
+        /// </summary>
+        public bool SetAdvanceValue(CommandType commandType, int value)
+        {
+            switch (commandType)
+            {
+                case CommandType.View:
+                    CaptureAdvancedConfig.ViewVal = value;
+                    break;
+                case CommandType.BackgroundBlur:
+                case CommandType.BackgroundMerge:
+                    CaptureAdvancedConfig.WELDEVIKConfig.BackgroundType = (BACKGROUD_TRANSFORM_TYPE)value;
+                    break;
+                case CommandType.Flip:
+                    CaptureAdvancedConfig.FlipType = (FLIP)value;
+                    break;
+                default:
+                    throw new NotImplementedException();
+            }
+
+            return WebcamHelper.Instance.SetInt(commandType, value);
+        }
+
+        /// <summary>
+        /// Records the body part that auto framing follows and forwards it. Only AutoFraming takes a
+        /// body part; any other command type throws.
+        /// </summary>
+        public bool SetAdvanceValue(CommandType commandType, AUTOFRAMING_PART_BODY partBody)
+        {
+            if (commandType != CommandType.AutoFraming)
+            {
+                throw new NotImplementedException();
+            }
+            CaptureAdvancedConfig.WELDEVIKConfig.PartBody = partBody;
+
+            return WebcamHelper.Instance.SetInt(commandType, (int)partBody);
         }
 
         /// <summary>
@@ -340,14 +384,14 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Only IsAdjustmentCheck is handled; 1 means true and any other value false. Other types
+        /// Only AdjustmentCheck is handled; 1 means true and any other value false. Other types
         /// are ignored.
         /// </summary>
         public void SetWebcomfigVal(UVC.Common type, int val)
         {
             switch (type)
             {
-                case UVC.Common.IsAdjustmentCheck:
+                case UVC.Common.AdjustmentCheck:
                     WebcamConfig.IsAdjustmentCheck = (val == 1) ? true : false;
                     break;
             }

@@ -2,20 +2,9 @@ using DirectShowLib;
 using MediaFoundation;
 using ValriRex.Common;
 using ValriRex.Common.Communication;
-using ValriRex.Common.Communication.Args;
-using ValriRex.Common.Communication.Commands.Data;
-using ValriRex.Common.Communication.Model;
-using ValriRex.Common.Data;
-using ValriRex.Common.Services.Download;
-using ValriRex.Common.Views;
 using ValriRex.Devices.UVC;
-using ValriRex.Devices.UVC.Serial;
-using ValriRex.Devices.UVC.Utilities.NGenuityDFU;
 using ValriRex.Devices.UVC.Webcam;
-using ValriRex.Devices.UVC.WebcamModel;
-using ValriRex.Main.Helpers;
 using ValriRex.Model;
-using ValriRex.ViewModel;
 using PublisherStorageLib;
 using System;
 using System.Collections.Generic;
@@ -231,6 +220,11 @@ namespace ValriRex.Webcam
         public bool SetBoolean(CaptureAdvanceModel.CommandType type, bool isOn)
         {
             return CommandBoolean(type, isOn);
+        }
+
+        public bool SetInt(CaptureAdvanceModel.CommandType type, int val)
+        {
+            return CommandInt(type, val);
         }
         /// <summary>
         /// Zero width, height or frame rate is rejected before any native call.

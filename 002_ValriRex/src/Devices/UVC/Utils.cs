@@ -104,7 +104,7 @@ namespace ValriRex.Devices.UVC
             }
 
             int typeCount;
-            mediaTypeHandler.GetMediaTypeCount(out typeCount);
+            hr = mediaTypeHandler.GetMediaTypeCount(out typeCount);
             if (!COMBase.Succeeded(hr))
             {
                 COMBase.SafeRelease(mediaTypeHandler);
@@ -117,7 +117,7 @@ namespace ValriRex.Devices.UVC
             for (int typeIndex = 0; typeIndex < typeCount; typeIndex++)
             {
                 IMFMediaType pMediaType;
-                mediaTypeHandler.GetMediaTypeByIndex(typeIndex, out pMediaType);
+                hr = mediaTypeHandler.GetMediaTypeByIndex(typeIndex, out pMediaType);
 
                 if (!COMBase.Succeeded(hr))
                 {

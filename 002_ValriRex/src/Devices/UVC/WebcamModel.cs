@@ -5,7 +5,7 @@ using System.IO;
 using MediaFoundation;
 using MediaFoundation.Misc;
 using ValriRex.Common;
-using ValriRex.Devices.UVC.DirectShow.Win32API;
+using static ValriRex.Devices.UVC.DirectShow.Win32API;
 using ValriRex.Model;
 
 namespace ValriRex.Devices.UVC

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Security.AccessControl;
 using MediaFoundation;
 using ValriRex.Common;
-using ValriRex.Devices.UVC.DirectShow.Win32API;
+using static ValriRex.Devices.UVC.DirectShow.Win32API;
 using ValriRex.Model;
 using ValriRex.Webcam;
 
@@ -226,9 +226,9 @@ namespace ValriRex.Devices.UVC.Webcam
                 // The flag is recorded only after SetHDR returns, so a thrown failure leaves it
                 // unchanged.
                 CaptureAdvancedConfig.HDR = isOn;
+                return true;
             }
 
-            // Every command type, HDR included, is still passed to the base class.
             return base.SetAdvanceBoolean(commandType, isOn);
         }
     }
