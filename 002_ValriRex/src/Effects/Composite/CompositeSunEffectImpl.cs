@@ -1,6 +1,5 @@
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Engine;
 using System.Collections.Generic;
 using System.Linq;
 
