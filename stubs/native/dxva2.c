@@ -6,7 +6,7 @@
  * The monitor follows the codes the program's HXArmada class documents: MCCS 0x04 factory reset,
  * 0x10 brightness, 0x12 contrast, 0x14 color preset, 0x16/0x18/0x1A RGB gains; vendor codes
  * 0xE0-0xE9 (response time, FreeSync, FPS counter, crosshair), 0xEA/0xEB FPS and crosshair reset,
- * which need the password 0x4858 written to 0xF0 just before; 0xEC reads 1 while the OSD menu is
+ * each of which needs the password 0x4858 written to 0xF0 before it; 0xEC reads 1 while the OSD menu is
  * open, that is while the file named by VALRIREX_MONITOR_OSD_FILE exists. Every write is printed
  * to stderr. */
 #include <pthread.h>
@@ -96,12 +96,13 @@ static Monitor *monitor_of_handle(void *handle)
 
 static int is_vendor(int code) { return code >= 0xE0 && code <= 0xEB; }
 
-/* A vendor code needs the password written just before; any access after it locks again. */
+/* A vendor code needs the password written before it; each vendor access locks again. */
 static int allowed(Monitor *m, int code)
 {
-    int ok = !is_vendor(code) || m->unlocked;
-    if (code != 0xF0)
-        m->unlocked = 0;
+    if (!is_vendor(code))
+        return 1;
+    int ok = m->unlocked;
+    m->unlocked = 0;
     return ok;
 }
 
