@@ -7,8 +7,8 @@
  * 0x10 brightness, 0x12 contrast, 0x14 color preset, 0x16/0x18/0x1A RGB gains; vendor codes
  * 0xE0-0xE9 (response time, FreeSync, FPS counter, crosshair), 0xEA/0xEB FPS and crosshair reset,
  * each of which needs the password 0x4858 written to 0xF0 before it; 0xEC reads 1 while the OSD menu is
- * open, that is while the file named by VALRIREX_MONITOR_OSD_FILE exists. Every write is printed
- * to stderr. */
+ * open, that is while the file named by VALRIREX_MONITOR_OSD_FILE exists. Every write but a
+ * right password is printed to stderr. */
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -190,7 +190,8 @@ int SetVCPFeature(void *handle, uint8_t code, uint32_t value)
         else
             m->vcp[code].current = value;
     }
-    fprintf(stderr, "dxva2: monitor %p VCP 0x%02X set %u -> %s\n", m ? m->hmonitor : NULL, code, value, ok ? "ok" : "refused");
+    if (code != 0xF0 || !ok)
+        fprintf(stderr, "dxva2: monitor %p VCP 0x%02X set %u -> %s\n", m ? m->hmonitor : NULL, code, value, ok ? "ok" : "refused");
     pthread_mutex_unlock(&lock);
     return ok;
 }
