@@ -504,25 +504,28 @@ static HRESULT control_get_range(Control *c, int32_t *min, int32_t *max, int32_t
     return S_OK;
 }
 
-/* Auto needs the Auto capability and keeps the value; Manual needs a value within the range. */
+/* Auto needs the Auto capability and keeps the value. Manual stores a value within the range; a
+ * value outside it is refused, unless the call switches the control from Auto to Manual, which
+ * then keeps the value it has. */
 static HRESULT control_set(const char *kind, int camera, int32_t property, Control *c, int32_t value, int32_t flags)
 {
     HRESULT hr = S_OK;
+    int in_range = c && value >= c->min && value <= c->max;
+    pthread_mutex_lock(&lock);
     if (!c)
         hr = E_PROP_ID_UNSUPPORTED;
     else if (flags == AUTO && !(c->caps & AUTO))
         hr = E_INVALIDARG;
-    else if (flags == MANUAL && (value < c->min || value > c->max))
+    else if (flags == MANUAL && !in_range && c->flags == MANUAL)
         hr = E_INVALIDARG;
     else if (flags != AUTO && flags != MANUAL)
         hr = E_INVALIDARG;
     if (hr == S_OK) {
-        pthread_mutex_lock(&lock);
-        if (flags == MANUAL)
+        if (flags == MANUAL && in_range)
             c->value = value;
         c->flags = flags;
-        pthread_mutex_unlock(&lock);
     }
+    pthread_mutex_unlock(&lock);
     fprintf(stderr, "mfplat: camera %d %s %d set %d flags %d -> 0x%08x\n", camera, kind, property, value, flags, (uint32_t)hr);
     return hr;
 }
