@@ -101,6 +101,12 @@ namespace ValriRex.Devices
             }
         }
 
+        protected override void RenderFrameToDevice(List<LightingItem> items)
+        {
+            base.RenderFrameToDevice(items);
+            SetLightings(Keys);
+        }
+
         public override void SetAllLEDOff()
         {
             lock (Keys)
