@@ -38,7 +38,7 @@ namespace ValriRex.Effects.DRAM
                 }
                 else
                 {
-                    nli.Color.Reset();
+                    nli.Color = new Color();
                 }
                 this.Result.Add(nli);
             }

@@ -70,7 +70,7 @@ namespace ValriRex.Effects.DRAM
                 LightingItem lt = item.Clone(true);
 
                 // Lights away from the comet stay dark.
-                lt.Color.Reset();
+                lt.Color = new Color();
 
                 if (lt.X == position - 1)
                 {
