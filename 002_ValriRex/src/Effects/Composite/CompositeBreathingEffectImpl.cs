@@ -44,8 +44,9 @@ namespace ValriRex.Effects.Composite
                 x = (item.X - ox);
                 y = (item.Y - oy);
 
-                x = (x * Math.Cos(angle)) - (y * Math.Sin(angle)) + ox;
+                var rx = (x * Math.Cos(angle)) - (y * Math.Sin(angle)) + ox;
                 y = (x * Math.Sin(angle)) + (y * Math.Cos(angle)) + oy;
+                x = rx;
 
                 // An x past column 24 wraps back by 24 and then scales to 0..1, so x 30 becomes 6
                 // and then 0.25.

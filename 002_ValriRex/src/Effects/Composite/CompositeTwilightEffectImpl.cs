@@ -111,7 +111,7 @@ namespace ValriRex.Effects.Composite
                 int count = random.Next(1, 4);
                 for (int i = 0; i < Math.Min(count, available.Count); i++)
                 {
-                    int index = random.Next(0, available.Count - 1);
+                    int index = random.Next(0, available.Count);
                     var item = available[index].Clone(true);
                     item.Step = 0;
                     available.RemoveAt(index);
@@ -175,7 +175,7 @@ namespace ValriRex.Effects.Composite
                     int count = random.Next(1, 4);
                     for (int i = 0; i < Math.Min(count, available.Count); i++)
                     {
-                        int index = random.Next(0, available.Count - 1);
+                        int index = random.Next(0, available.Count);
                         var item = available[index].Clone(true);
                         item.Step = 0;
                         available.RemoveAt(index);
