@@ -38,7 +38,7 @@ namespace ValriRex.Effects.DRAM
                 }
                 else
                 {
-                    nli.Color.Reset();
+                    nli.Color = new Color();
                 }
                 this.Result.Add(nli);
             }
@@ -62,6 +62,14 @@ namespace ValriRex.Effects.DRAM
             }
 
             return true;
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new DramBounceEffectImpl((DramBounceEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
     }
 }
