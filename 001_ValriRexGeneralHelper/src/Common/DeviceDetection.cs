@@ -1,5 +1,4 @@
 using System;
-using Windows.Devices.HumanInterfaceDevice;
 using ValriRexGeneralHelper.Common;
 using ValriRexGeneralHelper.Models.HID;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using Windows.Foundation;
-using Windows.Media.Core;
 using Windows.System;
 using ValriRex.Analytics;
 using ValriRex.Common;

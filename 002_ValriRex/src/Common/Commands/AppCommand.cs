@@ -7,8 +7,6 @@ using ValriRex.Common.RPCFunctions;
 using ValriRex.Devices;
 using System.Security.Principal;
 using System.Windows.Forms;
-using ValriRex.Service;
-using Windows.Services.Maps;
 using ValriRex.Model;
 
 namespace ValriRex.Common.Commands

@@ -1,9 +1,7 @@
 using ValriRex.Common.RPCFunctions;
 using ValriRex.Devices;
-using ValriRex.Service;
 using Windows.Foundation.Collections;
 using ValriRex.Common.Communication;
-using SoftwareUpdateCenter;
 using System.Threading.Tasks;
 
 namespace ValriRex.Common.Commands

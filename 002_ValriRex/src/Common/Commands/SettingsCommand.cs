@@ -1,7 +1,6 @@
 using ValriRex.Common.Communication;
 using ValriRex.Model;
 using System.Threading.Tasks;
-using Windows.ApplicationModel.Background;
 using Windows.Foundation.Collections;
 
 namespace ValriRex.Common.Commands

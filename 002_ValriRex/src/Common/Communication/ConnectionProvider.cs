@@ -34,7 +34,7 @@ namespace ValriRex.Common.Communication
         {
         }
         /// <summary>
-        /// Becomes true once an open succeeds; nothing here sets connection back to null.
+        /// True from a successful open until the service closes.
         /// </summary>
         public bool Connected => connection != null;
         public event TypedEventHandler<ConnectionProvider, AppServiceRequestReceivedEventArgs> RequestReceived;
@@ -177,6 +177,16 @@ namespace ValriRex.Common.Communication
             }
             // Also true when the channel was already open before this call.
             return Connected;
+        }
+
+        /// <summary>
+        /// Forgets the closed connection, so the next Open connects again, and tells the
+        /// ServiceClosed subscribers.
+        /// </summary>
+        private void OnServiceClosed(AppServiceConnection sender, AppServiceClosedEventArgs args)
+        {
+            connection = null;
+            ServiceClosed?.Invoke(this, args);
         }
 
         private void OnServiceClosing(AppServiceConnection sender, AppServiceClosedEventArgs args)

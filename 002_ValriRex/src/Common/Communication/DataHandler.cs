@@ -2,9 +2,7 @@ using System;
 using ValriRex.Common.RPCFunctions;
 using ValriRex.Model;
 using Windows.ApplicationModel.AppService;
-using Windows.ApplicationModel.Core;
 using Newtonsoft.Json;
-using SoftwareUpdateCenter;
 
 namespace ValriRex.Common.Communication
 {

@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using Yarrowisms.PublisherStorage;
-using MetroReflectivePublisher;
 using ValriRex.Analytics;
 
 namespace ValriRex.Common.RPCFunctions

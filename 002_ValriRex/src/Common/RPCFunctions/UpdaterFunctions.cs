@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using ValriRex.Analytics;
 using ValriRex.Devices;
-using ValriRex.NGenuityForms;
-using ValriRex.QuadcastSForms;
-using ValriRex.Updater;
 using System;
 using System.Threading.Tasks;
 using ValriRex.VideoCaptureForms;

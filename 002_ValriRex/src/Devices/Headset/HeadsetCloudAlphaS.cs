@@ -253,7 +253,7 @@ namespace ValriRex.Devices.Headset
             return 0f;
         }
 
-        private void Device_InputReportReceived(global::Windows.Devices.HumanInterfaceDevice.HidDevice sender, byte[] inputBuffer)
+        private void Device_InputReportReceived(HidDevice sender, byte[] inputBuffer)
         {
             // Report ID 0x0A carries status. Its fields sit at offsets 2, 4, 6 and 10, unlike the
             // status response read in OnDeviceStatusUpdated.

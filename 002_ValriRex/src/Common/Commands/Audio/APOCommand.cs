@@ -1,7 +1,5 @@
-using Libs.NGeniousAudio.IPCService;
 using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Audio;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Model.Headset;
 using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;

@@ -1,5 +1,4 @@
 using Libs.NGeniousAudio.Toolbox;
-using ValriRex.Common.Commands.Utils;
 using Windows.Foundation.Collections;
 using Windows.UI.Notifications;
 

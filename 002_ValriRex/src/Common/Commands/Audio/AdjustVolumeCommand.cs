@@ -1,6 +1,5 @@
 using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Audio;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using System.Threading.Tasks;
 using Windows.Foundation.Collections;

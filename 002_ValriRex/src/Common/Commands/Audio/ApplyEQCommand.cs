@@ -1,4 +1,3 @@
-using ValriRex.Common.Commands.Utils;
 using Windows.UI.Notifications;
 using global::System.Threading.Tasks;
 using global::Windows.Foundation.Collections;

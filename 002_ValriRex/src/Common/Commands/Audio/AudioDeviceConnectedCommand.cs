@@ -3,7 +3,6 @@ using ValriRex;
 using ValriRex.Audio;
 using ValriRex.Devices;
 using System;
-using ValriRex.Common.Commands.Utils;
 
 namespace ValriRex.Common.Commands.Audio
 {

@@ -2,7 +2,6 @@ using Windows.Foundation;
 using ValriRex;
 using ValriRex.Devices;
 using System;
-using ValriRex.Common.Commands.Utils;
 
 namespace ValriRex.Common.Commands.Audio
 {

@@ -1,4 +1,3 @@
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using System;
 using Windows.Foundation;

@@ -1,5 +1,4 @@
 using Libs.NGeniousAudio.Toolbox;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using System;
 using System.Threading.Tasks;

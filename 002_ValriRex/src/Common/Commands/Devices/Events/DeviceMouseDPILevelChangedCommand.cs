@@ -1,6 +1,5 @@
 using System.Linq;
 using Windows.Foundation;
-using ValriRex.Common.Tutorial.Notifiers;
 using ValriRex.Devices;
 
 namespace ValriRex.Common.Commands.Devices.Events

@@ -1,4 +1,3 @@
-using ValriRex.Common.Tutorial.Notifiers;
 using ValriRex.Devices;
 
 namespace ValriRex.Common.Commands.Devices.Events

@@ -1,5 +1,4 @@
 using System;
-using ValriRex.Common.Tutorial.Notifiers;
 using ValriRex.Devices;
 
 namespace ValriRex.Common.Commands.Devices.Events

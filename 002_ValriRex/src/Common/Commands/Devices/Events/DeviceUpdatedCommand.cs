@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
-using ValriRex.Common.Tutorial.Notifiers;
 
 namespace ValriRex.Common.Commands.Devices.Events
 {

@@ -1,7 +1,6 @@
 using System;
 using ValriRex;
 using ValriRex.Common.Commands;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using ValriRex.Devices.Monitors;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using ValriRex;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using ValriRex.Devices.Monitors;
 
