@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Windows.ApplicationModel.AppService;
 using Windows.Foundation;
@@ -163,9 +164,9 @@ namespace ValriRex.Common.Communication
             switch (GetAppServiceReadyTypeCode(type))
             {
                 case AppServiceTypeCode.Object:
-                    // Every '&' becomes "&amp;", and an existing "&amp;" is not doubled. For
-                    // example, "a&b&amp;c" becomes "a&amp;b&amp;c".
-                    string xmlContent = String.Join("&amp;", message[AppServiceExtensions.ValueSetKey.Content.ToString()].ToString().Split('&').Select(s => s.StartsWith("amp;") ? s.Substring(4) : s));
+                    // A bare '&' becomes "&amp;", and entity references such as "&amp;" or "&lt;"
+                    // stay as they are. For example, "a&b&amp;c" becomes "a&amp;b&amp;c".
+                    string xmlContent = Regex.Replace(message[AppServiceExtensions.ValueSetKey.Content.ToString()].ToString(), "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;");
                     using (StringReader stringReader = new StringReader(xmlContent))
                     {
                         try
