@@ -4,12 +4,12 @@ namespace ValriRex.Common.Commands.Devices.Events{public class DeviceAddedComman
 public string Payload{get; set;
 }
 protected override void SubscribeHandler(){base.SubscribeHandler();
-SelviTecCenter.Center.DeviceAdded+=Event;
+SelviTecCenter.Center.DeviceAdded+=SubscribedObject.Event;
 }
 protected override void UnsubscribeHandler(){base.UnsubscribeHandler();
-SelviTecCenter.Center.DeviceAdded-=Event;
+SelviTecCenter.Center.DeviceAdded-=SubscribedObject.Event;
 }
-protected override void CleanSubscriptions(){SelviTecCenter.Center.DeviceAdded-=Event;
+protected override void CleanSubscriptions(){SelviTecCenter.Center.DeviceAdded-=SubscribedObject.Event;
 }
 /// <summary>
 /// Non-device arguments are ignored. The device is binary-serialized and sent as Base64 together

@@ -7,7 +7,7 @@ public int Progress{get; set;
 }
 protected override void SubscribeHandler(){base.SubscribeHandler();
 // This listens to the single shared updater, not to one device.
-SelviTecCenter.Center.Updater.Updating+=Updater_Updating;
+SelviTecCenter.Center.Updater.Updating+=SubscribedObject.Updater_Updating;
 }
 /// <summary>
 /// This adapts the updater's three-argument callback. The state travels in the properties, so
@@ -19,9 +19,9 @@ Progress=progress;
 base.Event(null, null);
 }
 protected override void UnsubscribeHandler(){base.UnsubscribeHandler();
-SelviTecCenter.Center.Updater.Updating-=Updater_Updating;
+SelviTecCenter.Center.Updater.Updating-=SubscribedObject.Updater_Updating;
 }
-protected override void CleanSubscriptions(){SelviTecCenter.Center.Updater.Updating-=Updater_Updating;
+protected override void CleanSubscriptions(){SelviTecCenter.Center.Updater.Updating-=SubscribedObject.Updater_Updating;
 }
 }
 }

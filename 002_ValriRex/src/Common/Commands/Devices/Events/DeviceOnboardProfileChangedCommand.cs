@@ -11,22 +11,22 @@ namespace ValriRex.Common.Commands.Devices.Events
         {
             base.SubscribeHandler();
             var device = SelviTecCenter.Center.FindDevice(DeviceId);
-            // Attaches this instance's own Event rather than SubscribedObject.Event, so this
-            // instance records DeviceId and ProfileId.
-            if (device != null) device.OnboardProfileChanged += Event;
+            // Attaches SubscribedObject.Event, so the Unsubscribe that arrives later as another
+            // instance removes the same handler.
+            if (device != null) device.OnboardProfileChanged += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
             var device = SelviTecCenter.Center.FindDevice(DeviceId);
-            if (device != null) device.OnboardProfileChanged -= Event;
+            if (device != null) device.OnboardProfileChanged -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            // Clears the handler from every known device, so none keeps calling this instance.
-            SelviTecCenter.Center.Devices.ForEach(o => { o.OnboardProfileChanged -= Event; });
+            // Clears the handler from every known device, so none keeps calling SubscribedObject.
+            SelviTecCenter.Center.Devices.ForEach(o => { o.OnboardProfileChanged -= SubscribedObject.Event; });
         }
 
         protected override void Event(object o, int profileId)

@@ -11,17 +11,19 @@ namespace ValriRex.Common.Commands.Devices.Events
 
         protected override void SubscribeHandler()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated += Event;
+            base.SubscribeHandler();
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= Event;
+            base.UnsubscribeHandler();
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)

@@ -16,18 +16,18 @@ namespace ValriRex.Common.Commands.Devices.Events
         protected override void SubscribeHandler()
         {
             base.SubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded += Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorAdded -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)
@@ -62,18 +62,18 @@ namespace ValriRex.Common.Commands.Devices.Events
         protected override void SubscribeHandler()
         {
             base.SubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged += Event;
+            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.AllMirrorChanged -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)
@@ -105,18 +105,18 @@ namespace ValriRex.Common.Commands.Devices.Events
         protected override void SubscribeHandler()
         {
             base.SubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed += Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
-            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.MonitorDataRefreshed -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)

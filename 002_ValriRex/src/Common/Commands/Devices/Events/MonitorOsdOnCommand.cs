@@ -21,20 +21,20 @@ namespace ValriRex.Common.Commands.Devices.Events
         {
             base.SubscribeHandler();
 
-            SelviTecCenter.Center.MonitorOsdOn += Event;
+            SelviTecCenter.Center.MonitorOsdOn += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
 
-            SelviTecCenter.Center.MonitorOsdOn -= Event;
+            SelviTecCenter.Center.MonitorOsdOn -= SubscribedObject.Event;
         }
 
 
         protected override void CleanSubscriptions()
         {
-            SelviTecCenter.Center.MonitorOsdOn -= Event;
+            SelviTecCenter.Center.MonitorOsdOn -= SubscribedObject.Event;
         }
 
         /// <summary>

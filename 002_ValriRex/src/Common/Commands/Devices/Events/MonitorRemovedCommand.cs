@@ -15,19 +15,19 @@ namespace ValriRex.Common.Commands.Devices.Events
         {
             base.SubscribeHandler();
 
-            SelviTecCenter.Center.MonitorRemoved += Event;
+            SelviTecCenter.Center.MonitorRemoved += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
 
-            SelviTecCenter.Center.MonitorRemoved -= Event;
+            SelviTecCenter.Center.MonitorRemoved -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            SelviTecCenter.Center.MonitorRemoved -= Event;
+            SelviTecCenter.Center.MonitorRemoved -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)
