@@ -1,5 +1,6 @@
 using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Audio;
+using ValriRex.Common.Communication;
 using ValriRex.Model.Headset;
 using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;
@@ -16,8 +17,9 @@ namespace ValriRex.Common.Commands.Audio
     public class APOCommand<T> : Command
     {
         /// <summary>
-        /// Command types numbered up to this value are set requests, and higher ones are get
-        /// requests. LoadPropFile is checked first, whatever its number.
+        /// Command types numbered up to this value are set requests, except GetProcessingMode and
+        /// GetSpeakerGain, and the others are get requests. LoadPropFile is checked first, whatever
+        /// its number.
         /// </summary>
         private const int LastSetCommandType = 13;
 
@@ -34,7 +36,7 @@ namespace ValriRex.Common.Commands.Audio
                 // Parameter must be a string here.
                 apo.ApplyPropFile((string)(object)Parameter);
             }
-            else if ((int)CommandType <= LastSetCommandType)
+            else if ((int)CommandType <= LastSetCommandType && CommandType != APOCommandType.GetProcessingMode && CommandType != APOCommandType.GetSpeakerGain)
             {
                 // Parameter must be a List<EQSetting>. Each band is sent as its own request, with
                 // its band ID followed by its filter settings.
@@ -58,7 +60,8 @@ namespace ValriRex.Common.Commands.Audio
             }
             else
             {
-                apo.APOGetCommand<object>(CommandType, DeviceId, (DSP_MODE)Mode);
+                // The value read is the reply.
+                return Task.FromResult(apo.APOGetCommand<object>(CommandType, DeviceId, (DSP_MODE)Mode).Serialize());
             }
             return base.RunAsync();
         }
