@@ -1,4 +1,5 @@
 using ValriRex.Audio;
+using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Common.Commands;
 using ValriRex.Common.Telemetry;
 using ValriRex.Devices;
