@@ -27,9 +27,8 @@ namespace ValriRex.Common.Commands
                     break;
                  
                 case AudioCommandType.CheckDiscord:
-                    // Not awaited: the reply is sent before the check finishes.
-                    AudioFunctions.CheckDiscordAsync();
-                    break;
+                    // The reply says whether Discord is running.
+                    return AudioFunctions.CheckDiscordAsync().ContinueWith(t => ((object)t.Result).Serialize());
 
                 case AudioCommandType.ChangeAudioDevice:
                     // A null Parameter passes through as null. Any non-string value throws.
