@@ -1,4 +1,5 @@
 using ValriRex.Audio;
+using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Common.Commands;
 using ValriRex.Common.Telemetry;
 using ValriRex.Devices;
@@ -9,8 +10,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using Yarrowisms.PublisherStorage;
-using MetroReflectivePublisher;
 using ValriRex.Analytics;
 
 namespace ValriRex.Common.RPCFunctions

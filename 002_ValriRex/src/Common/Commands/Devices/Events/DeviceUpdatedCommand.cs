@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
-using ValriRex.Common.Tutorial.Notifiers;
 
 namespace ValriRex.Common.Commands.Devices.Events
 {
@@ -12,17 +11,19 @@ namespace ValriRex.Common.Commands.Devices.Events
 
         protected override void SubscribeHandler()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated += Event;
+            base.SubscribeHandler();
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= Event;
+            base.UnsubscribeHandler();
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= Event;
+            ValriRex.Devices.SelviTecCenter.Center.DeviceUpdated -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)

@@ -1,5 +1,4 @@
 using ValriRex;
-using ValriRex.Common.Commands.Utils;
 using ValriRex.Devices;
 using ValriRex.Devices.Monitors;
 
@@ -16,19 +15,19 @@ namespace ValriRex.Common.Commands.Devices.Events
         {
             base.SubscribeHandler();
 
-            SelviTecCenter.Center.MonitorRemoved += Event;
+            SelviTecCenter.Center.MonitorRemoved += SubscribedObject.Event;
         }
 
         protected override void UnsubscribeHandler()
         {
             base.UnsubscribeHandler();
 
-            SelviTecCenter.Center.MonitorRemoved -= Event;
+            SelviTecCenter.Center.MonitorRemoved -= SubscribedObject.Event;
         }
 
         protected override void CleanSubscriptions()
         {
-            SelviTecCenter.Center.MonitorRemoved -= Event;
+            SelviTecCenter.Center.MonitorRemoved -= SubscribedObject.Event;
         }
 
         protected override void Event(object o, object e)
