@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using ValriRex.Devices.Mouse;
-using ValriRex.Common.Fonts;
 
 namespace ValriRex.Devices.Mouse
 {

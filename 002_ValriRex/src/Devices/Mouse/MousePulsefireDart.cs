@@ -1,12 +1,10 @@
 using ValriRex.Common;
-using ValriRex.Control;
 using ValriRex.Devices.Mouse;
 using ValriRex.Effects.Mouse;
 using ValriRex.Model;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Windows.Foundation;
 
 namespace ValriRex.Devices.Mouse
 {
@@ -38,8 +36,7 @@ namespace ValriRex.Devices.Mouse
 
             InitNormalKeys();
             SetupKeys();
-            // Sets the engine's device model globally, for whichever device was constructed last.
-            ValriRex.Control.Engine.DeviceModel = Model;
+            Engine.DeviceModel = Model;
 
             // Clamps the stored threshold into [LowBatteryThresholdMin, LowBatteryThresholdMax]
             // and writes it back to settings before it is used.

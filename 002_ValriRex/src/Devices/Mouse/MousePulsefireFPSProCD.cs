@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Windows.Foundation;
 using ValriRex.Common;
 using ValriRex.Model;
 using ValriRex.Effects;

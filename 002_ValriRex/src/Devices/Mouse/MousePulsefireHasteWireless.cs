@@ -387,27 +387,27 @@ namespace ValriRex.Devices.Mouse
                 {
                     if((buffer[8] & (1 << 0)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonLeft);
+                        OnKeyReceived(KeyCode.MouseButtonLeft, 1);
                     }
                     if ((buffer[8] & (1 << 1)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonRight);
+                        OnKeyReceived(KeyCode.MouseButtonRight, 1);
                     }
                     if ((buffer[8] & (1 << 2)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonMiddle);
+                        OnKeyReceived(KeyCode.MouseButtonMiddle, 1);
                     }
                     if ((buffer[8] & (1 << 3)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonForward);
+                        OnKeyReceived(KeyCode.MouseButtonForward, 1);
                     }
                     if ((buffer[8] & (1 << 4)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonBack);
+                        OnKeyReceived(KeyCode.MouseButtonBack, 1);
                     }
                     if ((buffer[8] & (1 << 5)) != 0)
                     {
-                        OnKeyReceived(KeyCode.MouseButtonDPI);
+                        OnKeyReceived(KeyCode.MouseButtonDPI, 1);
                     }
                 }
             }

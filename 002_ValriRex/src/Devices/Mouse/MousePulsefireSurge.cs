@@ -1,7 +1,6 @@
 using ValriRex.Common;
 using ValriRex.Effects;
 using ValriRex.Effects.Mouse;
-using ValriRex.Effects.Utils;
 using ValriRex.Model;
 using System;
 using System.Collections.Generic;

@@ -3,13 +3,9 @@ using System.Linq;
 using System.ComponentModel;
 using System.Collections.Generic;
 using ValriRex.Common;
-using ValriRex.Servers;
-using ValriRex.Utilities;
-using ValriRex.Log;
 using ValriRex.Devices.Universals.Models;
 using ValriRex.Devices.Universals.Commands;
 using ValriRex.Devices.Universals.Models.KeyAssigns;
-using ValriRex.Devices.Universals.Models.MacroMask;
 using Model = ValriRex.Model;
 
 namespace ValriRex.Devices.Universals.Commoms
@@ -170,7 +166,7 @@ namespace ValriRex.Devices.Universals.Commoms
                             _selviTecDevice.OnKeyReceived(KeyCode.MouseButtonLeft, 1);
                             break;
                         case 0b00000010:
-                            _selviTecDevice.OnKeyReceived(KeyCode.MouseRightClick, 1);
+                            _selviTecDevice.OnKeyReceived(KeyCode.MouseButtonRight, 1);
                             break;
                         case 0b00000100:
                             _selviTecDevice.OnKeyReceived(KeyCode.MouseButtonMiddle, 1);

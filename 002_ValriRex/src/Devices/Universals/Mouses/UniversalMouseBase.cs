@@ -48,8 +48,12 @@ namespace ValriRex.Devices.Universals.Mouses
         {
             base.Deserialize(br, version);
 
-            //to move reader pointer
-            br.ReadInt32();
+            // Skips the count and the rates written by Serialize.
+            int count = br.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                br.ReadInt32();
+            }
         }
 
         /// <summary>
