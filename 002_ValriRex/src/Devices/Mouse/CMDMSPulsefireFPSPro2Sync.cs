@@ -64,7 +64,7 @@ namespace ValriRex.Devices.Mouse
 
             // An active trigger effect turns frame lighting off. The frame data below is then not
             // sent, and byte 5 of the 0xD9 report becomes 0xAA.
-            if (TriggerEffect != OnboardTriggerEffect.Off)
+            if (TriggerEffect != OnboardTriggerEffect.None)
             {
                 EnabledFrameLighting = false;
 

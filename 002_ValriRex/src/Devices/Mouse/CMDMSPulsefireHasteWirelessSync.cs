@@ -94,13 +94,14 @@ namespace ValriRex.Devices.Mouse
                             b[10] = TriggerColor.Colors[1].Color.B;
                             break;
                         case ColorType.Gradiential:
-                            b[3] |= 0x02;
+                            // A gradient fade sets the same low bits as a random colour.
+                            b[3] |= 0x03;
                             b[5] = TriggerColor.Colors[0].Color.R;
                             b[6] = TriggerColor.Colors[0].Color.G;
                             b[7] = TriggerColor.Colors[0].Color.B;
-                            b[8] = TriggerColor.Colors[TriggerColor.Colors.Count - 1].Color.R;
-                            b[9] = TriggerColor.Colors[TriggerColor.Colors.Count - 1].Color.G;
-                            b[10] = TriggerColor.Colors[TriggerColor.Colors.Count - 1].Color.B;
+                            b[8] = TriggerColor.Colors[1].Color.R;
+                            b[9] = TriggerColor.Colors[1].Color.G;
+                            b[10] = TriggerColor.Colors[1].Color.B;
                             break;
                     }
                 }
