@@ -11,6 +11,11 @@ namespace ValriRex.Devices.Mouse
         SetProfileData = 0x01,
         GetProfileData = 0x01 + 128,
 
+        /// <summary>
+        /// Enables the notification endpoint (EP3); it has no Get.
+        /// </summary>
+        SetEP3 = 0x02,
+
         ApplyProfile = 0x03,
         GetProfile = 0x03 + 128,
 
