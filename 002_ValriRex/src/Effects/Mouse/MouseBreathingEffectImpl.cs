@@ -9,6 +9,14 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     class MouseBreathingEffectImpl : EffectImplBase
     {
+        public override EffectImplBase Clone()
+        {
+            return new MouseBreathingEffectImpl((MouseBreathingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         int _colorIndex = 0;
         Color _color;
 

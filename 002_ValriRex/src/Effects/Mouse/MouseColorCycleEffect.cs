@@ -12,6 +12,27 @@ namespace ValriRex.Effects.Mouse
     public class MouseColorCycleEffect : MouseEffect
     {
         /// <summary>
+        /// Copies the settings and both lighting lists; the colour item is shared, as in the
+        /// keyboard effects.
+        /// </summary>
+        public override EffectItemBase Clone()
+        {
+            var clone = new MouseColorCycleEffect((System.Collections.Generic.IReadOnlyList<KeyMap>)null);
+            clone.AllowSelection = this.AllowSelection;
+            clone.Color = this.Color;
+            clone.Speed = this.Speed;
+            clone.MaxInterval = this.MaxInterval;
+            clone.MinInterval = this.MinInterval;
+            clone.DefaultInterval = this.DefaultInterval;
+            clone.Opacity = this.Opacity;
+            foreach (LightingItem innerLighting in this.InnerLightings)
+                clone.InnerLightings.Add(innerLighting.Clone());
+            foreach (LightingItem innerSelectedLighting in this.InnerSelectedLightings)
+                clone.InnerSelectedLightings.Add(innerSelectedLighting.Clone());
+            return clone;
+        }
+
+        /// <summary>
         /// Stops are evenly spaced at quarter positions from 0 to 1.
         /// </summary>
         public MouseColorCycleEffect(IReadOnlyList<KeyMap> keys)

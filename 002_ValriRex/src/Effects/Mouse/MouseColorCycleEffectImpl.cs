@@ -9,6 +9,14 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     class MouseColorCycleEffectImpl : EffectImplBase
     {
+        public override EffectImplBase Clone()
+        {
+            return new MouseColorCycleEffectImpl((MouseColorCycleEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         int _position;
 
         public MouseColorCycleEffectImpl(EffectItemBase item)

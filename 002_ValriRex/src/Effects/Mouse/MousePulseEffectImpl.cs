@@ -11,6 +11,14 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     class MousePulseEffectImpl : EffectImplBase
     {
+        public override EffectImplBase Clone()
+        {
+            return new MousePulseEffectImpl((MousePulseEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         int _position;
         int _colorIndex;
 

@@ -7,6 +7,14 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     public class MouseSolidEffectImpl : EffectImplBase
     {
+        public override EffectImplBase Clone()
+        {
+            return new MouseSolidEffectImpl((MouseSolidEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public MouseSolidEffectImpl(EffectItemBase item)
             : base(item)
         {

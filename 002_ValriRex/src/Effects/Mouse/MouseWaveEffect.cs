@@ -11,6 +11,28 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     public class MouseWaveEffect : MouseEffect
     {
+        /// <summary>
+        /// Copies the settings and both lighting lists; the colour item is shared, as in the
+        /// keyboard effects.
+        /// </summary>
+        public override EffectItemBase Clone()
+        {
+            var clone = new MouseWaveEffect((System.Collections.Generic.IReadOnlyList<KeyMap>)null);
+            clone.AllowSelection = this.AllowSelection;
+            clone.Color = this.Color;
+            clone.Speed = this.Speed;
+            clone.MaxInterval = this.MaxInterval;
+            clone.MinInterval = this.MinInterval;
+            clone.DefaultInterval = this.DefaultInterval;
+            clone.Opacity = this.Opacity;
+            clone.Direction = this.Direction;
+            foreach (LightingItem innerLighting in this.InnerLightings)
+                clone.InnerLightings.Add(innerLighting.Clone());
+            foreach (LightingItem innerSelectedLighting in this.InnerSelectedLightings)
+                clone.InnerSelectedLightings.Add(innerSelectedLighting.Clone());
+            return clone;
+        }
+
         public EffectDirection Direction { get; set; }
 
         public MouseWaveEffect(IReadOnlyList<KeyMap> keys)

@@ -11,6 +11,14 @@ namespace ValriRex.Effects.Mouse
     /// </summary>
     public class MouseWaveEffectImpl : EffectImplBase
     {
+        public override EffectImplBase Clone()
+        {
+            return new MouseWaveEffectImpl((MouseWaveEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         private int _position;
         private int _colorIndex;
 

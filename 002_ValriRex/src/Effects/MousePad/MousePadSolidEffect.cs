@@ -10,6 +10,27 @@ namespace ValriRex.Effects.MousePad
     /// </summary>
     public class MousePadSolidEffect : MousePadEffect
     {
+        /// <summary>
+        /// Copies the settings and both lighting lists; the colour item is shared, as in the
+        /// keyboard effects.
+        /// </summary>
+        public override EffectItemBase Clone()
+        {
+            var clone = new MousePadSolidEffect((System.Collections.Generic.IReadOnlyList<KeyMap>)null);
+            clone.AllowSelection = this.AllowSelection;
+            clone.Color = this.Color;
+            clone.Speed = this.Speed;
+            clone.MaxInterval = this.MaxInterval;
+            clone.MinInterval = this.MinInterval;
+            clone.DefaultInterval = this.DefaultInterval;
+            clone.Opacity = this.Opacity;
+            foreach (LightingItem innerLighting in this.InnerLightings)
+                clone.InnerLightings.Add(innerLighting.Clone());
+            foreach (LightingItem innerSelectedLighting in this.InnerSelectedLightings)
+                clone.InnerSelectedLightings.Add(innerSelectedLighting.Clone());
+            return clone;
+        }
+
         public MousePadSolidEffect(System.Collections.Generic.IReadOnlyList<KeyMap> keys)
             : base(keys)
         {
