@@ -21,7 +21,6 @@ namespace ValriRex.Devices.Universals.Commoms
             _watcher = new Timer(period);
             _watcher.Elapsed += OnEvent;
             _watcher.AutoReset = true;
-            _watcher.Enabled = true;
             Work = work;
         }
 

@@ -138,6 +138,8 @@ public class MousePulsefireHaste2Wireless : UniversalMouseBase, IUniversalWirele
     public override void ApplyLowBatteryThreshold(int threshold)
     {
         base.ApplyLowBatteryThreshold(threshold);
+        // The base clamped the value into 5..25, which the controller requires.
+        threshold = LowBatteryThreshold;
         // The SetBatteryStatusCMD is queued only if the controller invokes this callback. The
         // local LowBatteryThreshold is updated either way.
         _controller.ApplyLowBatteryThreshold(threshold, () =>
