@@ -20,6 +20,8 @@ namespace ValriRex.Devices.Mouse
 
         public CMDMSPulsefireDartBuiltinEffect()
         {
+            Color1 = Color.FromRGB(0, 0, 0);
+            Color2 = Color.FromRGB(0, 0, 0);
             Brightness = 0x4;
             Skip = false;
         }

@@ -15,6 +15,8 @@ namespace ValriRex.Devices.Mouse
 
         public CMDMSPulsefireDartShowLighting()
         {
+            WheelColor = Color.FromRGB(0, 0, 0);
+            LogoColor = Color.FromRGB(0, 0, 0);
             Brightness = 0x4;
             Skip = false;
         }

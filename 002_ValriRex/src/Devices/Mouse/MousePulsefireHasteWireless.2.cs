@@ -398,6 +398,8 @@ namespace ValriRex.Devices.Mouse
 
         public CMDMSPulsefireHasteWirelessShowLighting()
         {
+            // SetAllLEDOff sends this command without a colour: the LEDs go black.
+            WheelColor = Color.FromRGB(0, 0, 0);
             Brightness = 0x4;
             Skip = false;
         }

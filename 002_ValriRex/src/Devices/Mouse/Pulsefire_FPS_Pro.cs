@@ -188,6 +188,9 @@ namespace ValriRex.Devices.Mouse
 
 		public CMDMSPulsefireFPSPro2ShowLighting()
 		{
+			// SetAllLEDOff sends this command without colours: the LEDs go black.
+			this.WheelColor = Color.FromRGB(0, 0, 0);
+			this.LogoColor = Color.FromRGB(0, 0, 0);
 			this.Brightness = 4;
 			this.Skip = false;
 		}
