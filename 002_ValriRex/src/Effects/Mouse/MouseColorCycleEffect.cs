@@ -44,27 +44,27 @@ namespace ValriRex.Effects.Mouse
             this.Color.ClearStops();
             this.Color.Add(new ColorStop()
             {
-                Color = Color.FromRGB(255, 0, 0),
+                Color = Common.Color.FromRGB(255, 0, 0),
                 Position = 0,
             });
             this.Color.Add(new ColorStop()
             {
-                Color = Color.FromRGB(206, 255, 0),
+                Color = Common.Color.FromRGB(206, 255, 0),
                 Position = 0.25f,
             });
             this.Color.Add(new ColorStop()
             {
-                Color = Color.FromRGB(0, 255, 103),
+                Color = Common.Color.FromRGB(0, 255, 103),
                 Position = 0.5f,
             });
             this.Color.Add(new ColorStop()
             {
-                Color = Color.FromRGB(0, 104, 255),
+                Color = Common.Color.FromRGB(0, 104, 255),
                 Position = 0.75f,
             });
             this.Color.Add(new ColorStop()
             {
-                Color = Color.FromRGB(205, 0, 255),
+                Color = Common.Color.FromRGB(205, 0, 255),
                 Position = 1.0f,
             });
         }

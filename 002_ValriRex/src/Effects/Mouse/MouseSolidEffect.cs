@@ -40,7 +40,7 @@ namespace ValriRex.Effects.Mouse
             this.Speed = 100;
             this.DefaultInterval = 100;
             this.MaxInterval = 100;
-            this.Color = new ColorItem(Color.ThemeColor);
+            this.Color = new ColorItem(Common.Color.ThemeColor);
         }
 
         public override void Serialize(BinaryWriter writer)
