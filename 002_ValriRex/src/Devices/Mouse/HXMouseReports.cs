@@ -18,6 +18,8 @@ namespace ValriRex.Devices.Mouse
     {
         private const int HeaderLength = 8;
 
+        private const byte ReportID = 0x07;
+
         /// <summary>Sub-commands of SetProfileData / GetProfileData.</summary>
         internal const byte ProfileData = 0x00;
         internal const byte PresetID = 0x01;
@@ -36,7 +38,7 @@ namespace ValriRex.Devices.Mouse
         private static void InitReport(byte[] buffer, byte type, byte profile, byte sub, int page, int pages, int length)
         {
             Utils.ZeroBuffer(buffer);
-            buffer[0] = 0x07;
+            buffer[0] = ReportID;
             buffer[1] = type;
             buffer[2] = profile;
             buffer[3] = sub;
@@ -101,7 +103,7 @@ namespace ValriRex.Devices.Mouse
                     Thread.Sleep(delay);
                 }
 
-                byte[] reply = device.GetFeatureReport();
+                byte[] reply = device.GetFeatureReport(ReportID);
                 if (reply == null || reply.Length <= HeaderLength || reply[1] != (byte)type)
                 {
                     return null;
