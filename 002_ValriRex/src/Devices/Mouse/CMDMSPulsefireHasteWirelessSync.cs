@@ -9,7 +9,9 @@ namespace ValriRex.Devices.Mouse
     /// Writes the onboard lighting: the effect report (0xD2, trigger fade or frame lighting), the
     /// frame header (0xD9), the frames (0xDB 0x55, 0xDA packets, 0xDB 0xAA) and then saves (0xDE).
     /// The sync is complete when the mouse echoes 0xDE, which the device marks in SyncCompleted.
-    /// Handler reports progress from 0 to 10000.
+    /// Handler reports progress from 0 to 10000. The reports go out through the plain
+    /// SetOutputReport, as in the FPS Pro 2 sync, because the mouse's keyed SetOutputReport drops
+    /// everything while Synchronizing.
     /// </summary>
     public class CMDMSPulsefireHasteWirelessSync : CMDMSPulsefireHasteWirelessBase
     {
@@ -114,8 +116,8 @@ namespace ValriRex.Devices.Mouse
                 b[7] = 0xFF;
             }
             b[11] = (byte)Brightness;
-            device.SetOutputReport(b[1], b);
-            device.GetInputReport(b[1]);
+            device.SetOutputReport(b);
+            Thread.Sleep(10);
             Handler?.Invoke(this, (int)(++step * 1000f / total));
 
             // Frame header: 0x55 enables frame lighting, 0xAA leaves the trigger effect running.
@@ -124,10 +126,10 @@ namespace ValriRex.Devices.Mouse
             b[4] = 0x03;
             b[5] = frameLighting ? (byte)0x55 : (byte)0xAA;
             b[6] = (byte)count;
-            // The device already subtracted its base interval, see FlushSyncFramesToDevice.
+            // Sent as given: FlushSyncFramesToDevice already took 15 ms off the frame time.
             b[7] = FrameInterval;
-            device.SetOutputReport(b[1], b);
-            device.GetInputReport(b[1]);
+            device.SetOutputReport(b);
+            Thread.Sleep(10);
             Handler?.Invoke(this, (int)(++step * 1000f / total));
 
             if (frameLighting)
@@ -135,8 +137,8 @@ namespace ValriRex.Devices.Mouse
                 Utils.ZeroBuffer(b);
                 b[1] = 0xDB;
                 b[2] = 0x55;
-                device.SetOutputReport(b[1], b);
-                device.GetInputReport(b[1]);
+                device.SetOutputReport(b);
+                Thread.Sleep(10);
                 Handler?.Invoke(this, (int)(++step * 1000f / total));
 
                 for (var i = 0; i < packets; i++)
@@ -147,16 +149,16 @@ namespace ValriRex.Devices.Mouse
                     b[3] = (byte)i;
                     b[4] = (byte)Math.Min(60, rgb.Length - i * 60);
                     Array.Copy(rgb, i * 60, b, 5, b[4]);
-                    device.SetOutputReport(b[1], b);
-                    device.GetInputReport(b[1]);
+                    device.SetOutputReport(b);
+                    Thread.Sleep(10);
                     Handler?.Invoke(this, (int)(++step * 1000f / total));
                 }
 
                 Utils.ZeroBuffer(b);
                 b[1] = 0xDB;
                 b[2] = 0xAA;
-                device.SetOutputReport(b[1], b);
-                device.GetInputReport(b[1]);
+                device.SetOutputReport(b);
+                Thread.Sleep(10);
                 Handler?.Invoke(this, (int)(++step * 1000f / total));
             }
 
@@ -165,7 +167,7 @@ namespace ValriRex.Devices.Mouse
             Utils.ZeroBuffer(b);
             b[1] = 0xDE;
             b[2] = 0xFF;
-            device.SetOutputReport(b[1], b);
+            device.SetOutputReport(b);
 
             var to = 100;
             while (to > 0 && !SyncCompleted)
