@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using ValriRex.Audio;
 using ValriRex.Common;
+using ValriRex.Common.Devices;
 
 namespace ValriRex.Devices.Headset
 {
@@ -58,7 +59,7 @@ namespace ValriRex.Devices.Headset
                 // Render endpoints are collected in input_devices and reported with type
                 // audiooutput. Capture endpoints go to output_devices and are reported as
                 // audioinput.
-                if (mmDevice.DataFlow == Audio.DataFlow.Render)
+                if (mmDevice.DataFlow == AudioDeviceDataFlow.Render)
                 {
                     input_devices.Add(device);
                 }

@@ -18,7 +18,7 @@ namespace ValriRex.Devices.Headset
         where T1 : HXCommandBase
         where T2 : T1
     {
-        COMFactory _comFactory;
+        COMFactory _comFactory = new COMFactory();
 
         IDTSAPOSystem _dtsApo;
         IDTSEndpointInfo _endpoint1;
@@ -229,14 +229,14 @@ namespace ValriRex.Devices.Headset
             // The update is raised on failure too, so listeners see the unbound state.
             if (!BindAPO(DeviceID))
             {
-                Common.SelviTecCenter.Center.OnDeviceUpdated(this);
+                SelviTecCenter.Center.OnDeviceUpdated(this);
                 return;
             }
             DriverActivated = true;
             //Prefetch Status
             EQEnabled = GetSFXGEQEnabled();
             SpatialEnabled = GetSpatialEnabled();
-            Common.SelviTecCenter.Center.OnDeviceUpdated(this);
+            SelviTecCenter.Center.OnDeviceUpdated(this);
         }
         private void ExecuteAPOCommandOnMainThread(DTSAPOCommand action, object info)
         {
@@ -799,7 +799,7 @@ namespace ValriRex.Devices.Headset
                 {
                     _endpoint1.OpMode.APOEnable = 0;
 
-                    Logger.WriteLine($"Turn APO On");
+                    Logger.WriteLine($"Turn APO Off");
                 }
             }
             return ret;
@@ -837,7 +837,7 @@ namespace ValriRex.Devices.Headset
                 {
                     _endpoint1.OpMode.APOEnable = 0;
 
-                    Logger.WriteLine($"Turn APO On");
+                    Logger.WriteLine($"Turn APO Off");
                 }
             }
             return ret;
@@ -853,7 +853,7 @@ namespace ValriRex.Devices.Headset
         //Set Equalizer bands
         protected bool SetAllEFXGEQBands(int[] gains)
         {
-            var name = $@"EFX:Eagle-GEQ Band{0} Gain";
+            var name = @"EFX:Eagle-GEQ Band{0} Gain";
             // Null or more than 10 gains throw ArgumentException. Each write goes to every
             // operating mode, and the first failure stops the loop, leaving earlier writes in
             // place.
@@ -872,7 +872,7 @@ namespace ValriRex.Devices.Headset
         }
         protected bool SetAllMFXGEQBands(int[] gains)
         {
-            var name = $@"MFX:Eagle-GEQ Band{0} Gain";
+            var name = @"MFX:Eagle-GEQ Band{0} Gain";
             // Null or more than 10 gains throw ArgumentException. Each write goes to every
             // operating mode, and the first failure stops the loop, leaving earlier writes in
             // place.
@@ -899,7 +899,7 @@ namespace ValriRex.Devices.Headset
             {
                 return false;
             }
-            var name = $@"MFX:Eagle-GEQ Band{0} Gain";
+            var name = @"MFX:Eagle-GEQ Band{0} Gain";
             if (gains == null || gains.Length > 10)
             {
                 throw new ArgumentException();
@@ -929,7 +929,7 @@ namespace ValriRex.Devices.Headset
             {
                 return false;
             }
-            var name = $@"SFX:Eagle-GEQ Band{0} Gain";
+            var name = @"SFX:Eagle-GEQ Band{0} Gain";
             if (gains == null || gains.Length > 10)
             {
                 throw new ArgumentException();
