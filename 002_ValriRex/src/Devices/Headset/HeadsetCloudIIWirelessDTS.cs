@@ -8,7 +8,6 @@ using System.Threading;
 using ValriRex.Devices.Headset.DTS;
 using System.Collections.Generic;
 using ValriRex.Model.Headset;
-using HidSharp;
 using System.Linq;
 namespace ValriRex.Devices.Headset
 {
@@ -80,7 +79,7 @@ namespace ValriRex.Devices.Headset
             if (buffer[3] == 0x25)
             {
                 //From wireless to wire
-                Battery = buffer[3];
+                Battery = buffer[4];
                 CheckBatteryNotification();
             }
             if (buffer[3] == 0x03)
@@ -322,7 +321,7 @@ namespace ValriRex.Devices.Headset
             }
             if (preset == null) return;
             // Any DSP mode other than None turns surround on; the chosen mode itself is not sent.
-            bool surround = preset.Headset.DSPMode != DSPMode.None;
+            bool surround = preset.Headset.DSPMode != HeadsetDSPMode.None;
             SurroundSound = surround;
             AddCommand(new CMDHSCloudIIWirelessDTSAPO(OnCommandExecuted) { Action = DTSAPOCommand.EnableSurroundSound, Info = surround });
         }
