@@ -10,6 +10,7 @@ using ValriRex.Model.Headset;
 namespace ValriRex.Devices.Headset
 {
     using System.Linq;
+    using Sentry;
     using System.Threading;
     using System.Threading.Tasks;
     using Windows.Foundation;
