@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Common.Devices;
-using ValriRex.Common.HIDReport.FeatureReport;
 using ValriRex.Devices.Headset.CloudIII;
 using ValriRex.Devices.Headset.DTS;
 using ValriRex.Model;
 using ValriRex.Model.Headset;
-using ValriRex.Properties;
 
 namespace ValriRex.Devices.Headset
 {

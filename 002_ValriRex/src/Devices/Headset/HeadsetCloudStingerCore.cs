@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SelviTec.ToastNotifications;
-using SelviTec.ToastNotifications.Common;
 using ValriRex.Audio;
 using ValriRex.Common;
 using ValriRex.Common.RPCFunctions;
 using ValriRex.Devices.Headset.Generic.Command;
-using ValriRex.Devices.Headset.SelviTec;
 using ValriRex.Model;
 using ValriRex.Model.Headset;
 using Sentry.Protocol;
@@ -138,7 +135,7 @@ namespace ValriRex.Devices.Headset
 
         private async void DisableDSPAsync()
         {
-            AudioFunctions.APOSetDSP(true, APODeviceId, 1);
+            AudioFunctions.APOSetDSP(false, APODeviceId, 1);
         }
     }
 }

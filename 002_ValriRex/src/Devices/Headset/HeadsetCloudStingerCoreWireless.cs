@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using SelviTec.ToastNotifications;
-using SelviTec.ToastNotifications.Common;
 using ValriRex.Audio;
 using ValriRex.Common;
 using ValriRex.Common.RPCFunctions;
 using ValriRex.Devices.Headset.Generic.Command;
-using ValriRex.Devices.Headset.SelviTec;
 using ValriRex.Model;
 using ValriRex.Model.Headset;
 
