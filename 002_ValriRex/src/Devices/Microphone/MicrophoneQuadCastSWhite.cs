@@ -1,0 +1,15 @@
+using ValriRex.Common.Devices;
+
+namespace ValriRex.Devices.Microphone
+{
+    /// <summary>
+    /// The white QuadCast S: same interfaces and reports, white colour skin.
+    /// </summary>
+    public class MicrophoneQuadCastSWhite : MicrophoneQuadCastS
+    {
+        public MicrophoneQuadCastSWhite()
+        {
+            ColorSkin = ColorSkins.WhiteWhite;
+        }
+    }
+}
