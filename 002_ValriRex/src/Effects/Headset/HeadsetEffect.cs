@@ -23,6 +23,27 @@ namespace ValriRex.Effects.Headset
         }
 
         /// <summary>
+        /// Copies the settings and both lighting lists, as KeyboardFadeEffect does.
+        /// </summary>
+        public override EffectItemBase Clone()
+        {
+            HeadsetEffect headsetEffect = new HeadsetEffect((IReadOnlyList<KeyMap>)null);
+            headsetEffect.Type = this.Type;
+            headsetEffect.AllowSelection = this.AllowSelection;
+            headsetEffect.Color = this.Color;
+            headsetEffect.Speed = this.Speed;
+            headsetEffect.MaxInterval = this.MaxInterval;
+            headsetEffect.MinInterval = this.MinInterval;
+            headsetEffect.DefaultInterval = this.DefaultInterval;
+            headsetEffect.Opacity = this.Opacity;
+            foreach (LightingItem innerLighting in this.InnerLightings)
+                headsetEffect.InnerLightings.Add(innerLighting.Clone());
+            foreach (LightingItem innerSelectedLighting in this.InnerSelectedLightings)
+                headsetEffect.InnerSelectedLightings.Add(innerSelectedLighting.Clone());
+            return headsetEffect;
+        }
+
+        /// <summary>
         /// Defaults follow the model of the headset device found, or Unknown when none is found.
         /// </summary>
         protected override void SetupDefaultValues()

@@ -37,6 +37,14 @@ namespace ValriRex.Effects.Microphone
       this._peakVolume = peakVolume;
     }
 
+    public override EffectImplBase Clone()
+    {
+      return new MicrophoneVUMeterEffectImpl(this.Item.Clone(), this._microphone)
+      {
+        DeviceModel = this.DeviceModel
+      };
+    }
+
     public override void Stop()
     {
       this._mmdevice?.StopAudioMeter(false);
@@ -58,7 +66,7 @@ namespace ValriRex.Effects.Microphone
       if (this.Item.Color.IsRandom)
         this._color = Common.Color.RandomColor();
       else
-        this.Item.Color.GetSolidColor();
+        this._color = this.Item.Color.GetSolidColor();
     }
 
     public override bool RunEffect()

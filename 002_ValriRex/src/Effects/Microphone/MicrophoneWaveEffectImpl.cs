@@ -16,6 +16,14 @@ namespace ValriRex.Effects.Microphone
     {
     }
 
+    public override EffectImplBase Clone()
+    {
+      return new MicrophoneWaveEffectImpl(this.Item.Clone())
+      {
+        DeviceModel = this.DeviceModel
+      };
+    }
+
     public override void Reset()
     {
       base.Reset();
