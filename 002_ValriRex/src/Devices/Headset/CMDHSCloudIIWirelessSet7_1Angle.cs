@@ -1,5 +1,4 @@
 using ValriRex.Common;
-using ValriRex.Devices.Sound;
 using System.Threading;
 
 namespace ValriRex.Devices.Headset

@@ -1,14 +1,12 @@
 using ValriRex.Common;
 using ValriRex.Common.RPCFunctions;
-using ValriRex.Devices.USB;
 using ValriRex.Model;
 using ValriRex.Model.Headset;
-using PublisherStorageLib;
 using System;
 using System.Collections.Generic;
 using Windows.Foundation;
 
-using SelviTecCenter = ValriRex.Common.SelviTecCenter;
+using SelviTecCenter = ValriRex.Devices.SelviTecCenter;
 
 namespace ValriRex.Devices.Headset
 {
@@ -253,7 +251,7 @@ namespace ValriRex.Devices.Headset
             return 0f;
         }
 
-        private void Device_InputReportReceived(global::Windows.Devices.HumanInterfaceDevice.HidDevice sender, byte[] inputBuffer)
+        private void Device_InputReportReceived(HidDevice sender, byte[] inputBuffer)
         {
             // Report ID 0x0A carries status. Its fields sit at offsets 2, 4, 6 and 10, unlike the
             // status response read in OnDeviceStatusUpdated.
