@@ -25,6 +25,14 @@ namespace ValriRex.Devices.Microphone
 
         public override void OpenDevice(string deviceId)
         {
+            // The controller in DFU mode only waits for the firmware updater, which opens it itself.
+            if (Utils.IsCultureInvariantMatch(deviceId, @"HID#VID_0951&PID_1720", @"HID#VID_0951&PID_1774"))
+            {
+                DeviceID = deviceId;
+                DFUDeviceID = deviceId;
+                UpgradeMode = true;
+                return;
+            }
             base.OpenDevice(deviceId);
             Logger.WriteLine($"QuadCast S: open lights {deviceId} {IsOpened}");
             if (IsOpened && DeviceIsReady)

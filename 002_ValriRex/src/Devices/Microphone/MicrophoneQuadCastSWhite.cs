@@ -3,7 +3,7 @@ using ValriRex.Common.Devices;
 namespace ValriRex.Devices.Microphone
 {
     /// <summary>
-    /// The white QuadCast S: same interfaces and reports, white colour skin.
+    /// The white edition (03F0:048C): same interfaces and reports, white colour skin.
     /// </summary>
     public class MicrophoneQuadCastSWhite : MicrophoneQuadCastS
     {

@@ -3,7 +3,7 @@ using ValriRex.Common.Devices;
 namespace ValriRex.Devices.Microphone
 {
     /// <summary>
-    /// The white QuadCast 2 S: same interfaces and reports, white colour skin.
+    /// The white edition with product ID 03F0:068C: same interfaces and reports, white colour skin.
     /// </summary>
     public class MicrophoneQuadCastSWhite2S : MicrophoneQuadCastS
     {
