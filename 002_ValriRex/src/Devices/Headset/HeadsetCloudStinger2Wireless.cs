@@ -5,6 +5,7 @@ using System.Threading;
 using System.IO;
 using ValriRex.Devices.Headset.DTS;
 using ValriRex.Model.Headset;
+using ValriRex.Devices.Headset.Generic.Command;
 using ValriRex.Model;
 using ValriRex.Common;
 using ValriRex.Devices.Headset.CloudStinger2Wireless;
