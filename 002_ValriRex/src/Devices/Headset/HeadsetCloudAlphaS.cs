@@ -1,14 +1,12 @@
 using ValriRex.Common;
 using ValriRex.Common.RPCFunctions;
-using ValriRex.Devices.USB;
 using ValriRex.Model;
 using ValriRex.Model.Headset;
-using PublisherStorageLib;
 using System;
 using System.Collections.Generic;
 using Windows.Foundation;
 
-using SelviTecCenter = ValriRex.Common.SelviTecCenter;
+using SelviTecCenter = ValriRex.Devices.SelviTecCenter;
 
 namespace ValriRex.Devices.Headset
 {
