@@ -1,6 +1,5 @@
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -215,6 +214,17 @@ namespace ValriRex.Effects
 
             return true;
         }
+    }
+
+    /// <summary>
+    /// Life of a trigger effect: None while idle, Triggering while it plays at a key, Triggered
+    /// once it has finished and the engine may remove it.
+    /// </summary>
+    public enum TriggerState
+    {
+        None = 0,
+        Triggering = 1,
+        Triggered = 2,
     }
 
     /// <summary>

@@ -220,7 +220,7 @@ namespace ValriRex.Effects
                         {
                             // A keyless placeholder at this position blocks the new key, which
                             // then gets no selected entry.
-                            if( blank.Key == KeyCode.None)
+                            if( blank.Key == KeyCode.Void)
                             {
                                 continue;
                             }
@@ -245,7 +245,7 @@ namespace ValriRex.Effects
                         // Moves the key's existing entry to its new position and parks whatever
                         // entry held that spot. Nothing moves when a keyless placeholder occupies
                         // the spot.
-                        if(blank == null || blank.Key != KeyCode.None)
+                        if(blank == null || blank.Key != KeyCode.Void)
                         {
                             if (ltg.Key != blank?.Key)
                             {

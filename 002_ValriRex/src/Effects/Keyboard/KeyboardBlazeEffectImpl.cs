@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.Internal;
 using ValriRex.Effects;
-using ValriRex.HP;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.Internal;
 using ValriRex.Effects;
 using ValriRex.Effects.Keyboard;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

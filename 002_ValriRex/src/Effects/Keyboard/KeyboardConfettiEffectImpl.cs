@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

@@ -9,6 +9,50 @@ using ValriRex.Devices;
 namespace ValriRex.Effects.Keyboard
 {
   /// <summary>
+  /// Stored as one byte at the start of each effect record, so existing numbers must not change.
+  /// ScreenMirror and VideoCapture are the matrix effects with bit 0x80 set (GetOriginEffect).
+  /// </summary>
+  public enum KeyboardEffectType
+  {
+    LoopedBreathing = 0,
+    LoopedBreeze = 1,
+    LoopedConfetti = 2,
+    LoopedCycle = 3,
+    LoopedHourglass = 4,
+    LoopedMoon = 5,
+    LoopedPaint = 6,
+    LoopedPlayback = 7,
+    LoopedRain = 8,
+    LoopedRoyal = 9,
+    LoopedSnow = 10,
+    LoopedSolid = 11,
+    LoopedStacking = 12,
+    LoopedSun = 13,
+    LoopedSunrise = 14,
+    LoopedSunset = 15,
+    LoopedSwipe = 16,
+    LoopedTwilight = 17,
+    LoopedWave = 18,
+    ReactiveInvaders = 19,
+    ReactiveSnake = 20,
+    ReactiveThermometer = 21,
+    TriggeredBlaze = 22,
+    TriggeredExplosion = 23,
+    TriggeredFade = 24,
+    TriggeredFireworks = 25,
+    TriggeredFrost = 26,
+    TriggeredHeatmap = 27,
+    TriggeredImplosion = 28,
+    TriggeredMaelstrom = 29,
+    TriggeredPuddle = 30,
+    TriggeredSingularity = 31,
+    TriggeredSparks = 32,
+    TriggeredZephyr = 33,
+    ScreenMirror = 0x80,
+    VideoCapture = 0x81,
+  }
+
+  /// <summary>
   /// Base class of the keyboard effects. A stored record starts with a type byte, which
   /// CreateEffect uses to choose the class.
   /// </summary>

@@ -86,7 +86,7 @@ namespace ValriRex.Effects.Keyboard
                 trackBarNormal = 1 - trackBarNormal;
             }
 
-            trackBarNormal /= 0.5;
+            trackBarNormal /= 0.5f;
 
             foreach (var item in _items)
             {

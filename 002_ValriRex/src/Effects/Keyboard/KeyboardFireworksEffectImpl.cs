@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Effects.Trigger;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

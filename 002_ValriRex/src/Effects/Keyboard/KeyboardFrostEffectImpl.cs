@@ -1,7 +1,5 @@
 using ValriRex.Common;
 using ValriRex.Effects.Keyboard;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {

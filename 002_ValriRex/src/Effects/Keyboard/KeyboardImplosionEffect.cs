@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using ValriRex.Common;
-using ValriRex.Helpers;
 
 namespace ValriRex.Effects.Keyboard
 {

@@ -1,5 +1,4 @@
 using ValriRex.Common;
-using ValriRex.Common.Keyboard;
 
 namespace ValriRex.Devices.Keyboard.Origins60
 {

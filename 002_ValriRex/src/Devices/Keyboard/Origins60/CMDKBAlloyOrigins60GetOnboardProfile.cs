@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
-using ValriRex.Common.Keyboard;
 using ValriRex.Effects;
 using ValriRex.Effects.Keyboard;
 using ValriRex.Model;

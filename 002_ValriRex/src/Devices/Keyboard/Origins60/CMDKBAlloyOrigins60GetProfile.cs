@@ -1,5 +1,4 @@
 using System;
-using ValriRex.Common.Keyboard;
 
 namespace ValriRex.Devices.Keyboard.Origins60
 {

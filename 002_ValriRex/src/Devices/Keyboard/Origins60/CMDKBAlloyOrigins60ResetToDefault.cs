@@ -1,5 +1,4 @@
 using ValriRex.Model;
-using ValriRex.Devices.Alloy;
 using ValriRex.Common;
 
 namespace ValriRex.Devices.Keyboard.Origins60

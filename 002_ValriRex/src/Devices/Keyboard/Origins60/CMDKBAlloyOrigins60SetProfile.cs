@@ -1,7 +1,5 @@
 namespace ValriRex.Devices.Keyboard.Origins60
 {
-    public delegate void CMDKBAlloyOrigins60InitProfileHandler(ProfileAlloyOrigins60 profile);
-
     public class CMDKBAlloyOrigins60SetProfile : CMDKBAlloyOrigins60Base
     {
         private CMDKBAlloyOrigins60InitProfileHandler _setProfileDataHandler = null;

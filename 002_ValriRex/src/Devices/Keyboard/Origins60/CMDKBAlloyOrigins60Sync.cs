@@ -1,6 +1,5 @@
 using System;
 using ValriRex.Model;
-using ValriRex.Devices.Alloy;
 using ValriRex.Common;
 
 namespace ValriRex.Devices.Keyboard.Origins60

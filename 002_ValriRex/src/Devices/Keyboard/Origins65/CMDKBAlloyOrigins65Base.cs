@@ -1,6 +1,5 @@
 using ValriRex.Common;
 using System.Threading;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

@@ -1,4 +1,3 @@
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

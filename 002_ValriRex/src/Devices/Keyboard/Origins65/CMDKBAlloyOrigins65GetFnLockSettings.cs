@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Model;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

@@ -1,5 +1,4 @@
 using ValriRex.Common;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

@@ -1,5 +1,4 @@
 using System;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

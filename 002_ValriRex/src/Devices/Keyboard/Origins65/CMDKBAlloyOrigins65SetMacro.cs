@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ValriRex.Common;
 using ValriRex.Model;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using ValriRex.Common;
-using SelviTecDevice = ValriRex.Devices.Keyboard.SelviTecKeyboardDevice;
 
 namespace ValriRex.Devices.Keyboard.Origins65
 {
