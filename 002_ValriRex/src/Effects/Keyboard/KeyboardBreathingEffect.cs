@@ -60,5 +60,10 @@ namespace ValriRex.Effects.Keyboard
     {
       base.Serialize(writer);
     }
+
+    public override EffectItemBase Clone()
+    {
+      return CloneInto(new KeyboardBreathingEffect((IReadOnlyList<KeyMap>)null));
+    }
   }
 }

@@ -25,6 +25,14 @@ namespace ValriRex.Effects.Keyboard
             }
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardBreathingEffectImpl((KeyboardBreathingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();

@@ -10,5 +10,13 @@ namespace ValriRex.Effects.Keyboard
         public KeyboardBreezeEffectImpl(KeyboardBreezeEffect item) : base(item)
         {
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardBreezeEffectImpl((KeyboardBreezeEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

@@ -40,5 +40,10 @@ namespace ValriRex.Effects.Keyboard
     {
       base.Deserialize(reader, version);
     }
+
+    public override EffectItemBase Clone()
+    {
+      return CloneInto(new KeyboardConfettiEffect((IReadOnlyList<KeyMap>)null));
+    }
   }
 }

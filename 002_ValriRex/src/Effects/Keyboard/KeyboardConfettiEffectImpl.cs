@@ -17,6 +17,14 @@ namespace ValriRex.Effects.Keyboard
         {
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardConfettiEffectImpl((KeyboardConfettiEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         /// <summary>
         /// state 0 makes the next frame pick fresh colours. There are four transitions per run in
         /// sync mode.

@@ -135,5 +135,10 @@ namespace ValriRex.Effects.Keyboard
     {
       base.Serialize(writer);
     }
+
+    public override EffectItemBase Clone()
+    {
+      return CloneInto(new KeyboardCycleEffect((IReadOnlyList<KeyMap>)null));
+    }
   }
 }

@@ -17,6 +17,14 @@ namespace ValriRex.Effects.Keyboard
         {
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardCycleEffectImpl(this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();

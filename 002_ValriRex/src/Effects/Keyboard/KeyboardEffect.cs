@@ -88,6 +88,26 @@ namespace ValriRex.Effects.Keyboard
     }
 
     /// <summary>
+    /// Copies the settings every keyboard effect shares into effect and clones the lightings item
+    /// by item, as KeyboardFadeEffect.Clone does. Settings of a subclass are copied by its Clone.
+    /// </summary>
+    protected T CloneInto<T>(T effect) where T : KeyboardEffect
+    {
+      effect.AllowSelection = this.AllowSelection;
+      effect.Color = this.Color;
+      effect.Speed = this.Speed;
+      effect.MaxInterval = this.MaxInterval;
+      effect.MinInterval = this.MinInterval;
+      effect.DefaultInterval = this.DefaultInterval;
+      effect.Opacity = this.Opacity;
+      foreach (LightingItem innerLighting in this.InnerLightings)
+        effect.InnerLightings.Add(innerLighting.Clone());
+      foreach (LightingItem innerSelectedLighting in this.InnerSelectedLightings)
+        effect.InnerSelectedLightings.Add(innerSelectedLighting.Clone());
+      return effect;
+    }
+
+    /// <summary>
     /// Defaults follow the model of the keyboard SelviTecCenter finds. With no keyboard the model is
     /// Unknown, so only the generic values apply.
     /// </summary>

@@ -35,5 +35,10 @@ namespace ValriRex.Effects.Keyboard
     {
       base.Serialize(writer);
     }
+
+    public override EffectItemBase Clone()
+    {
+      return CloneInto(new KeyboardFireworksEffect((IReadOnlyList<KeyMap>)null));
+    }
   }
 }

@@ -6,7 +6,7 @@ namespace ValriRex.Effects.Keyboard
 {
     /// <summary>
     /// Draws nothing. Each frame clears Result and reports success, whatever base.RunEffect
-    /// returns.
+    /// returns; it ends as triggered after one cycle.
     /// </summary>
     public class KeyboardFireworksEffectImpl : KeyboardTriggerEffectImplBase
     {
@@ -15,6 +15,14 @@ namespace ValriRex.Effects.Keyboard
         public KeyboardFireworksEffectImpl(KeyboardFireworksEffect item) : base(item)
         {
             _items = new List<LightingItem>();
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardFireworksEffectImpl((KeyboardFireworksEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
 
 
@@ -26,7 +34,11 @@ namespace ValriRex.Effects.Keyboard
 
             Result.Clear();
 
-            
+            // Done once the cycle is over, so the engine removes this clone.
+            if (this.TimePosition >= 1)
+            {
+                TriggerState = TriggerState.Triggered;
+            }
 
             return true;
         }

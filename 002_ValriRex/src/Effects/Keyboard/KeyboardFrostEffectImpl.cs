@@ -11,5 +11,13 @@ namespace ValriRex.Effects.Keyboard
         public KeyboardFrostEffectImpl(KeyboardFrostEffect item) : base(item)
         {
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardFrostEffectImpl((KeyboardFrostEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
     }
 }

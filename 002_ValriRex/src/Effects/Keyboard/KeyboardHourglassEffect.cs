@@ -41,5 +41,10 @@ namespace ValriRex.Effects.Keyboard
         {
             base.Serialize(writer);
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardHourglassEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

@@ -41,6 +41,14 @@ namespace ValriRex.Effects.Keyboard
             Reset();
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardHourglassEffectImpl((KeyboardHourglassEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();

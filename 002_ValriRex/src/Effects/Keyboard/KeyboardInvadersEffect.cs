@@ -33,5 +33,10 @@ namespace ValriRex.Effects.Keyboard
         {
             base.Serialize(writer);
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardInvadersEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

@@ -43,5 +43,10 @@ namespace ValriRex.Effects.Keyboard
                     || o.Key == KeyCode.D));
             }
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardPaintEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

@@ -56,5 +56,16 @@ namespace ValriRex.Effects.Keyboard
                 Utils.SerializePersistObjects(Frames[i], writer);
             }
         }
+
+        public override EffectItemBase Clone()
+        {
+            var r = CloneInto(new KeyboardPlaybackEffect((IReadOnlyList<KeyMap>)null));
+            r.FrameInterval = FrameInterval;
+            foreach (var frame in Frames)
+            {
+                r.Frames.Add(frame.ConvertAll(o => o.Clone()));
+            }
+            return r;
+        }
     }
 }

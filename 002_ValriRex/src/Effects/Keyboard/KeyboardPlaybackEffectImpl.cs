@@ -18,6 +18,14 @@ namespace ValriRex.Effects.Keyboard
             item.Speed = item.FrameInterval;
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardPlaybackEffectImpl((KeyboardPlaybackEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override bool RunEffect()
         {
             if (!base.RunEffect()) return false;

@@ -19,5 +19,10 @@ namespace ValriRex.Effects.Keyboard
         public KeyboardRoyalEffect(BinaryReader reader, int version) : base(reader, version)
         {
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardRoyalEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

@@ -38,5 +38,9 @@ namespace ValriRex.Effects.Keyboard
             base.Serialize(writer);
         }
 
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardSolidEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

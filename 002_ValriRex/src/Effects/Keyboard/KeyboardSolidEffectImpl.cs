@@ -12,6 +12,14 @@ namespace ValriRex.Effects.Keyboard
             Color = Color.FromRGB(255, 0, 0);
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardSolidEffectImpl((KeyboardSolidEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         /// <summary>
         /// One frame per cycle, so the result is rebuilt once per cycle.
         /// </summary>

@@ -41,6 +41,14 @@ namespace ValriRex.Effects.Keyboard
             _stackingItems.Add(new List<LightingItem>());
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardStackedEffectImpl((KeyboardStackingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();

@@ -64,5 +64,12 @@ namespace ValriRex.Effects.Keyboard
             base.Serialize(writer);
             writer.Write((int)Direction);
         }
+
+        public override EffectItemBase Clone()
+        {
+            var r = CloneInto(new KeyboardStackingEffect((IReadOnlyList<KeyMap>)null));
+            r.Direction = Direction;
+            return r;
+        }
     }
 }

@@ -34,5 +34,10 @@ namespace ValriRex.Effects.Keyboard
         {
             base.Serialize(writer);
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardSunriseEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

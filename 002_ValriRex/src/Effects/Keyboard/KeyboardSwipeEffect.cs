@@ -64,5 +64,12 @@ namespace ValriRex.Effects.Keyboard
                 return r;
             }
         }
+
+        public override EffectItemBase Clone()
+        {
+            var r = CloneInto(new KeyboardSwipeEffect((IReadOnlyList<KeyMap>)null));
+            r.Direction = Direction;
+            return r;
+        }
     }
 }

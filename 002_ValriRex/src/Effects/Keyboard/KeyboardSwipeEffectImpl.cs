@@ -29,6 +29,14 @@ namespace ValriRex.Effects.Keyboard
                 this.color2 = item.Color.Colors[1].Color;
             }
         }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardSwipeEffectImpl(this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
         public override void Reset()
         {
             base.Reset();

@@ -43,5 +43,10 @@ namespace ValriRex.Effects.Keyboard
         {
             base.Serialize(writer);
         }
+
+        public override EffectItemBase Clone()
+        {
+            return CloneInto(new KeyboardTwilightEffect((IReadOnlyList<KeyMap>)null));
+        }
     }
 }

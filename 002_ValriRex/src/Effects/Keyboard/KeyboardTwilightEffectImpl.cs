@@ -24,6 +24,14 @@ namespace ValriRex.Effects.Keyboard
         {
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardTwilightEffectImpl((KeyboardTwilightEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();

@@ -102,5 +102,12 @@ namespace ValriRex.Effects.Keyboard
             base.Serialize(writer);
             writer.Write(Direction);
         }
+
+        public override EffectItemBase Clone()
+        {
+            var r = CloneInto(new KeyboardWaveEffect((IReadOnlyList<KeyMap>)null));
+            r.Direction = Direction;
+            return r;
+        }
     }
 }

@@ -16,6 +16,14 @@ namespace ValriRex.Effects.Keyboard
         {
         }
 
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardWaveEffectImpl((KeyboardWaveEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
+        }
+
         public override void Reset()
         {
             base.Reset();
