@@ -21,6 +21,8 @@ namespace ValriRex.Devices.Keyboard
         SetKeyMatrix = 3,
         GetKeyMatrix = 3 + 128,
 
+        SetCurrentProfile = 4,
+
         SetKeyMacro = 5,
         GetKeyMacro = 5 + 128,
 
