@@ -766,11 +766,11 @@ namespace ValriRex.Devices.Keyboard
                 }
                 x = x / y;
                 x = x * 255;
-                cmdSetProfileInfo.TriggerSpeed = (byte)x;
-                if (cmdSetProfileInfo.TriggerSpeed > 0xFF)
+                if (x > 0xFF)
                 {
-                    cmdSetProfileInfo.TriggerSpeed = 0xFF;
+                    x = 0xFF;
                 }
+                cmdSetProfileInfo.TriggerSpeed = (byte)x;
                 cmdSetProfileInfo.TriggerColor = effect.Color;
             }
             cmdList.AddCommand(cmdSetProfileInfo);
