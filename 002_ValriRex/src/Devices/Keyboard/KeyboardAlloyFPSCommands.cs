@@ -246,7 +246,7 @@ namespace ValriRex.Devices.Keyboard
 
     /// <summary>
     /// Uploads frames laid out as colors[frame][plane][144 bytes] with the preset ID, as
-    /// CMDKBAlloyEliteSyncProfile does. Progress goes to Handler: 0 before, 10000 after.
+    /// CMDKBAlloyEliteSyncProfile does. Progress goes to Handler in thousandths: 0 before, 1000 after.
     /// </summary>
     public sealed class HXAlloyFPSSyncProfile : HXAlloyFPSCommandBase
     {
@@ -269,7 +269,7 @@ namespace ValriRex.Devices.Keyboard
                 FrameInterval = FrameInterval,
                 ID = ID,
             }.Execute(device);
-            Handler?.Invoke(this, 10000);
+            Handler?.Invoke(this, 1000);
         }
     }
 }
