@@ -81,7 +81,6 @@ namespace ValriRex.Devices.Keyboard
             var info = new CMDKBAlloyOrigins65GetDeviceInfo();
             info.Execute(this);
             CountryCode = info.CountryCode;
-            ColorSkin = info.ColorSkin;
 
             SetupKeyboard();
 
