@@ -1630,11 +1630,14 @@ namespace ValriRex.Devices.Keyboard
 
             var cmdsac = new CMDAlloyEliteSetAllLED();
             cmdsac.ProfileID = (byte)presetId;
-            // frames must hold at least one frame; with none, rgb[0] throws.
-            cmdsac.ColorR = rgb[0][0];
-            cmdsac.ColorG = rgb[0][1];
-            cmdsac.ColorB = rgb[0][2];
-            cmdsac.ColorSpecial = rgb[0][3];
+            // Without frames (no visible effect) the planes stay dark.
+            if (frames.Count > 0)
+            {
+                cmdsac.ColorR = rgb[0][0];
+                cmdsac.ColorG = rgb[0][1];
+                cmdsac.ColorB = rgb[0][2];
+                cmdsac.ColorSpecial = rgb[0][3];
+            }
             cmds.AddCommand(cmdsac);
 
             preset = GetSafePreset();
