@@ -249,6 +249,19 @@ namespace ValriRex.Devices.Keyboard
             base.ResetToDefault();
         }
 
+        /// <summary>
+        /// The notification endpoint acknowledges a report with 05 AC AC AC, as on the mice and
+        /// mouse pads of this protocol (MousePulsefireHaste, MousepadFURYUltra).
+        /// </summary>
+        protected override void OnDeviceInputReportReceived(byte[] buffer)
+        {
+            base.OnDeviceInputReportReceived(buffer);
+            if (buffer[0] == 0x05 && buffer[1] == 0xAC && buffer[2] == 0xAC && buffer[3] == 0xAC)
+            {
+                EchoAck();
+            }
+        }
+
         protected override bool DeviceIsReady
         {
             get { return Device != null && NotificationDevice != null; }
