@@ -82,6 +82,14 @@ namespace ValriRex.Devices.Keyboard
             info.Execute(this);
             CountryCode = info.CountryCode;
             ColorSkin = info.ColorSkin;
+            // The presets the onboard profiles were last synced from.
+            for (int i = 0; i < info.SyncIds.Length; i++)
+            {
+                if (info.SyncIds[i] != System.Guid.Empty)
+                {
+                    SyncedPresets[i] = info.SyncIds[i];
+                }
+            }
 
             SetupKeyboard();
 
