@@ -6,7 +6,7 @@ namespace ValriRex.Devices.Keyboard
 {
     /// <summary>
     /// Alloy Elite II: full-size keyboard on the Origins protocol, laid out and numbered like
-    /// KeyboardAlloyEliteII (144 LEDs, 144 four-byte key entries). Its profile record is built
+    /// KeyboardAlloyOrigins (144 LEDs, 144 four-byte key entries). Its profile record is built
     /// from the preset when queued.
     /// </summary>
     public sealed class KeyboardAlloyEliteII : SelviTecKeyboardDevice<CMDKBAlloyEliteIIBase, CMDKBAlloyEliteIIShowLighting>
