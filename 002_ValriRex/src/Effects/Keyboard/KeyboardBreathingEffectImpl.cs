@@ -2,11 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.Devices.Internal;
 using ValriRex.Effects;
 using ValriRex.Effects.Keyboard;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {
@@ -26,6 +23,14 @@ namespace ValriRex.Effects.Keyboard
             {
                 _color = Common.Color.RandomColor();
             }
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardBreathingEffectImpl((KeyboardBreathingEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
 
         public override void Reset()

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {
@@ -17,6 +15,14 @@ namespace ValriRex.Effects.Keyboard
         private List<LightingItem> _firstCycleItems = new List<LightingItem>();
         public KeyboardConfettiEffectImpl(KeyboardConfettiEffect item) : base(item)
         {
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardConfettiEffectImpl((KeyboardConfettiEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
 
         /// <summary>

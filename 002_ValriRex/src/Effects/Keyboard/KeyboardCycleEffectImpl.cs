@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using ValriRex.Common;
 using ValriRex.Devices;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {
@@ -17,6 +15,14 @@ namespace ValriRex.Effects.Keyboard
 
         public KeyboardCycleEffectImpl(EffectItemBase item) : base(item)
         {
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardCycleEffectImpl(this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
 
         public override void Reset()

@@ -1,7 +1,5 @@
 using ValriRex.Common;
 using ValriRex.Effects.Keyboard;
-using ValriRex.HP.Utils;
-using ValriRex.Profiles;
 
 namespace ValriRex.Effects.Keyboard
 {
@@ -12,6 +10,14 @@ namespace ValriRex.Effects.Keyboard
     {
         public KeyboardFrostEffectImpl(KeyboardFrostEffect item) : base(item)
         {
+        }
+
+        public override EffectImplBase Clone()
+        {
+            return new KeyboardFrostEffectImpl((KeyboardFrostEffect)this.Item.Clone())
+            {
+                DeviceModel = DeviceModel
+            };
         }
     }
 }
