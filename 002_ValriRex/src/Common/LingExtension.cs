@@ -36,5 +36,30 @@ namespace ValriRex.Common
             return firstDefault;
         }
 
+        /// <summary>
+        /// A copy of the items taken while holding the source's lock, so it can be enumerated while
+        /// other threads change the source.
+        /// </summary>
+        public static List<T> SafeClone<T>(this IEnumerable<T> source)
+        {
+            lock (source)
+            {
+                return source.ToList();
+            }
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source.SafeClone())
+            {
+                action(item);
+            }
+        }
+
+        public static bool Matches<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+        {
+            return source.Any(predicate);
+        }
+
     }
 }

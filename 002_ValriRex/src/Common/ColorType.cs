@@ -1,0 +1,9 @@
+namespace ValriRex.Common
+{
+    public enum ColorType
+    {
+        Solid,
+        Gradiential,
+        TwoSolid
+    }
+}
