@@ -1,0 +1,10 @@
+namespace ValriRex.Macros
+{
+    public enum MacroRenderType
+    {
+        None,
+        Single,
+        Keyboard,
+        Mouse
+    }
+}

@@ -1,0 +1,8 @@
+namespace ValriRex.Model.Headset
+{
+    public enum HeadsetDSPMode
+    {
+        None = 0,
+        Synaptics71
+    }
+}

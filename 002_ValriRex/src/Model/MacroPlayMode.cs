@@ -1,0 +1,9 @@
+namespace ValriRex.Model
+{
+    public enum MacroPlayMode
+    {
+        Once,
+        Repeat,
+        HoldRepeat
+    }
+}

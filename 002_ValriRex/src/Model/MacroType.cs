@@ -1,0 +1,8 @@
+namespace ValriRex.Model
+{
+    public enum MacroType
+    {
+        Keyboard,
+        Mouse
+    }
+}

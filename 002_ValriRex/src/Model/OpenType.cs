@@ -1,0 +1,9 @@
+namespace ValriRex.Model
+{
+    public enum OpenType
+    {
+        None = 0,
+        Website,
+        Application
+    }
+}

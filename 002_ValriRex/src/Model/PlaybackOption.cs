@@ -1,0 +1,9 @@
+namespace ValriRex.Model
+{
+    public enum PlaybackOption
+    {
+        Once,
+        Repeat,
+        Toggle
+    }
+}
