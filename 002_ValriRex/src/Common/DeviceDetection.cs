@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using ValriRex.Devices;
+using ValriRex.Common.Native;
 
 namespace ValriRex.Common
 {

@@ -412,13 +412,16 @@ namespace ValriRex.Common
     }
 
     /// <summary>
-    /// Remote_Headset_Cloud2CoreWirelessTread is 0x71 (113).
+    /// Remote_Headset_CloudIIWireless is 0x6A (106) and Remote_Headset_Cloud2CoreWirelessTread is
+    /// 0x71 (113).
     /// SelviTecDeviceModel.Headset_Cloud2CoreWirelessTread gets the same number from its position
     /// after Headset_CloudFlightS = 0x64.
     /// </summary>
     public enum SelviTecRemoteDeviceModel
     {
         Unknown = 0x00,
+
+        Remote_Headset_CloudIIWireless = 0x6A,
 
         Remote_Headset_Cloud2CoreWirelessTread = 0x71,
 

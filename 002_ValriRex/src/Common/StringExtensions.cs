@@ -10,5 +10,13 @@ namespace ValriRex.Common
 		public static void Dump(this string text)
 		{
 		}
+
+		/// <summary>
+		/// The path text of a device buffer, UTF-16 or ANSI (see Utils.GetUniversalString).
+		/// </summary>
+		public static string GetUniversalString(this byte[] buffer)
+		{
+			return Utils.GetUniversalString(buffer);
+		}
 	}
 }

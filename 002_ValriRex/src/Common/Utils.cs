@@ -5,6 +5,7 @@ using Windows.Foundation.Metadata;
 using Windows.System.Profile;
 using static Windows.Foundation.Metadata.ApiInformation;
 using ValriRex.Devices;
+using ValriRex.Common.Native;
 using ValriRex.Model;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -754,9 +755,10 @@ namespace ValriRex.Common {
         }
         public static bool IsUniversalDevice(SelviTecDeviceModel model)
         {
-            // Depends on the enum's declaration order. Every model at or after UniversalKeyboard
-            // counts as universal, so models that are not universal must be declared before it.
-            return model >= SelviTecDeviceModel.UniversalKeyboard;
+            // Depends on the enum's declaration order. Every model at or after
+            // UniversalMousePulsefireHaste2 counts as universal, so models that are not universal
+            // must be declared before it.
+            return model >= SelviTecDeviceModel.UniversalMousePulsefireHaste2;
         }
         public static bool IsMouseLeftOrRightButton(SelviTecDevice device, KeyCode key)
         {

@@ -5,7 +5,6 @@ using ValriRex.Common.Communication;
 using ValriRex.Common.Devices;
 using ValriRex.Common.Monitors.Models;
 using ValriRex.Common.RPCFunctions;
-using ValriRex.Common.Webcam;
 using ValriRex.Devices.Headset;
 using ValriRex.Devices.Keyboard;
 using ValriRex.Devices.Microphone;

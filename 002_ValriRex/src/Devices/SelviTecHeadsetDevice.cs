@@ -237,7 +237,7 @@ namespace ValriRex.Devices
         private void NotifyGameBalance(int balance)
         {
             string title = SelviTecDeviceUtils.GetDeviceTitle(this);
-            title = Model.Settings.Instance.GetDeviceName(this.DeviceID, title);
+            title = ValriRex.Model.Settings.Instance.GetDeviceName(this.DeviceID, title);
 
             // Maps a step of -8..8 to a percent with truncation toward zero. For example, 3 gives
             // 37.5 and then 37, which is slot 11. -3 gives -37, which is slot 5. 0 gives slot 8,
@@ -284,7 +284,7 @@ namespace ValriRex.Devices
                 preset.Updated = true;
             }
 
-            var settings = Model.Settings.Instance;
+            var settings = ValriRex.Model.Settings.Instance;
             if (settings.ShowNotifications)
             {
                 if (settings.NotifyGameChatBalance)

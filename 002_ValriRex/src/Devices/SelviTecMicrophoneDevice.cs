@@ -1,12 +1,9 @@
 using ValriRex.Common.Commands.Audio;
 using ValriRex.Audio;
 using ValriRex.Common;
-using ValriRex.Common.Commands.Mic;
-using ValriRex.Common.Commands.Reports;
 using ValriRex.Common.Devices;
 using ValriRex.Effects;
 using ValriRex.Effects.Microphone;
-using ValriRex.Exceptions;
 using ValriRex.Model;
 using ValriRex.UI;
 using System;

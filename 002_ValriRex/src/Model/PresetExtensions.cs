@@ -151,11 +151,11 @@ namespace ValriRex.Model
                         // Already-upgraded headset presets still receive default equalizers for a
                         // model they have none for.
                         bool updateHeadPreset = false;
-                        // This relies on enum order. Models from Cloud2Wireless onward get their
+                        // This relies on enum order. Models from Headset_CloudIIWireless onward get their
                         // own defaults even when shared equalizers (BelongTo Unknown) exist.
                         // Earlier models get defaults only when there are neither shared nor
                         // model-specific ones.
-                        if (device.Model >= SelviTecDeviceModel.Cloud2Wireless)
+                        if (device.Model >= SelviTecDeviceModel.Headset_CloudIIWireless)
                         {
                             if (!preset.Headset.Equalizers.Exists(eq => eq.BelongTo == device.Model))
                             {

@@ -326,7 +326,7 @@ namespace ValriRex.Model.Headset
                 // IsBuiltInPreset false in that group are removed as well. For
                 // Headset_Cloud2CoreWirelessTread and for Headset_Ralphie the group is
                 // Headset_Cloud2CoreWireless, because that factory sets it.
-                Equalizers.Remove(eq => eq.BelongTo == newEqPresets[0].BelongTo);
+                Equalizers.RemoveAll(eq => eq.BelongTo == newEqPresets[0].BelongTo);
                 Equalizers.AddRange(newEqPresets);
             }
         }

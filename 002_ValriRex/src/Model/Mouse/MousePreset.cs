@@ -177,7 +177,7 @@ namespace ValriRex.Model.Mouse
                     InitMousePulsefireCoreDPI();
                     break;
                 case SelviTecDeviceModel.MousePulsefireDart:
-                case SelviTecDeviceModel.MousePulsefireRaidRGB:
+                case SelviTecDeviceModel.MousePulsefireRaid:
                     InitNextgenDeviceDPI();
                     break;
                 default:
