@@ -56,11 +56,14 @@ namespace ValriRex.Devices
         private int _battery;
         private ChargingStatus _chargingStatus;
         private bool _upgradeMode;
+        private CancellationTokenSource _audioTest;
 
         public SelviTecDevice()
         {
             _effectEngine = new EffectEngine();
             Keys = new List<KeyMap>();
+            FnKeys = new List<KeyMap>();
+            FunctionLockColor = Color.ThemeColor;
             UpdateDeviceList = new List<uint>();
             ExtraProperties = new Dictionary<int, long>();
             AudioDevices = new List<MMDevice>();
@@ -117,7 +120,7 @@ namespace ValriRex.Devices
         public bool CanLink { get; set; }
         public bool Linked { get; set; }
         public int ProfileSlots { get; set; }
-        public int CurrentPresetID { get; set; }
+        public byte CurrentPresetID { get; set; }
         public Dictionary<int, Guid> SyncedPresets { get; private set; }
         public ControlBySoftware ControlBy { get; set; }
         public Preset Preset { get; set; }
@@ -137,6 +140,8 @@ namespace ValriRex.Devices
         public int UIFramePerSecond { get; set; }
         public int MaxSyncFrameCount { get; set; }
         public List<KeyMap> Keys { get; private set; }
+        public List<KeyMap> FnKeys { get; private set; }
+        public Color FunctionLockColor { get; set; }
         public List<uint> UpdateDeviceList { get; private set; }
         public Dictionary<int, long> ExtraProperties { get; private set; }
         public List<MMDevice> AudioDevices { get; private set; }
@@ -890,7 +895,7 @@ namespace ValriRex.Devices
             CanLink = br.ReadBoolean();
             Linked = br.ReadBoolean();
             ProfileSlots = br.ReadInt32();
-            CurrentPresetID = br.ReadInt32();
+            CurrentPresetID = br.ReadByte();
             ColorSkin = (ColorSkins)br.ReadInt32();
             CountryCode = br.ReadInt32();
             ControlBy = (ControlBySoftware)br.ReadInt32();
@@ -1108,11 +1113,64 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
+        /// Sends the game mode with the basic settings and tells the UI.
+        /// </summary>
+        public virtual void ApplyGameMode()
+        {
+            ApplyBasicSettings();
+            GameModeChanged?.Invoke(this, GameMode);
+        }
+
+        public void ClearEngineEffects()
+        {
+            _effectEngine.ClearEffects();
+        }
+
+        public virtual void FactoryReset()
+        {
+            ResetToDefault();
+        }
+
+        public virtual void CancelPairMode()
+        {
+            Pairing = false;
+        }
+
+        /// <summary>
+        /// The stored copy of the preset synced into onboard slot index, or null.
+        /// </summary>
+        public Preset GetSnapshot(int index)
+        {
+            Guid id;
+            if (!SyncedPresets.TryGetValue(index, out id))
+            {
+                return null;
+            }
+            return ValriRex.Model.Preset.LoadSnapshot(id);
+        }
+
+        /// <summary>
+        /// Renews the icons of the presets synced into the device.
+        /// </summary>
+        public void UpdateSyncIcons()
+        {
+            var presets = ValriRex.Model.Preset.Presets;
+            if (presets == null)
+            {
+                return;
+            }
+            foreach (var id in SyncedPresets.Values.ToList())
+            {
+                presets.FirstOrDefault(o => o.ID == id)?.UpdateChangedIcons();
+            }
+        }
+
+        /// <summary>
         /// Selects an onboard profile and tells the UI.
         /// </summary>
         public virtual void SwitchToOnboardProfile(int index)
         {
-            CurrentPresetID = index;
+            CurrentPresetID = (byte)index;
             OnboardProfileChanged?.Invoke(this, index);
         }
         #endregion
@@ -1164,6 +1222,15 @@ namespace ValriRex.Devices
         {
             Pairing = false;
             DevicePaired?.Invoke(this, paired);
+        }
+
+        /// <summary>
+        /// Takes the lighting back from the other program.
+        /// </summary>
+        public void SetControlByNG2()
+        {
+            ControlBy = ControlBySoftware.NGENUITY;
+            SelviTecCenter.Center.TakeControlOfDeviceLighting(this);
         }
 
         public void OnContorlByUpdateUI()
@@ -1280,6 +1347,72 @@ namespace ValriRex.Devices
             {
                 NotificationCenter.PopMessage(GetDeviceTitle(), $"{type}: {(muted ? "muted" : "unmuted")}");
             }
+        }
+
+        /// <summary>
+        /// Meters every endpoint of the device; levels arrive through AudioDeviceMeterUpdated.
+        /// </summary>
+        public void StartAudioMeter(bool capture)
+        {
+            foreach (var device in AudioDevices.SafeClone())
+            {
+                device.AudioMeterUpdated -= MMDevice_AudioMeterUpdated;
+                device.AudioMeterUpdated += MMDevice_AudioMeterUpdated;
+                device.StartAudioMeter(capture);
+            }
+        }
+
+        public void StopAudioMeter()
+        {
+            foreach (var device in AudioDevices.SafeClone())
+            {
+                device.AudioMeterUpdated -= MMDevice_AudioMeterUpdated;
+                device.StopAudioMeter(false);
+            }
+        }
+
+        private void MMDevice_AudioMeterUpdated(MMDevice device, float volume)
+        {
+            var type = device.DataFlow == AudioDeviceDataFlow.Capture ? AudioDeviceType.Microphone : AudioDeviceType.Sound;
+            OnAudioMeterUpdated(type, volume);
+        }
+
+        public void TestSpeaker()
+        {
+            RunAudioTest();
+        }
+
+        public void TestMicrophone()
+        {
+            RunAudioTest();
+        }
+
+        /// <summary>
+        /// Ends a running test and the metering.
+        /// </summary>
+        public void StopAudioDevices()
+        {
+            _audioTest?.Cancel();
+            StopAudioMeter();
+        }
+
+        /// <summary>
+        /// A test runs three seconds and reports its progress (0..1) ten times a second.
+        /// </summary>
+        private void RunAudioTest()
+        {
+            _audioTest?.Cancel();
+            var cts = new CancellationTokenSource();
+            _audioTest = cts;
+            Task.Run(async () =>
+            {
+                const int steps = 30;
+                for (int i = 0; i <= steps && !cts.IsCancellationRequested; i++)
+                {
+                    AudioDeviceTestProgressUpdated?.Invoke(this, (float)i / steps);
+                    await Task.Delay(100);
+                }
+            });
         }
 
         public void OnAudioMeterUpdated(AudioDeviceType type, float volume)
