@@ -138,6 +138,18 @@ namespace ValriRex.Common
             LinkColum = column;
         }
         /// <summary>
+        /// A key on row 0, column 0.
+        /// </summary>
+        public KeyMap(KeyCode keyCode, int x, int y, int w, int h) : this(keyCode, x, y, w, h, 0, 0)
+        {
+        }
+        /// <summary>
+        /// A key on the given row, column 0.
+        /// </summary>
+        public KeyMap(KeyCode keyCode, int x, int y, int w, int h, int row) : this(keyCode, x, y, w, h, row, 0)
+        {
+        }
+        /// <summary>
         /// The key matrix position defaults to 0, 0.
         /// </summary>
         public KeyMap(KeyCode keyCode, int x, int y, int w, int h, int row, int column, byte ledMatrixX, byte ledMatrixY) : this(keyCode, x, y, w, h, row, column, ledMatrixX, ledMatrixY, (byte)0, (byte)0)
