@@ -18,5 +18,13 @@ namespace ValriRex.Common
 		{
 			return Utils.GetUniversalString(buffer);
 		}
+
+		/// <summary>
+		/// True when the text matches one of the patterns (see Utils.IsCultureInvariantMatch).
+		/// </summary>
+		public static bool IsCultureInvariantMatch(this string text, params string[] patterns)
+		{
+			return Utils.IsCultureInvariantMatch(text, patterns);
+		}
 	}
 }
