@@ -124,7 +124,7 @@ namespace ValriRex.Devices
             }
             catch (Exception ex)
             {
-                AnalyticsCenter.ReportException(ex);
+                AnalyticsCenter.ReportException("Failed to open Hid device", ex);
             }
             ev.Set();
         }
