@@ -30,6 +30,7 @@ namespace ValriRex.Devices
             Model = SelviTecDeviceModel.Composite;
             DeviceType = SelviTecDeviceType.Composite;
             DeviceID = "composite";
+            Name = Model.GetDisplayName();
             CanLink = false;
             Engine.DeviceModel = Model;
             Connected = true;

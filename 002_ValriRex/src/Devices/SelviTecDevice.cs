@@ -280,22 +280,27 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Gives back the name reserved before and reserves a new one for the current model.
+        /// Renames the device once its model is known. A device type that names nothing itself gets
+        /// the model's display name.
         /// </summary>
         public void UpdateID()
+        {
+            UpdateName();
+            if (string.IsNullOrEmpty(Name))
+            {
+                Name = SelviTecCenter.Center.GetNewDeviceName(Model.GetDisplayName());
+            }
+        }
+
+        /// <summary>
+        /// Gives the name reserved before back to the centre; device types then reserve theirs.
+        /// </summary>
+        public virtual void UpdateName()
         {
             if (!string.IsNullOrEmpty(Name))
             {
                 SelviTecCenter.Center.RemoveDeviceName(Name);
-            }
-            UpdateName();
-        }
-
-        public virtual void UpdateName()
-        {
-            if (string.IsNullOrEmpty(Name))
-            {
-                Name = SelviTecCenter.Center.GetNewDeviceName(Model.GetDisplayName());
+                Name = null;
             }
         }
 
@@ -599,7 +604,10 @@ namespace ValriRex.Devices
             {
                 Commands.Add(cmd);
             }
-            StartCommandTask();
+            if (!_commandsShutdown)
+            {
+                StartCommandTask();
+            }
             _commandSignal.Set();
         }
 
@@ -644,7 +652,6 @@ namespace ValriRex.Devices
                 {
                     return;
                 }
-                _commandsShutdown = false;
                 _commandThread = new Thread(ProcessCommands) { IsBackground = true, Name = "Commands " + Model };
                 _commandThread.Start();
             }
@@ -688,7 +695,7 @@ namespace ValriRex.Devices
                     cmd.Execute(this);
                     if (cmd.ResetLighting && !_stopping)
                     {
-                        RenderFrameToDevice(new List<LightingItem>());
+                        SetLightings(Keys);
                     }
                 }
                 catch (Exception ex)
@@ -706,9 +713,16 @@ namespace ValriRex.Devices
         #endregion
 
         #region lifecycle
+        /// <summary>
+        /// Sends the settings and starts the effects, unless a firmware upgrade is due.
+        /// </summary>
         protected virtual void InitDevice()
         {
-            UpdateName();
+            if (!UpgradeMode)
+            {
+                ApplyBasicSettings();
+                StartEffectEngine();
+            }
         }
 
         /// <summary>
@@ -717,6 +731,7 @@ namespace ValriRex.Devices
         public virtual void SetupDevice()
         {
             _commandsPaused = false;
+            _commandsShutdown = false;
             _stopping = false;
             StartCommandTask();
             InitDevice();
@@ -732,7 +747,7 @@ namespace ValriRex.Devices
             {
                 DeviceID = "simulator#" + Model.ToString().ToLowerInvariant();
             }
-            UpdateName();
+            UpdateID();
             Connected = true;
             Battery = 100;
             Engine.DeviceModel = Model;
@@ -743,6 +758,7 @@ namespace ValriRex.Devices
         {
             _stopping = false;
             _commandsPaused = false;
+            _commandsShutdown = false;
             StartCommandTask();
             if (!UpgradeMode)
             {
