@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriRex.Common;
 using ValriRex.Effects;
-using ValriRex.Effects.Composite;
 using ValriRex.Model;
 
 namespace ValriRex.Devices
@@ -14,7 +13,7 @@ namespace ValriRex.Devices
     /// composite plays Preset.Composite's effects over that surface and hands each frame back to
     /// the linked devices, whose own effects stop while they are linked.
     /// </summary>
-    public class SelviTecCompositeDevice : SelviTecDevice
+    public partial class SelviTecCompositeDevice : SelviTecDevice
     {
         private readonly List<KeyValuePair<SelviTecDevice, CompositeDeviceDirection>> _links = new List<KeyValuePair<SelviTecDevice, CompositeDeviceDirection>>();
 
@@ -149,26 +148,6 @@ namespace ValriRex.Devices
                     Engine.AddEffect(CreateEffect(effect));
                 }
             }
-        }
-
-        public override EffectImplBase CreateEffect(EffectItemBase item)
-        {
-            switch (item)
-            {
-                case CompositeBreathingEffect breathing:
-                    return new CompositeBreathingEffectImpl(breathing);
-                case CompositeConfettiEffect confetti:
-                    return new CompositeConfettiEffectImpl(confetti);
-                case CompositeCycleEffect cycle:
-                    return new CompositeCycleEffectImpl(cycle);
-                case CompositeSolidEffect solid:
-                    return new CompositeSolidEffectImpl(solid);
-                case CompositeSunEffect sun:
-                    return new CompositeSunEffectImpl(sun);
-                case CompositeTwilightEffect twilight:
-                    return new CompositeTwilightEffectImpl(twilight);
-            }
-            return null;
         }
 
         /// <summary>
