@@ -1480,17 +1480,13 @@ namespace ValriRex.Devices
 
         #region firmware and drivers
         /// <summary>
-        /// True when (vid, pid) is one of this product's ids and its version is older than the
-        /// bundled firmware.
+        /// True when (vid, pid) is one of this product's ids and the bundled firmware version
+        /// encodedVersion is newer than the device's.
         /// </summary>
         public virtual bool HasNewerVersion(ushort vid, ushort pid, ushort encodedVersion)
         {
             uint id = (uint)(vid << 16 | pid);
-            if (!UpdateDeviceList.Contains(id))
-            {
-                return false;
-            }
-            return SelviTecCenter.Center.DeviceHasNewerVersion(vid, pid, encodedVersion);
+            return UpdateDeviceList.Contains(id) && encodedVersion > Version;
         }
 
         public void NotifyFirmwareUpdate()
