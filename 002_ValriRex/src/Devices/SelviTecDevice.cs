@@ -348,7 +348,10 @@ namespace ValriRex.Devices
                 return;
             }
             NotificationDevice = HidDevice.FromId(deviceId, Win32API.GENERIC_READ);
-            OpenNotificationTunnel();
+            if (NotificationDevice != null)
+            {
+                OpenNotificationTunnel();
+            }
         }
 
         public virtual void OpenSecondaryDevice(string deviceId)
@@ -362,14 +365,16 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Input reports of the notification endpoint go to OnDeviceInputReportReceived.
+        /// Input reports of the notification endpoint, or of the main one when the device has a
+        /// single endpoint, go to OnDeviceInputReportReceived.
         /// </summary>
         public void OpenNotificationTunnel()
         {
-            if (NotificationDevice != null)
+            var endpoint = NotificationDevice ?? Device;
+            if (endpoint != null)
             {
-                NotificationDevice.InputReportReceived -= NotificationDevice_InputReportReceived;
-                NotificationDevice.InputReportReceived += NotificationDevice_InputReportReceived;
+                endpoint.InputReportReceived -= NotificationDevice_InputReportReceived;
+                endpoint.InputReportReceived += NotificationDevice_InputReportReceived;
             }
         }
 
