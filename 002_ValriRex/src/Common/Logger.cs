@@ -103,6 +103,7 @@ namespace ValriRex.Common
                     while (!stopped)
                     {
                         manualResetEvent.WaitOne();
+                        manualResetEvent.Reset();
                         while (queue.TryDequeue(out var msg))
                         {
                             string str = msg.ToString(hasNewLine);
@@ -113,7 +114,6 @@ namespace ValriRex.Common
                             fs.Flush();
                             hasNewLine = msg.HasNewLine;
                         }
-                        manualResetEvent.Reset();
                     }
                     string dispose = new LogMessage("Logger stopped!", DateTime.Now, false, null, 0).ToString();
                     byte[] disposeBuffer = Encoding.UTF8.GetBytes(dispose);

@@ -86,7 +86,7 @@ namespace ValriRex.Common {
                 // rest of the path is unchanged.
                 char driver = path.ToUpper()[0];
                 String tail = path.Substring(1);
-                String prefix = string.Empty;
+                String prefix = path.Substring(0, 1);
                 switch(driver)
                 {
                     case 'A':

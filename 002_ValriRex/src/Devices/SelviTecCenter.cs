@@ -1426,7 +1426,7 @@ namespace ValriRex.Devices {
                     device = new MousePulsefireRaid() { IsSimulator = true };
                     break;
                 case SelviTecDeviceModel.MousePulsefireFPSPro:
-                    device = new MousePulsefireFPSProCD() { IsSimulator = true };
+                    device = new MousePulsefireFPSPro() { IsSimulator = true };
                     break;
                 case SelviTecDeviceModel.MousePulsefireCore:
                     device = new MousePulsefireCore() { IsSimulator = true };
@@ -1465,7 +1465,7 @@ namespace ValriRex.Devices {
                     device = new HeadsetCloudStingerS() { IsSimulator = true };
                     break;
                 case SelviTecDeviceModel.Headset_CloudIIWireless:
-                    device = new HeadsetCloudFlightS() { IsSimulator = true };
+                    device = new HeadsetCloudIIWireless() { IsSimulator = true };
                     break;
                 case SelviTecDeviceModel.Headset_CloudAlphaWireless:
                     device = new HeadsetCloudAlphaWireless() { IsSimulator = true };
