@@ -151,8 +151,8 @@ namespace ValriRex.Model
                         // Already-upgraded headset presets still receive default equalizers for a
                         // model they have none for.
                         bool updateHeadPreset = false;
-                        // This relies on enum order. Models from Headset_CloudIIWireless onward get their
-                        // own defaults even when shared equalizers (BelongTo Unknown) exist.
+                        // This relies on enum order. Models from Headset_CloudIIWireless onward get
+                        // their own defaults even when shared equalizers (BelongTo Unknown) exist.
                         // Earlier models get defaults only when there are neither shared nor
                         // model-specific ones.
                         if (device.Model >= SelviTecDeviceModel.Headset_CloudIIWireless)
@@ -160,9 +160,9 @@ namespace ValriRex.Model
                             if (!preset.Headset.Equalizers.Exists(eq => eq.BelongTo == device.Model))
                             {
                                 List<EqualizerPreset> eqps = HeadsetPreset.GetDefaultEqualizersByDeviceModel(device.Model);
-                                // Null means the model has no defaults, so nothing is added or
-                                // sent.
-                                if (eqps != null)
+                                // An empty list means the model has no defaults, so nothing is
+                                // added or sent.
+                                if (eqps.Count > 0)
                                 {
                                     preset.Headset.Equalizers.AddRange(eqps);
                                     updateHeadPreset = true;
@@ -174,7 +174,7 @@ namespace ValriRex.Model
                             if (!preset.Headset.Equalizers.Exists(eq => eq.BelongTo == SelviTecDeviceModel.Unknown) && !preset.Headset.Equalizers.Exists(eq => eq.BelongTo == device.Model))
                             {
                                 List<EqualizerPreset> eqps = HeadsetPreset.GetDefaultEqualizersByDeviceModel(device.Model);
-                                if (eqps != null)
+                                if (eqps.Count > 0)
                                 {
                                     preset.Headset.Equalizers.AddRange(eqps);
                                     updateHeadPreset = true;
