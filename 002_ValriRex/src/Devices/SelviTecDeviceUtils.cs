@@ -709,7 +709,7 @@ namespace ValriRex.Devices
         /// Unknown falls out of the switch to the empty string, any other unlisted model returns
         /// "Unknown device", and an exception returns the enum name.
         /// </summary>
-        public static string GetShortDeviceTitle(SelviTecDeviceModel model)
+        public static string GetShortDeviceTitle(this SelviTecDeviceModel model)
         {
             try
             {
