@@ -5,7 +5,6 @@ using ValriRex.Common.Devices;
 using ValriRex.Effects;
 using ValriRex.Effects.Microphone;
 using ValriRex.Model;
-using ValriRex.UI;
 using System;
 using System.Collections.Generic;
 using System.IO;

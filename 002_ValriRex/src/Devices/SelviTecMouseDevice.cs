@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using ValriRex.Common;
 using ValriRex.Effects;
-using ValriRex.UI;
 using ValriRex.Model;
 using ValriRex.Effects.Mouse;
 using ValriRex.Analytics;

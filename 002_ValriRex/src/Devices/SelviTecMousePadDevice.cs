@@ -1,7 +1,6 @@
 using ValriRex.Common;
 using ValriRex.Effects;
 using ValriRex.Effects.MousePad;
-using ValriRex.UI;
 using System;
 using System.Collections.Generic;
 
