@@ -399,12 +399,16 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// A universal device is set up from its single endpoint: the notification tunnel runs on
-        /// the same path, and the commands it needs at start go to the queue engine.
+        /// A universal device set up from its single endpoint: the notification tunnel runs on the
+        /// same path, and its commands go to the queue engine, started here.
         /// </summary>
         public void OpenMousePulsefireHaste2Wireless(string deviceId)
         {
             OpenDevice(deviceId);
+            if (IsOpened)
+            {
+                StartCommandsQueueEngine();
+            }
         }
 
         public void InitUniversalDevice()
