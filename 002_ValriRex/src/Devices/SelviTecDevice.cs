@@ -735,11 +735,12 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Runs once every endpoint is open: commands run again and the device is initialised.
+        /// Runs once every endpoint is open: commands run again (unless another program owns the
+        /// device) and the device is initialised.
         /// </summary>
         public virtual void SetupDevice()
         {
-            _commandsPaused = false;
+            _commandsPaused = ControlBy == ControlBySoftware.OLS;
             _commandsShutdown = false;
             _stopping = false;
             StartCommandTask();
@@ -766,7 +767,7 @@ namespace ValriRex.Devices
         public virtual void Start()
         {
             _stopping = false;
-            _commandsPaused = false;
+            _commandsPaused = ControlBy == ControlBySoftware.OLS;
             _commandsShutdown = false;
             StartCommandTask();
             if (!UpgradeMode)
@@ -809,8 +810,15 @@ namespace ValriRex.Devices
             }
         }
 
+        /// <summary>
+        /// Starts the effects, unless another program owns the device's lighting.
+        /// </summary>
         public void StartEffectEngine()
         {
+            if (ControlBy == ControlBySoftware.OLS)
+            {
+                return;
+            }
             _effectEngine.DeviceModel = Model;
             _effectEngine.FPS = FramePerSecond;
             _ = _effectEngine.Start(OnFrameRendered);
