@@ -249,6 +249,12 @@ namespace ValriRex.Common
         MouseButtonDPIMinus = 524,
 
         /// <summary>
+        /// Mouse macro slots count from the left button: a button's slot is its offset from
+        /// Macro_1.
+        /// </summary>
+        Macro_1 = MouseButtonLeft,
+
+        /// <summary>
         /// Headset buttons reuse 512 to 516, the same numbers as MouseButtonLeft to
         /// MouseButtonForward. The code alone cannot tell them apart, and ToString or parsing may
         /// return either name.

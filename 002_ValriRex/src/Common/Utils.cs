@@ -806,6 +806,27 @@ namespace ValriRex.Common {
         /// be opened or queried. maxPath goes in as the buffer capacity and comes back as the
         /// length written.
         /// </summary>
+        /// <summary>
+        /// The value seen most often; of values seen equally often, the one that got there first.
+        /// </summary>
+        public static T GetFrequentNumber<T>(IEnumerable<T> values)
+        {
+            var counts = new Dictionary<T, int>();
+            T frequent = default(T);
+            int most = 0;
+            foreach (var value in values)
+            {
+                counts.TryGetValue(value, out int count);
+                counts[value] = ++count;
+                if (count > most)
+                {
+                    frequent = value;
+                    most = count;
+                }
+            }
+            return frequent;
+        }
+
         public static string GetProcessName(int processId)
         {
             const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;

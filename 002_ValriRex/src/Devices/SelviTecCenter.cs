@@ -363,7 +363,7 @@ namespace ValriRex.Devices {
         }
 
         public bool IsWirelessProductFirmwareAvailable(DeviceInforPayload deviceInformation) {
-            if (deviceInformation != null && deviceInformation.IsWirelessProduct && deviceInformation.SourceState == FirmwareSourceState.Normal) {
+            if (deviceInformation != null && deviceInformation.IsWirelessProduct && deviceInformation.SourceState == HidSourceState.Normal) {
                 // & binds tighter than |, so only the low 16 bits of the secondary product ID are
                 // combined with vendor 0x03F0 in the high half.
                 var deviceID = (uint)(0x03F0 << 16 | deviceInformation.SecondaryProductID & 0xFFFF);

@@ -103,6 +103,7 @@ namespace ValriRex.Devices
         #endregion
 
         #region identity and state
+        public Guid ID { get; } = Guid.NewGuid();
         public SelviTecDeviceType DeviceType { get; set; }
         public SelviTecDeviceModel Model { get; set; }
         public string Name { get; set; }

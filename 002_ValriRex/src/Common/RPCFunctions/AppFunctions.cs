@@ -9,6 +9,7 @@ using ValriRex.VideoCaptureForms;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Sentry;
 using System;
+using ValriRex.Common.Native;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -378,7 +379,7 @@ namespace ValriRex.Common.RPCFunctions
 
         internal static void ReloadDevices()
         {
-           CommandTransporter.SendCommandAsync(new AppCommand<Object>
+           CommandTransporter.SendCommandAsync(new AppCommand<object>
             {
                 CommandType = AppCommandType.ReloadDevices,
             });

@@ -10,7 +10,7 @@ namespace ValriRex.Common.RPCFunctions
     /// </summary>
     public class EyeDropper : Form
     {
-        public event EventHandler<Color> ColorPicked;
+        public event EventHandler<System.Drawing.Color> ColorPicked;
 
         private readonly Bitmap screen;
 

@@ -1,4 +1,6 @@
 using System;
+using ValriRex.Common.Native;
+using static ValriRex.Common.Native.Win32API;
 using ValriRex.Audio;
 using System.Diagnostics;
 using System.IO;

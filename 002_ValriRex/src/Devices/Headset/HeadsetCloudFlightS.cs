@@ -134,9 +134,9 @@ namespace ValriRex.Devices.Headset
 			// This runs only on an on/off change. Game monitoring stays on only while surround is
 			// on and auto-optimize is set; in every other case it is stopped.
 			if( cmd.Enabled && pre.Headset.EQAutoOptimize )
-				RPCFunctions.AudioFunctions.StartHeadsetGameMonitoring();
+				Common.RPCFunctions.AudioFunctions.StartHeadsetGameMonitoring();
 			else
-				RPCFunctions.AudioFunctions.StopHeadsetGameMonitoring();
+				Common.RPCFunctions.AudioFunctions.StopHeadsetGameMonitoring();
 		}
 
         public override void ApplyKeyAssignments()
@@ -187,14 +187,14 @@ namespace ValriRex.Devices.Headset
 
                 // Only left, right, middle and back map to buttons 1–4; other keys are ignored. A
                 // later assignment for the same key overwrites an earlier one.
-                if(Common.Utils.IsValidKeyAssignment(ka) && ka.Key == KeyCode.MouseButtonLeft)
+                if(Common.Utils.IsValidKeyAssignment(ka, pre.Headset.Macros) && ka.Key == KeyCode.MouseButtonLeft)
                     bm.Button1 = action;
-                if(Common.Utils.IsValidKeyAssignment(ka) && ka.Key == KeyCode.MouseButtonRight)
+                if(Common.Utils.IsValidKeyAssignment(ka, pre.Headset.Macros) && ka.Key == KeyCode.MouseButtonRight)
                     bm.Button2 = action;
-                if(Common.Utils.IsValidKeyAssignment(ka) && ka.Key == KeyCode.MouseButtonMiddle)
+                if(Common.Utils.IsValidKeyAssignment(ka, pre.Headset.Macros) && ka.Key == KeyCode.MouseButtonMiddle)
                     bm.Button3 = action;
 
-                if(Common.Utils.IsValidKeyAssignment(ka) && ka.Key == KeyCode.MouseButtonBack)
+                if(Common.Utils.IsValidKeyAssignment(ka, pre.Headset.Macros) && ka.Key == KeyCode.MouseButtonBack)
                     bm.Button4 = action;
             }
             this.AddCommand(bm);

@@ -23,6 +23,14 @@ namespace ValriRex.Effects.Headset
         }
 
         /// <summary>
+        /// Reads back what Serialize wrote: a headset effect writes no type of its own.
+        /// </summary>
+        public static HeadsetEffect CreateEffect(BinaryReader reader, int version)
+        {
+            return new HeadsetEffect(reader, version);
+        }
+
+        /// <summary>
         /// Copies the settings and both lighting lists, as KeyboardFadeEffect does.
         /// </summary>
         public override EffectItemBase Clone()

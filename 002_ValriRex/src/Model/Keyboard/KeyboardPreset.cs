@@ -129,7 +129,7 @@ namespace ValriRex.Model.Keyboard
         {
             UseBaseEffects = false;
             Effects.Clear();
-            Effects.Add(new KeyboardWaveEffect());
+            Effects.Add(new KeyboardWaveEffect(null));
         }
 
         public void ResetKeys()

@@ -117,7 +117,7 @@ namespace ValriRex.Model.Microphone
         {
             UseBaseEffects = false;
             Effects.Clear();
-            Effects.Add(new MicrophoneWaveEffect());
+            Effects.Add(new MicrophoneWaveEffect(null));
         }
 
         /// <summary>

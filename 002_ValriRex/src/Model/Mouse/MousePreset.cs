@@ -126,11 +126,11 @@ namespace ValriRex.Model.Mouse
 
             if (SelviTecCenter.Center.IsDeviceExist(SelviTecDeviceModel.MousePulsefireSurge))
             {
-                Effects.Add(new MouseWaveEffect());
+                Effects.Add(new MouseWaveEffect(null));
             }
             else
             {
-                Effects.Add(new MouseColorCycleEffect());
+                Effects.Add(new MouseColorCycleEffect(null));
             }
 
         }

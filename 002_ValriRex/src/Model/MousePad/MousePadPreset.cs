@@ -83,7 +83,7 @@ namespace ValriRex.Model.MousePad
         {
             UseBaseEffects = false;
             Effects.Clear();
-            Effects.Add(new MousePadWaveEffect());
+            Effects.Add(new MousePadWaveEffect(null));
         }
 
         public void ResetKeys()

@@ -21,6 +21,7 @@ namespace ValriRex.Devices.Universals.Models
     /// </summary>
     public enum HidSourceState : byte
     {
+        Normal,
     }
 
     /// <summary>
