@@ -46,11 +46,8 @@ namespace UiHost
             {
                 Send(typed);
             }
-            // With no more input the host stays up while 002 is connected.
-            while (commands != null)
-            {
-                Thread.Sleep(500);
-            }
+            // With no more input the host stays up, serving the channels, until it is stopped.
+            Thread.Sleep(Timeout.Infinite);
             return 0;
         }
 
