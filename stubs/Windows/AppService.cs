@@ -149,7 +149,7 @@ namespace Windows.ApplicationModel.AppService
         }
     }
 
-    public sealed class AppServiceConnection
+    public sealed class AppServiceConnection : IDisposable
     {
         internal const byte Open = 0, Request = 1, Response = 2, OpenReply = 3;
 
@@ -296,6 +296,16 @@ namespace Windows.ApplicationModel.AppService
                     args.Release();
                 }
             });
+        }
+
+        /// <summary>
+        /// Closes the connection, as the UI app does when it goes; the peer's ServiceClosed is
+        /// raised.
+        /// </summary>
+        public void Dispose()
+        {
+            if (client != null)
+                Close();
         }
 
         private void Close()

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using ValriRex.Common.Communication;
+using Windows.ApplicationModel.AppService;
+using Windows.Foundation.Collections;
+using Xunit;
+
+namespace ValriRex.Tests
+{
+    /// <summary>
+    /// Runs 002 in this process from its own Program.Main, with the fixture as the UI app at the
+    /// other end of the command and lights channels. The program's files go to a fresh local folder.
+    /// </summary>
+    public sealed class ProgramFixture
+    {
+        public string LocalFolder { get; } = Path.Combine(Path.GetTempPath(), "valrirex-" + Guid.NewGuid().ToString("N"));
+
+        public AppServiceConnection Commands { get; private set; }
+
+        /// <summary>What the program sent on the lights channel: the events the UI subscribed to.</summary>
+        public BlockingCollection<ValueSet> Lights { get; } = new BlockingCollection<ValueSet>();
+
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public ProgramFixture()
+        {
+            Directory.CreateDirectory(LocalFolder);
+            listener.Start();
+            Environment.SetEnvironmentVariable("VALRIREX_LOCALFOLDER", LocalFolder);
+            Environment.SetEnvironmentVariable("VALRIREX_APPSERVICE_PORT", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+            var main = typeof(MainForm).Assembly.GetType("ValriRex.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
+            AcceptChannels(2);
+        }
+
+        /// <summary>Takes the channels the program opens until `count` of them are open.</summary>
+        public void AcceptChannels(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var channel = AppServiceConnection.Accept(listener, (sender, e) =>
+                {
+                    if (sender.AppServiceName == MainForm.LightsServiceName)
+                        Lights.Add(e.Request.Message);
+                });
+                if (channel.AppServiceName == "selvitec.ngenuity.service1")
+                    Commands = channel;
+            }
+        }
+
+        /// <summary>Sends a command as the UI app does and gives back the program's reply.</summary>
+        public ValueSet Send(object command)
+        {
+            return Commands.SendMessageAsync(command.Serialize()).GetAwaiter().GetResult().Message;
+        }
+
+        public T Reply<T>(object command)
+        {
+            Assert.True(Send(command).TryDeserialize(out T value), "no reply of type " + typeof(T));
+            return value;
+        }
+
+        /// <summary>The next lights-channel message of type T within a few seconds.</summary>
+        public T NextEvent<T>(Func<T, bool> match = null)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (Lights.TryTake(out var message, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
+            {
+                if (message.TryDeserialize(out T value) && (match == null || match(value)))
+                    return value;
+            }
+            throw new TimeoutException("no " + typeof(T).Name + " on the lights channel");
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+}
