@@ -14,11 +14,16 @@ namespace ValriRex.Tests
 {
     /// <summary>
     /// Runs 002 in this process from its own Program.Main, with the fixture as the UI app at the
-    /// other end of the command and lights channels. The program's files go to a fresh local folder.
+    /// other end of the command and lights channels. The program's files go to a fresh local folder;
+    /// the HID stand-in's device list (empty at the start) and its report log are kept there too.
     /// </summary>
     public sealed class ProgramFixture
     {
         public string LocalFolder { get; } = Path.Combine(Path.GetTempPath(), "valrirex-" + Guid.NewGuid().ToString("N"));
+
+        public string DeviceFile => Path.Combine(LocalFolder, "devices.txt");
+
+        public string DeviceLog => Path.Combine(LocalFolder, "hid.log");
 
         public AppServiceConnection Commands { get; private set; }
 
@@ -30,6 +35,9 @@ namespace ValriRex.Tests
         public ProgramFixture()
         {
             Directory.CreateDirectory(LocalFolder);
+            File.WriteAllText(DeviceFile, "");
+            Environment.SetEnvironmentVariable("VALRIREX_HID_DEVICES", DeviceFile);
+            Environment.SetEnvironmentVariable("VALRIREX_HID_LOG", DeviceLog);
             listener.Start();
             Environment.SetEnvironmentVariable("VALRIREX_LOCALFOLDER", LocalFolder);
             Environment.SetEnvironmentVariable("VALRIREX_APPSERVICE_PORT", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
