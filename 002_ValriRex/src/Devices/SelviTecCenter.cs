@@ -5,6 +5,7 @@ using ValriRex.Common.Communication;
 using ValriRex.Common.Devices;
 using ValriRex.Common.Monitors.Models;
 using ValriRex.Common.RPCFunctions;
+using ValriRex.DRAM;
 using ValriRex.Devices.Headset;
 using ValriRex.Devices.Keyboard;
 using ValriRex.Devices.Microphone;
@@ -17,6 +18,7 @@ using ValriRex.Devices.Universals.Mouses;
 using ValriRex.Model;
 using ValriRex.Monitors;
 using ValriRex.PublisherCache;
+using ValriRex.Webcam;
 using PublisherStorageLib.Models;
 using static PublisherStorageLib.Utils;
 using System;
@@ -1511,6 +1513,30 @@ namespace ValriRex.Devices {
         }
 
         /// <summary>
+        /// Simulated memory modules: slots fills DramInfo's slot table, then one DRAM device is
+        /// listed as AddVirtualDevice lists a simulator. A DRAM device already listed makes this
+        /// call do nothing.
+        /// </summary>
+        public void AddVirtualMemory(byte[] slots) {
+            lock (_devices) {
+                if (_devices.Matches(o => o.DeviceType == SelviTecDeviceType.DRAM)) {
+                    return;
+                }
+            }
+
+            Array.Copy(slots, DramInfo.Info.Slots, Math.Min(slots.Length, DramInfo.Info.Slots.Length));
+            var device = new SelviTecDramDevice();
+            device.SetupSimulator();
+
+            lock (_devices) {
+                _devices.Add(device);
+            }
+
+            OnDeviceAdded(device);
+            device.ApplyPresetAndEffects(Preset.CurrentPreset);
+        }
+
+        /// <summary>
         /// A blocked api to re-scan all devices
         /// </summary>
         public void ScanUnloadedDevices() {
@@ -1538,6 +1564,10 @@ namespace ValriRex.Devices {
 
             //4. Scan device from driver
             DeviceDetection.Start(handle, deviceInfos);
+
+            //5. Watch webcams and monitors
+            WebcamWatcher.Start();
+            MonitorWatcher.Start();
         }
 
         private void ReportFailedToOpenDevice(Exception ex, string deviceId) {

@@ -47,6 +47,8 @@ case SelviTecCenterCommandType.UpdateFirmware:UpdateFirmware();
 break;
 case SelviTecCenterCommandType.AddVirtualDevice_Args:center.AddVirtualDevice((SelviTecDeviceModel)Args.ElementAt(0));
 break;
+case SelviTecCenterCommandType.AddVirtualMemory_Args:center.AddVirtualMemory((byte[])Args.ElementAt(0));
+break;
 case SelviTecCenterCommandType.InstallDrivers:center.InstallDrivers();
 break;
 case SelviTecCenterCommandType.UninstallDTSDrivers:center.RemoveDTSDrivers();
