@@ -166,3 +166,82 @@ void *FindWindowA(const char *cls, const char *title) { return NULL; }
 BOOL SetForegroundWindow(void *hwnd) { return hwnd != NULL; }
 
 BOOL ShowWindowAsync(void *hwnd, int32_t cmd) { return hwnd != NULL; }
+
+/* The displays, for the monitor watcher: one display, named as Mono's Screen.AllScreens names
+ * Xvfb's screen ("Display 0"), at xvfb-run's default size, with one monitor whose device ID
+ * holds the EDID maker and product code HPN380C (an HX Armada; its DDC/CI is the dxva2
+ * stand-in's). */
+typedef struct { int32_t left, top, right, bottom; } RECT;
+typedef BOOL (*monitor_enum_proc)(void *hmonitor, void *hdc, RECT *rect, intptr_t data);
+
+#define DISPLAY_HANDLE ((void *)(uintptr_t)0x10001)
+#define DISPLAY_NAME "Display 0"
+
+static void put_wide(uint16_t *out, int size, const char *text)
+{
+    int i = 0;
+    for (; text[i] && i < size - 1; i++)
+        out[i] = (uint16_t)text[i];
+    out[i] = 0;
+}
+
+static int same_wide(const uint16_t *wide, const char *text)
+{
+    while (*text && *wide == (uint16_t)*text)
+        wide++, text++;
+    return !*text && !*wide;
+}
+
+BOOL EnumDisplayMonitors(void *hdc, const RECT *clip, monitor_enum_proc proc, intptr_t data)
+{
+    RECT rect = { 0, 0, 1280, 1024 };
+    if (!proc)
+        return 0;
+    proc(DISPLAY_HANDLE, hdc, &rect, data);
+    return 1;
+}
+
+typedef struct {
+    uint32_t cbSize;
+    RECT rcMonitor, rcWork;
+    uint32_t dwFlags;
+    uint16_t szDevice[32];
+} MONITORINFOEXW;
+
+BOOL GetMonitorInfoW(void *hmonitor, MONITORINFOEXW *info)
+{
+    RECT rect = { 0, 0, 1280, 1024 };
+    if (hmonitor != DISPLAY_HANDLE || !info || info->cbSize < sizeof(MONITORINFOEXW) - sizeof(info->szDevice))
+        return 0;
+    info->rcMonitor = info->rcWork = rect;
+    info->dwFlags = 1; /* MONITORINFOF_PRIMARY */
+    if (info->cbSize >= sizeof(MONITORINFOEXW))
+        put_wide(info->szDevice, 32, DISPLAY_NAME);
+    return 1;
+}
+
+typedef struct {
+    uint32_t cb;
+    uint16_t DeviceName[32];
+    uint16_t DeviceString[128];
+    uint32_t StateFlags;
+    uint16_t DeviceID[128];
+    uint16_t DeviceKey[128];
+} DISPLAY_DEVICEW;
+
+/* The display's monitors (one). Flag 1 (EDD_GET_DEVICE_INTERFACE_NAME) gives the monitor's
+ * interface path as its ID. */
+BOOL EnumDisplayDevicesW(const uint16_t *device, uint32_t index, DISPLAY_DEVICEW *out, uint32_t flags)
+{
+    if (!out || out->cb < sizeof(DISPLAY_DEVICEW) || index != 0 || !device || !same_wide(device, DISPLAY_NAME))
+        return 0;
+    memset((uint8_t *)out + 4, 0, sizeof(DISPLAY_DEVICEW) - 4);
+    out->StateFlags = 1 | 2; /* ACTIVE | ATTACHED */
+    put_wide(out->DeviceName, 32, DISPLAY_NAME "\\Monitor0");
+    put_wide(out->DeviceString, 128, "HX Armada 25");
+    put_wide(out->DeviceID, 128, (flags & 1)
+        ? "\\\\?\\DISPLAY#HPN380C#5&1a2b3c4d&0&UID4352#{e6f07b5f-ee97-4a90-b076-33f57bf4eaa7}"
+        : "MONITOR\\HPN380C\\{4d36e96e-e325-11ce-bfc1-08002be10318}\\0001");
+    put_wide(out->DeviceKey, 128, "\\Registry\\Machine\\System\\CurrentControlSet\\Control\\Class\\{4d36e96e-e325-11ce-bfc1-08002be10318}\\0001");
+    return 1;
+}
