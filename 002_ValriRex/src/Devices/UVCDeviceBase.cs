@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Utils = ValriRex.Devices.UVC.Utils;
 
 namespace ValriRex.Devices
@@ -296,13 +297,17 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Only records the format in the config; nothing is sent to the camera here, and it always
-        /// returns true.
+        /// Records the format in the config and (re)starts the preview in it: a running capture is
+        /// stopped first, and its loop gets a moment to end. False when the preview does not start.
         /// </summary>
         public bool SetResolution(VideoFormat videoFormat)
         {
             WebcamConfig.CurrentVideoFormat = videoFormat;
-            return true;
+            if (WebcamHelper.Instance.StopWELDEVIK())
+            {
+                SpinWait.SpinUntil(() => { return false; }, 200);
+            }
+            return WebcamHelper.Instance.StartWELDEVIK(CamID, GetFriendlyName(), DeviceID, videoFormat.Width, videoFormat.Height, videoFormat.FrameRate, Utils.GuidToFourcc(videoFormat.Codec));
         }
 
         /// <summary>
