@@ -30,6 +30,9 @@ namespace ValriRex.Tests
         /// <summary>What the program sent on the lights channel: the events the UI subscribed to.</summary>
         public BlockingCollection<ValueSet> Lights { get; } = new BlockingCollection<ValueSet>();
 
+        /// <summary>Messages on the data channel (webcam frames); while four wait untaken, later ones are dropped.</summary>
+        public BlockingCollection<ValueSet> Data { get; } = new BlockingCollection<ValueSet>(4);
+
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 
         public ProgramFixture()
@@ -55,6 +58,8 @@ namespace ValriRex.Tests
                 {
                     if (sender.AppServiceName == MainForm.LightsServiceName)
                         Lights.Add(e.Request.Message);
+                    else if (sender.AppServiceName == "selvitec.ngenuity.data")
+                        Data.TryAdd(e.Request.Message);
                 });
                 if (channel.AppServiceName == "selvitec.ngenuity.service1")
                     Commands = channel;
