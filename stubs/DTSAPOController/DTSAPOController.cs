@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace DTS_APO_ControllerLib
 {
@@ -25,7 +26,8 @@ namespace DTS_APO_ControllerLib
         IDTSEndpointEnumerator EnumerateDTSEndpoints();
     }
 
-    /// <summary>The coclass interface, as COM interop declares it.</summary>
+    /// <summary>The coclass interface, as COM interop declares it: `new DTSAPOSystem()` creates the class.</summary>
+    [ComImport, Guid("7766EC50-C2D3-466F-BC7A-9C339C5908A2"), CoClass(typeof(DTSAPOSystemClass))]
     public interface DTSAPOSystem : IDTSAPOSystem
     {
     }

@@ -7,6 +7,8 @@ using System.Runtime.InteropServices;
 
 namespace ValriRex.Devices.Microphone.DuoCast
 {
+    /// <summary>The coclass interface, as COM interop declares it: `new DuoCastAudUService()` creates the class.</summary>
+    [ComImport, Guid("615AC66B-72C3-4DEB-8F22-19B372142787"), CoClass(typeof(DuoCastAudUServiceClass))]
     public interface DuoCastAudUService
     {
         void AllowAccess(int key);

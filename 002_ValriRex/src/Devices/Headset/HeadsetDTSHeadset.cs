@@ -148,10 +148,10 @@ namespace ValriRex.Devices.Headset
 
             try
             {
-                // Creates the COM object from its CLSID. A creation failure throws and is reported
-                // as false. A null result is logged, and the method then falls through to return
-                // false.
-                _dtsApo = (DTSAPOSystem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("7766EC50-C2D3-466F-BC7A-9C339C5908A2")));
+                // Creates the COM object through its coclass. A creation failure throws and is
+                // reported as false. A null result is logged, and the method then falls through to
+                // return false.
+                _dtsApo = new DTSAPOSystem();
                 if (_dtsApo == null)
                 {
                     Logger.WriteLine("Failed to instantiate DTSAPOSystem");

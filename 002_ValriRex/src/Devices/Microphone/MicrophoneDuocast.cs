@@ -679,8 +679,7 @@ namespace ValriRex.Devices.Microphone
                 // support check runs only at creation, with an empty endpoint id.
                 if (_audioService == null)
                 {
-                    Type doType = Type.GetTypeFromCLSID(new Guid("615AC66B-72C3-4DEB-8F22-19B372142787"));
-                    _audioService = (DuoCastAudUService)Activator.CreateInstance(doType);
+                    _audioService = new DuoCastAudUService();
                     _audioService.AllowAccess(0x9C6BE2);
 
                     int iResult, iOutput;
