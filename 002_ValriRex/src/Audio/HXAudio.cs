@@ -27,7 +27,7 @@ namespace ValriRex.Audio
         private readonly List<SelviTecDevice> _devices = new List<SelviTecDevice>();
         private readonly Dictionary<string, MMDevice> _endpoints = new Dictionary<string, MMDevice>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, object> _apoValues = new Dictionary<string, object>();
-        private readonly Dictionary<string, bool> _endpointMuted = new Dictionary<string, bool>();
+        private readonly Dictionary<string, (bool Muted, float Volume, bool SidetoneMuted, float SidetoneVolume)> _endpointState = new Dictionary<string, (bool, float, bool, float)>();
 
         public static HXAudio Instance => _instance.Value;
 
@@ -240,7 +240,7 @@ namespace ValriRex.Audio
                     {
                         mm = new MMDevice(ep);
                         _endpoints[ep.Id] = mm;
-                        _endpointMuted[ep.Id] = ep.Muted;
+                        _endpointState[ep.Id] = (ep.Muted, ep.Volume, ep.SidetoneMuted, ep.SidetoneVolume);
                         ep.Changed += Endpoint_Changed;
                     }
                     result.Add(mm);
@@ -271,19 +271,18 @@ namespace ValriRex.Audio
         }
 
         /// <summary>
-        /// A mute change of an endpoint (from the program or from outside) is told to the device
-        /// that owns it, as sound or microphone.
+        /// A mute or volume change of an endpoint (from the program or from outside) is told to
+        /// the device that owns it, as sound or microphone; the render endpoint's sidetone as
+        /// sidetone.
         /// </summary>
         private void Endpoint_Changed(object sender, EventArgs e)
         {
             var ep = (Endpoint)sender;
+            (bool Muted, float Volume, bool SidetoneMuted, float SidetoneVolume) was;
             lock (_endpoints)
             {
-                if (_endpointMuted.TryGetValue(ep.Id, out bool was) && was == ep.Muted)
-                {
-                    return;
-                }
-                _endpointMuted[ep.Id] = ep.Muted;
+                was = _endpointState[ep.Id];
+                _endpointState[ep.Id] = (ep.Muted, ep.Volume, ep.SidetoneMuted, ep.SidetoneVolume);
             }
             List<SelviTecDevice> owners;
             lock (_devices)
@@ -291,7 +290,13 @@ namespace ValriRex.Audio
                 owners = _devices.Where(d => { lock (d.AudioDevices) { return d.AudioDevices.Any(o => o.Id == ep.Id); } }).ToList();
             }
             var type = ep.Flow == EndpointFlow.Render ? AudioDeviceType.Sound : AudioDeviceType.Microphone;
-            owners.ForEach(d => d.OnAudioDeviceMuted(type, ep.Muted, false));
+            foreach (var d in owners)
+            {
+                if (was.Muted != ep.Muted) d.OnAudioDeviceMuted(type, ep.Muted, false);
+                if (was.Volume != ep.Volume) d.OnAudioDeviceVolumeUpdated(type, ep.Volume);
+                if (was.SidetoneMuted != ep.SidetoneMuted) d.OnAudioDeviceMuted(AudioDeviceType.Sidetone, ep.SidetoneMuted, false);
+                if (was.SidetoneVolume != ep.SidetoneVolume) d.OnAudioDeviceVolumeUpdated(AudioDeviceType.Sidetone, ep.SidetoneVolume);
+            }
         }
 
         private void ApplyPropFile(string deviceId, DSP_MODE mode, string path)

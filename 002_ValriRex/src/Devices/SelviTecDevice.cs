@@ -1454,7 +1454,7 @@ namespace ValriRex.Devices
             AudioDeviceMeterUpdated?.Invoke(type, volume);
         }
 
-        protected void OnAudioDeviceVolumeUpdated(AudioDeviceType type, float volume)
+        protected internal void OnAudioDeviceVolumeUpdated(AudioDeviceType type, float volume)
         {
             switch (type)
             {
