@@ -7,9 +7,11 @@
  *   <path> <usage page> <usage> <input len> <output len> <feature len> [<prefix>=<answer> ...]
  *
  * The path is written as Windows writes it (\\?\hid#vid_0951&pid_16be&mi_02&col01#...#{guid});
- * usage page and usage are hex, the lengths decimal. Each <prefix>=<answer> pair (hex bytes) is a
- * reply rule: a report written to the device that starts with <prefix> queues <answer> as the
- * next input report. Every report written is appended, as hex, to the file named by
+ * a "rev_XXXX" (hex) anywhere in it is the device's version number (HidD_GetAttributes), 0 when
+ * there is none. Usage page and usage are hex, the lengths decimal. Each <prefix>=<answer> pair
+ * (hex bytes) is a reply rule: a report written to any interface of the same device (VID and
+ * PID) that starts with <prefix> queues <answer> as the next input report of the interface whose
+ * line holds the rule. Every report written is appended, as hex, to the file named by
  * VALRIREX_HID_LOG (standard error when unset).
  */
 #ifndef HIDSIM_H

@@ -119,11 +119,16 @@ static void written_locked(struct device_state *s, const char *what, const uint8
     s->last[id] = malloc(len);
     memcpy(s->last[id], buf, len);
     s->last_len[id] = len;
-    for (int r = 0; r < s->dev.nrules; r++) {
-        struct hidsim_rule *rule = &s->dev.rules[r];
-        if (rule->prefix_len <= len && memcmp(rule->prefix, buf, rule->prefix_len) == 0) {
-            queue_input(s, rule->answer, rule->answer_len);
-            break;
+    /* The rules of every interface of the same device (VID and PID) apply; the answer arrives on
+       the interface whose line holds the rule, as a keyboard acks on its notification endpoint. */
+    for (int i = 0; i < nstates; i++) {
+        struct device_state *t = states[i];
+        for (int r = 0; t->dev.vid == s->dev.vid && t->dev.pid == s->dev.pid && r < t->dev.nrules; r++) {
+            struct hidsim_rule *rule = &t->dev.rules[r];
+            if (rule->prefix_len <= len && memcmp(rule->prefix, buf, rule->prefix_len) == 0) {
+                queue_input(t, rule->answer, rule->answer_len);
+                break;
+            }
         }
     }
 }
@@ -189,15 +194,22 @@ static int pipe_under(void *handle, const char *slave_name)
     return p[1];
 }
 
+static void *open_listed(const struct hidsim_device *dev, uint32_t desired);
+
 static void *open_hid(const char *path, uint32_t desired)
 {
-    struct hidsim_device devs[HIDSIM_MAX_DEVICES];
+    /* On the heap: the list is about 2 MB, more than a thread's stack may hold. */
+    struct hidsim_device *devs = malloc(HIDSIM_MAX_DEVICES * sizeof *devs);
     int n = hidsim_load(devs, HIDSIM_MAX_DEVICES);
     int index = hidsim_find(devs, n, path);
-    if (index < 0) {
-        errno = 2; /* ERROR_FILE_NOT_FOUND */
-        return INVALID_HANDLE;
-    }
+    void *handle = index < 0 ? INVALID_HANDLE : open_listed(&devs[index], desired);
+    free(devs);
+    if (index < 0) errno = 2; /* ERROR_FILE_NOT_FOUND */
+    return handle;
+}
+
+static void *open_listed(const struct hidsim_device *dev, uint32_t desired)
+{
 
     int master = posix_openpt(O_RDWR | O_NOCTTY);
     if (master < 0 || grantpt(master) || unlockpt(master)) return INVALID_HANDLE;
@@ -207,7 +219,7 @@ static void *open_hid(const char *path, uint32_t desired)
     struct termios t;
     tcgetattr(slave, &t);
     cfmakeraw(&t);
-    int in_len = devs[index].in_len;
+    int in_len = dev->in_len;
     t.c_cc[VMIN] = in_len > 0 && in_len < 256 ? (cc_t)in_len : 1;
     t.c_cc[VTIME] = 0;
     tcsetattr(slave, TCSANOW, &t);
@@ -230,7 +242,7 @@ static void *open_hid(const char *path, uint32_t desired)
     for (int i = 0; !h && i < MAX_HANDLES; i++) {
         if (!handles[i].state) h = &handles[i];
     }
-    struct device_state *s = h ? state_for(&devs[index]) : NULL;
+    struct device_state *s = h ? state_for(dev) : NULL;
     if (s) {
         h->handle = handle;
         h->state = s;

@@ -27,10 +27,14 @@ namespace ValriRex.Common
 
         private List<LightingItem> _subitems = new List<LightingItem>();
 
+        /// <summary>
+        /// A new item has no colour yet: transparent black, which Serialize and the blending read.
+        /// </summary>
         public LightingItem()
         {
             On = true;
             ID = Guid.NewGuid();
+            Color = new Color();
         }
 
         /// <summary>

@@ -306,13 +306,17 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// True when the id is one of this device's endpoints.
+        /// True when the id is one of this device's endpoints: they all carry its vendor and product ID.
         /// </summary>
         public virtual bool IsDevice(string deviceId)
         {
             if (string.IsNullOrEmpty(deviceId))
             {
                 return false;
+            }
+            if (Utils.ParseVIDPID(deviceId, out ushort vid, out ushort pid) && vid == VendorID && pid == ProductID)
+            {
+                return true;
             }
             return string.Equals(deviceId, DeviceID, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(deviceId, NotificationDeviceID, StringComparison.OrdinalIgnoreCase)
