@@ -22,6 +22,7 @@
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static void *window;
+static void *window_domain; /* the application domain of the code that registered the window */
 static int wide_names;
 static int watching;
 static void *broadcasts[KEPT_BROADCASTS];
@@ -47,7 +48,8 @@ static void post_message(void *hwnd, int32_t msg, intptr_t wparam, void *lparam)
     method_from_name_fn method_from_name = (method_from_name_fn)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
     runtime_invoke_fn runtime_invoke = (runtime_invoke_fn)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     if (!root_domain || !thread_attach || !image_loaded || !class_from_name || !method_from_name || !runtime_invoke) return;
-    thread_attach(root_domain());
+    /* A test host runs the program in an application domain of its own, with its own WinForms. */
+    thread_attach(window_domain ? window_domain : root_domain());
     void *image = image_loaded("System.Windows.Forms");
     void *klass = image ? class_from_name(image, "System.Windows.Forms", "XplatUI") : NULL;
     void *method = klass ? method_from_name(klass, "PostMessage", 4) : NULL;
@@ -110,8 +112,10 @@ static void *watch(void *arg)
 
 static void *register_window(void *hwnd, int wide)
 {
+    get_root_domain_fn domain_get = (get_root_domain_fn)dlsym(RTLD_DEFAULT, "mono_domain_get");
     pthread_mutex_lock(&lock);
     window = hwnd;
+    window_domain = domain_get ? domain_get() : NULL;
     wide_names = wide;
     if (!watching) {
         pthread_t thread;
