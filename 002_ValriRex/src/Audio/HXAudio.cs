@@ -36,7 +36,8 @@ namespace ValriRex.Audio
         }
 
         /// <summary>
-        /// Hands the device its endpoints (AddAudioDevice) and follows their mute state.
+        /// Hands the device its endpoints (AddAudioDevice) with their volume, and follows their
+        /// mute and volume.
         /// A device registered twice keeps one set of endpoints.
         /// </summary>
         public void RegisterSelviTecDevice(SelviTecDevice device)
@@ -65,6 +66,7 @@ namespace ValriRex.Audio
                 {
                     device.AddAudioDevice(mm);
                 }
+                device.OnAudioDeviceVolumeUpdated(mm.DataFlow == AudioDeviceDataFlow.Render ? AudioDeviceType.Sound : AudioDeviceType.Microphone, mm.Volume);
             }
             Logger.WriteLine($"HXAudio: registered {device.Model} {device.VendorID:X4}:{device.ProductID:X4}");
         }
