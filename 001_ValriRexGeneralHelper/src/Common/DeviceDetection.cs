@@ -138,7 +138,8 @@ namespace ValriRexGeneralHelper.Common
             {
                 if (hWndDeviceNotification != IntPtr.Zero)
                 {
-                    hWndDeviceNotification = Win32APIs.UnregisterDeviceNotification(hWndDeviceNotification);
+                    Win32APIs.UnregisterDeviceNotification(hWndDeviceNotification);
+                    hWndDeviceNotification = IntPtr.Zero;
                 }
             }
         }
