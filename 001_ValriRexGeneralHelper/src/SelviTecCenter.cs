@@ -118,7 +118,7 @@ namespace ValriRexGeneralHelper
                 {
                     lock (_devicesGuard)
                     {
-                        var dev = _devices.Find(x => x.DeviceId.Equals(hidDeviceInfo.DevicePath));
+                        var dev = _devices.Find(x => x.DeviceId.Equals(hidDeviceInfo.DevicePath.ToLowerInvariant()));
                         if (dev != null)
                         {
                             // The device leaves the list before Stop closes it, so
