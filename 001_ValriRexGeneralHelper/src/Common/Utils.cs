@@ -12,7 +12,8 @@ namespace ValriRexGeneralHelper.Common
     public static class Utils
     {
         /// <summary>
-        /// True when the text contains one of the patterns, ignoring case and culture.
+        /// True when one of the patterns is found in the text, ignoring case and culture. The
+        /// patterns are regular expressions, as in 002; a device path pattern matches as written.
         /// </summary>
         public static bool IsCultureInvariantMatch(string text, params string[] patterns)
         {
