@@ -35,7 +35,8 @@ namespace ValriRex.Tests
         {
             for (var deadline = DateTime.UtcNow.AddSeconds(5); ; Thread.Sleep(50))
             {
-                var reports = File.ReadAllLines(program.DeviceLog).Where(l => l.StartsWith("output " + path + " ")).Select(l => l.Split(' ').Last()).ToList();
+                var log = File.Exists(program.DeviceLog) ? File.ReadAllLines(program.DeviceLog) : new string[0];
+                var reports = log.Where(l => l.StartsWith("output " + path + " ")).Select(l => l.Split(' ').Last()).ToList();
                 if (reports.Count >= count || DateTime.UtcNow > deadline)
                     return reports;
             }
