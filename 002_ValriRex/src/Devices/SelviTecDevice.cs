@@ -1518,7 +1518,7 @@ namespace ValriRex.Devices
 
         public virtual void RetriveUpdateDeviceInfo(List<string> deviceInfo)
         {
-            deviceInfo.Add($"{VendorID:X4}:{ProductID:X4} {Version}");
+            deviceInfo.Add(DeviceID);
         }
 
         public virtual List<string> CheckDrivers()
