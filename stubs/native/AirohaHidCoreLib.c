@@ -77,15 +77,26 @@ void setBatteryLevel(int level) { battery = level; record("setBatteryLevel %d", 
 void setDfuMode(int mode) { dfu_mode = mode; record("setDfuMode %d", mode); }
 void setTargetDevice(uint8_t recipient) { target = recipient; record("setTargetDevice %u", recipient); }
 
+/* The paths are Windows ones: their backslashes are read as slashes, as MONO_IOMAP=all does. */
+static char *slashes(char *path)
+{
+    for (char *c = path; *c; c++)
+        if (*c == '\\')
+            *c = '/';
+    return path;
+}
+
 void setDfuAgentFilepath(const char *path)
 {
     snprintf(agent_path, sizeof agent_path, "%s", path ? path : "");
+    slashes(agent_path);
     record("setDfuAgentFilepath %s", agent_path);
 }
 
 void setDfuPartnerFilepath(const char *path)
 {
     snprintf(partner_path, sizeof partner_path, "%s", path ? path : "");
+    slashes(partner_path);
     record("setDfuPartnerFilepath %s", partner_path);
 }
 
@@ -116,8 +127,10 @@ int getProductCategory(void)
 int getDfuBinPackageInfo(const char *filename, fota_package_info *head)
 {
     int ret = -1;
+    char path[4096];
+    snprintf(path, sizeof path, "%s", filename ? filename : "");
     memset(head, 0, sizeof *head);
-    FILE *f = filename ? fopen(filename, "rb") : NULL;
+    FILE *f = filename ? fopen(slashes(path), "rb") : NULL;
     if (f) {
         if (fread(head, 1, sizeof *head, f) == sizeof *head)
             ret = 0;
