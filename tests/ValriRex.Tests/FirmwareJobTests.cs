@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ValriRex.Common.Commands;
+using ValriRex.Common.Commands.Devices;
+using ValriRex.Common.Commands.Devices.Events;
+using ValriRex.Devices;
+using Xunit;
+
+namespace ValriRex.Tests
+{
+    /// <summary>
+    /// The firmware jobs, started as the UI app starts them, on devices listed in the HID
+    /// stand-in's device file, with images in the folder the updaters read.
+    /// </summary>
+    [Collection("program")]
+    public class FirmwareJobTests
+    {
+        readonly ProgramFixture program;
+
+        static readonly string FirmwareFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Firmware");
+
+        public FirmwareJobTests(ProgramFixture program)
+        {
+            this.program = program;
+            Directory.CreateDirectory(FirmwareFolder);
+        }
+
+        static string HidPath(string ids, string instance) => $@"\\?\hid#{ids}#7&{instance}&0&0000#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
+
+        /// <summary>Lists the interfaces in the device file and waits until the first is found.</summary>
+        SelviTecDevice Plug(params string[] paths)
+        {
+            File.AppendAllLines(program.DeviceFile, paths.Select(path => path + " ff13 1 65 65 65"));
+            for (int i = 0; i < 100; i++)
+            {
+                var device = SelviTecCenter.Center.FindDevice(paths[0]);
+                if (device != null)
+                    return device;
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException("not found: " + paths[0]);
+        }
+
+        bool HasNewer(string deviceId) => program.Reply<bool>(new SelviTecCenterCommand<string> { CommandType = SelviTecCenterCommandType.HasNewerBuiltinFirmware, Arg1 = deviceId });
+
+        /// <summary>Starts UpdateFirmware and gives the progress events up to its Success or Failure.</summary>
+        List<DeviceFirmwareUpdatingCommand> Update(string deviceId, SelviTecDeviceModel model)
+        {
+            program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Subscribe });
+            program.Send(new SelviTecCenterCommand<string> { CommandType = SelviTecCenterCommandType.UpdateFirmware, Arg1 = deviceId });
+            var events = new List<DeviceFirmwareUpdatingCommand>();
+            do
+                events.Add(program.NextEvent<DeviceFirmwareUpdatingCommand>(e => e.Model == model));
+            while (events.Last().State != UpdateFirmwareState.Success && events.Last().State != UpdateFirmwareState.Failure);
+            program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Unsubscribe });
+            return events;
+        }
+
+        static void Image(string name, int size) => File.WriteAllBytes(Path.Combine(FirmwareFolder, name), new byte[size]);
+
+        [Fact]
+        public void BuiltinFirmwareIsNewerOnlyThanAnOlderDevice()
+        {
+            // The table holds 2122 (2.1.2.2) for both IDs; the device reports its version as bcdDevice.
+            var older = Plug(HidPath("vid_0951&pid_16e5&mi_03&rev_0849", "b1")).DeviceID;
+            var current = Plug(HidPath("vid_03f0&pid_0591&mi_03&rev_084a", "b2")).DeviceID;
+
+            Assert.True(HasNewer(older));
+            Assert.False(HasNewer(current));
+            Assert.False(HasNewer("no such device"));
+            Assert.Equal(new Version(2, 1, 2, 2), SelviTecCenter.Center.GetMinimunMainFirmwareVersion(0x095116E5));
+        }
+
+        [Fact]
+        public void HidUpdateFailsWithoutAnImageAndWhenTheDeviceDoesNotAnswer()
+        {
+            var path = HidPath("vid_0951&pid_1734&mi_03&rev_0001", "c1");
+            File.Delete(Path.Combine(FirmwareFolder, "09511734.bin"));
+            Plug(path);
+            Assert.Equal(new[] { UpdateFirmwareState.Failure }, Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60).Select(e => e.State));
+
+            Image("09511734.bin", 200);
+            var events = Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60);
+            Assert.Equal(UpdateFirmwareState.Updating, events.First().State);
+            Assert.Equal(UpdateFirmwareState.Failure, events.Last().State);
+            Assert.NotNull(Plug(path));
+        }
+
+        [Fact]
+        public void DuocastFlashesItsCodecThrough003AndItsControllerBlocksOverHid()
+        {
+            var codec = HidPath("vid_03f0&pid_0a8c&mi_03&rev_0001", "d1");
+            File.Delete(Path.Combine(FirmwareFolder, "03F00A8C.rfw"));
+            Plug(codec, HidPath("vid_03f0&pid_098c&mi_00&rev_6112", "d2"), HidPath("vid_03f0&pid_088c", "d3"));
+            Assert.Equal(UpdateFirmwareState.Failure, Update(codec, SelviTecDeviceModel.Microphone_Duocast).Last().State);
+
+            Image("03F00A8C.rfw", 100);
+            File.WriteAllBytes(Path.Combine(FirmwareFolder, "03F0098C.bin"), Enumerable.Range(0, 130).Select(i => (byte)i).ToArray());
+            var events = Update(codec, SelviTecDeviceModel.Microphone_Duocast);
+
+            Assert.Contains(events, e => e.State == UpdateFirmwareState.UpdatingProduct && e.Progress == 120000);
+            Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
+            var blocks = File.ReadLines(program.DeviceLog).Where(line => line.Contains("pid_088c") && line.Contains(" 00c4")).ToList();
+            Assert.Equal(3, blocks.Count);
+            Assert.Contains(" 00c4003c00000102030405", blocks[0]);
+        }
+
+        [Fact]
+        public void SolocastResultFollows003sExitCode()
+        {
+            var path = HidPath("vid_03f0&pid_098b&mi_02&rev_0001", "e1");
+            File.Delete(Path.Combine(FirmwareFolder, "03F0098B.rfw"));
+            Plug(path);
+            Assert.Equal(UpdateFirmwareState.Failure, Update(path, SelviTecDeviceModel.Mircophone_Solocast).Last().State);
+
+            Image("03F0098B.rfw", 300);
+            Assert.Equal(UpdateFirmwareState.Success, Update(path, SelviTecDeviceModel.Mircophone_Solocast).Last().State);
+        }
+
+        [Fact]
+        public void VendorLibraryUpdatesReportWhatTheLibrariesAnswered()
+        {
+            var dart = HidPath("vid_0951&pid_16f8&mi_01&rev_0001", "f1");
+            File.Delete(Path.Combine(FirmwareFolder, "095116E2.sfw"));
+            Plug(dart);
+            Assert.Equal(UpdateFirmwareState.Failure, Update(dart, SelviTecDeviceModel.MousePulsefireDart).Last().State);
+            Image("095116E2.sfw", 500);
+            Assert.Equal(UpdateFirmwareState.Success, Update(dart, SelviTecDeviceModel.MousePulsefireDart).Last().State);
+
+            var headset = HidPath("vid_03f0&pid_0995&mi_03&col02&rev_0001", "f2");
+            Image("03F00795.bin", 4096);
+            Image("03F00995.bin", 4096);
+            Plug(headset);
+            Assert.Equal(UpdateFirmwareState.Success, Update(headset, SelviTecDeviceModel.Headset_Cloud2CoreWireless).Last().State);
+        }
+
+        [Fact]
+        public void UpgradeModeHoldsArrivalsUntilItEnds()
+        {
+            var path = HidPath("vid_03f0&pid_078b&mi_02&col01&rev_0001", "g1");
+            program.Send(new SelviTecCenterCommand<bool> { CommandType = SelviTecCenterCommandType.SetUpgradeMode, Arg1 = true });
+            File.AppendAllLines(program.DeviceFile, new[] { path + " ff13 1 65 65 65" });
+            Thread.Sleep(2000);
+            Assert.Null(SelviTecCenter.Center.FindDevice(path));
+
+            program.Send(new SelviTecCenterCommand<bool> { CommandType = SelviTecCenterCommandType.SetUpgradeMode, Arg1 = false });
+            program.Send(new SelviTecCenterCommand { CommandType = SelviTecCenterCommandType.ScanUnloadedDevices });
+            Assert.NotNull(Plug(path));
+        }
+    }
+}
