@@ -20,6 +20,8 @@ namespace ValriRex.Tests
     {
         readonly ProgramFixture program;
 
+        static bool subscribed;
+
         static readonly string FirmwareFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Firmware");
 
         public FirmwareJobTests(ProgramFixture program)
@@ -34,28 +36,38 @@ namespace ValriRex.Tests
         SelviTecDevice Plug(params string[] paths)
         {
             File.AppendAllLines(program.DeviceFile, paths.Select(path => path + " ff13 1 65 65 65"));
+            return Found(paths[0]);
+        }
+
+        static SelviTecDevice Found(string path)
+        {
             for (int i = 0; i < 100; i++)
             {
-                var device = SelviTecCenter.Center.FindDevice(paths[0]);
+                var device = SelviTecCenter.Center.FindDevice(path);
                 if (device != null)
                     return device;
                 Thread.Sleep(100);
             }
-            throw new TimeoutException("not found: " + paths[0]);
+            throw new TimeoutException("not found: " + path);
         }
 
         bool HasNewer(string deviceId) => program.Reply<bool>(new SelviTecCenterCommand<string> { CommandType = SelviTecCenterCommandType.HasNewerBuiltinFirmware, Arg1 = deviceId });
 
-        /// <summary>Starts UpdateFirmware and gives the progress events up to its Success or Failure.</summary>
+        /// <summary>
+        /// Starts UpdateFirmware and gives the progress events up to its Success or Failure, once
+        /// the device is found again.
+        /// </summary>
         List<DeviceFirmwareUpdatingCommand> Update(string deviceId, SelviTecDeviceModel model)
         {
-            program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Subscribe });
+            if (!subscribed)
+                program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Subscribe });
+            subscribed = true;
             program.Send(new SelviTecCenterCommand<string> { CommandType = SelviTecCenterCommandType.UpdateFirmware, Arg1 = deviceId });
             var events = new List<DeviceFirmwareUpdatingCommand>();
             do
                 events.Add(program.NextEvent<DeviceFirmwareUpdatingCommand>(e => e.Model == model));
             while (events.Last().State != UpdateFirmwareState.Success && events.Last().State != UpdateFirmwareState.Failure);
-            program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Unsubscribe });
+            Found(deviceId);
             return events;
         }
 
@@ -80,13 +92,12 @@ namespace ValriRex.Tests
             var path = HidPath("vid_0951&pid_1734&mi_03&rev_0001", "c1");
             File.Delete(Path.Combine(FirmwareFolder, "09511734.bin"));
             Plug(path);
-            Assert.Equal(new[] { UpdateFirmwareState.Failure }, Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60).Select(e => e.State));
+            Assert.Equal(UpdateFirmwareState.Failure, Assert.Single(Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60)).State);
 
             Image("09511734.bin", 200);
             var events = Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60);
             Assert.Equal(UpdateFirmwareState.Updating, events.First().State);
             Assert.Equal(UpdateFirmwareState.Failure, events.Last().State);
-            Assert.NotNull(Plug(path));
         }
 
         [Fact]
