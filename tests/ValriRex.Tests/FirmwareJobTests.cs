@@ -32,11 +32,15 @@ namespace ValriRex.Tests
 
         static string HidPath(string ids, string instance) => $@"\\?\hid#{ids}#7&{instance}&0&0000#{{4d1e55b2-f16f-11cf-88cb-001111000030}}";
 
-        /// <summary>Lists the interfaces in the device file and waits until the first is found.</summary>
-        SelviTecDevice Plug(params string[] paths)
+        /// <summary>
+        /// Lists the interfaces that are not listed yet (a bare path gets 65-byte reports) and waits
+        /// until the first is found.
+        /// </summary>
+        SelviTecDevice Plug(params string[] lines)
         {
-            File.AppendAllLines(program.DeviceFile, paths.Select(path => path + " ff13 1 65 65 65"));
-            return Found(paths[0]);
+            var listed = File.ReadAllText(program.DeviceFile);
+            File.AppendAllLines(program.DeviceFile, lines.Where(line => !listed.Contains(line.Split(' ')[0])).Select(line => line.Contains(" ") ? line : line + " ff13 1 65 65 65"));
+            return Found(lines[0].Split(' ')[0]);
         }
 
         static SelviTecDevice Found(string path)
@@ -103,9 +107,10 @@ namespace ValriRex.Tests
         [Fact]
         public void DuocastFlashesItsCodecThrough003AndItsControllerBlocksOverHid()
         {
-            var codec = HidPath("vid_03f0&pid_0a8c&mi_03&rev_0001", "d1");
+            // The same interfaces as the headset tests' DuoCast: one device per VID/PID in the program.
+            var codec = @"\\?\hid#vid_03f0&pid_0a8c&mi_03#9&b15&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
             File.Delete(Path.Combine(FirmwareFolder, "03F00A8C.rfw"));
-            Plug(codec, HidPath("vid_03f0&pid_098c&mi_00&rev_6112", "d2"), HidPath("vid_03f0&pid_088c", "d3"));
+            Plug(codec + " ff00 1 64 64 64", codec.Replace("0a8c&mi_03#9&b15&0&0000", "098c&mi_00#9&b15&0&0001") + " ff00 1 64 64 64", HidPath("vid_03f0&pid_088c", "d3"));
             Assert.Equal(UpdateFirmwareState.Failure, Update(codec, SelviTecDeviceModel.Microphone_Duocast).Last().State);
 
             Image("03F00A8C.rfw", 100);
@@ -149,9 +154,23 @@ namespace ValriRex.Tests
         }
 
         [Fact]
+        public void UniversalDeviceUpdateRunsThroughItsFirmwareLibrary()
+        {
+            var path = HidPath("vid_03f0&pid_0d97&mi_02&rev_0001", "u1");
+            File.Delete(Path.Combine(FirmwareFolder, "03F00D97.sfw"));
+            Plug(path);
+            Assert.Equal(UpdateFirmwareState.Failure, Update(path, SelviTecDeviceModel.UniversalMousePulsefireHaste2Wireless).Last().State);
+
+            Image("03F00D97.sfw", 800);
+            var events = Update(path, SelviTecDeviceModel.UniversalMousePulsefireHaste2Wireless);
+            Assert.Equal(UpdateFirmwareState.UpdatingProduct, events.First().State);
+            Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
+        }
+
+        [Fact]
         public void UpgradeModeHoldsArrivalsUntilItEnds()
         {
-            var path = HidPath("vid_03f0&pid_078b&mi_02&col01&rev_0001", "g1");
+            var path = HidPath("vid_03f0&pid_0592&mi_02&col01&rev_0001", "g1");
             program.Send(new SelviTecCenterCommand<bool> { CommandType = SelviTecCenterCommandType.SetUpgradeMode, Arg1 = true });
             File.AppendAllLines(program.DeviceFile, new[] { path + " ff13 1 65 65 65" });
             Thread.Sleep(2000);
