@@ -11,7 +11,9 @@
  * there is none. Usage page and usage are hex, the lengths decimal. Each <prefix>=<answer> pair
  * (hex bytes) is a reply rule: a report written to any interface of the same device (VID and
  * PID) that starts with <prefix> queues <answer> as the next input report of the interface whose
- * line holds the rule. Every report written is appended, as hex, to the file named by
+ * line holds the rule; <answer>+<answer>... queues several in turn. The first rule of a line that
+ * matches answers. A line "> <path> <hex>" added while the program runs has that interface send
+ * the input report <hex> once, as a key pressed on the device would. Every report written is appended, as hex, to the file named by
  * VALRIREX_HID_LOG (standard error when unset).
  */
 #ifndef HIDSIM_H
@@ -36,6 +38,7 @@ struct hidsim_rule {
     int prefix_len;
     uint8_t answer[HIDSIM_MAX_REPORT];
     int answer_len;
+    int chained; /* a further answer of the rule before it */
 };
 
 struct hidsim_device {
@@ -78,7 +81,7 @@ static inline int hidsim_load(struct hidsim_device *devs, int max)
     while (n < max && fgets(line, sizeof line, f)) {
         struct hidsim_device *d = &devs[n];
         char *save = NULL, *tok = strtok_r(line, " \t\r\n", &save);
-        if (!tok || tok[0] == '#') continue;
+        if (!tok || tok[0] == '#' || tok[0] == '>') continue;
         memset(d, 0, sizeof *d);
         snprintf(d->path, sizeof d->path, "%s", tok);
         unsigned up = 0, u = 0;
@@ -99,9 +102,13 @@ static inline int hidsim_load(struct hidsim_device *devs, int max)
             char *eq = strchr(tok, '=');
             if (!eq) continue;
             *eq = 0;
-            struct hidsim_rule *r = &d->rules[d->nrules++];
-            r->prefix_len = hidsim_hex(tok, r->prefix, HIDSIM_MAX_REPORT);
-            r->answer_len = hidsim_hex(eq + 1, r->answer, HIDSIM_MAX_REPORT);
+            char *answers = eq + 1, *answer;
+            while ((answer = strsep(&answers, "+")) && d->nrules < HIDSIM_MAX_RULES) {
+                struct hidsim_rule *r = &d->rules[d->nrules++];
+                r->chained = answer != eq + 1;
+                r->prefix_len = hidsim_hex(tok, r->prefix, HIDSIM_MAX_REPORT);
+                r->answer_len = hidsim_hex(answer, r->answer, HIDSIM_MAX_REPORT);
+            }
         }
         n++;
     }

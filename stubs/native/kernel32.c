@@ -34,6 +34,7 @@ struct open_handle {
     struct device_state *state;
     int master; /* where input reports are written: the terminal's master side or the pipe */
     int pipe;
+    int dropped; /* input was dropped: the program does not read this handle */
 };
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
@@ -104,8 +105,8 @@ static void queue_input(struct device_state *s, const uint8_t *report, int len)
     memcpy(buf, report, len < n ? len : n);
     hidsim_log_report("input", s->dev.path, buf, n);
     for (int i = 0; i < MAX_HANDLES; i++) {
-        if (handles[i].state == s && write(handles[i].master, buf, n) < 0) {
-            hidsim_log("input dropped on a full handle of %s\n", s->dev.path);
+        if (handles[i].state == s && write(handles[i].master, buf, n) < 0 && !handles[i].dropped++) {
+            hidsim_log("input dropped on a full handle of %s (logged once)\n", s->dev.path);
         }
     }
 }
@@ -126,7 +127,10 @@ static void written_locked(struct device_state *s, const char *what, const uint8
         for (int r = 0; t->dev.vid == s->dev.vid && t->dev.pid == s->dev.pid && r < t->dev.nrules; r++) {
             struct hidsim_rule *rule = &t->dev.rules[r];
             if (rule->prefix_len <= len && memcmp(rule->prefix, buf, rule->prefix_len) == 0) {
-                queue_input(t, rule->answer, rule->answer_len);
+                do {
+                    queue_input(t, rule->answer, rule->answer_len);
+                    rule++;
+                } while (++r < t->dev.nrules && rule->chained);
                 break;
             }
         }
@@ -248,6 +252,7 @@ static void *open_listed(const struct hidsim_device *dev, uint32_t desired)
         h->state = s;
         h->master = master;
         h->pipe = pipe_end >= 0;
+        h->dropped = 0;
         pthread_t thread;
         pthread_create(&thread, NULL, serve_handle, h);
         pthread_detach(thread);
@@ -302,6 +307,17 @@ int hidsim_last_report(void *handle, uint8_t *buf, int len)
     }
     pthread_mutex_unlock(&lock);
     return h != NULL;
+}
+
+/* An input report the device sends by itself (a "> <path> <hex>" line of the list, see user32). */
+int hidsim_input(const char *path, const uint8_t *buf, int len)
+{
+    pthread_mutex_lock(&lock);
+    int i = 0;
+    while (i < nstates && strcasecmp(states[i]->dev.path, path) != 0) i++;
+    if (i < nstates) queue_input(states[i], buf, len);
+    pthread_mutex_unlock(&lock);
+    return i < nstates;
 }
 
 /* Processes are those of this machine: the handle is the process id. */

@@ -3,7 +3,8 @@
  * follows the simulated device list (VALRIREX_HID_DEVICES, see hidsim.h) and, when a device
  * appears or goes, posts WM_DEVICECHANGE with a DEV_BROADCAST_DEVICEINTERFACE to that window
  * through Mono WinForms' own message queue (System.Windows.Forms.XplatUI.PostMessage, reached
- * through Mono's embedding API). Messages and key input the program sends are recorded in the
+ * through Mono's embedding API). It also has a device send the input reports of "> <path> <hex>"
+ * lines added to the list. Messages and key input the program sends are recorded in the
  * VALRIREX_HID_LOG file; there are no other programs' windows here.
  */
 #define _GNU_SOURCE
@@ -81,10 +82,33 @@ static void *broadcast(const char *path, int wide)
 
 static int listed(struct hidsim_device *devs, int n, const char *path) { return hidsim_find(devs, n, path) >= 0; }
 
+/* Sends the input reports of the "> <path> <hex>" lines added since the last look. */
+static void send_inputs(int *seen)
+{
+    typedef int (*input_fn)(const char *, const uint8_t *, int);
+    input_fn input = (input_fn)dlsym(RTLD_DEFAULT, "hidsim_input");
+    const char *file = getenv("VALRIREX_HID_DEVICES");
+    FILE *f = file ? fopen(file, "r") : NULL;
+    if (!f) return;
+    static char line[8192], path[512], hex[4096];
+    static uint8_t report[HIDSIM_MAX_REPORT];
+    int n = 0;
+    while (fgets(line, sizeof line, f)) {
+        if (line[0] != '>' || sscanf(line + 1, "%511s %4095s", path, hex) != 2) continue;
+        if (++n > *seen && *seen >= 0 && input) {
+            hidsim_log("user32: input from %s\n", path);
+            input(path, report, hidsim_hex(hex, report, HIDSIM_MAX_REPORT));
+        }
+    }
+    fclose(f);
+    *seen = n;
+}
+
 static void *watch(void *arg)
 {
     static struct hidsim_device before[HIDSIM_MAX_DEVICES], now[HIDSIM_MAX_DEVICES];
-    int nbefore = hidsim_load(before, HIDSIM_MAX_DEVICES);
+    int nbefore = hidsim_load(before, HIDSIM_MAX_DEVICES), inputs = -1;
+    send_inputs(&inputs);
     for (;;) {
         usleep(300 * 1000);
         int nnow = hidsim_load(now, HIDSIM_MAX_DEVICES);
@@ -106,6 +130,7 @@ static void *watch(void *arg)
         }
         memcpy(before, now, sizeof now);
         nbefore = nnow;
+        send_inputs(&inputs);
     }
     return NULL;
 }

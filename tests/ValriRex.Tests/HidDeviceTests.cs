@@ -33,21 +33,29 @@ namespace ValriRex.Tests
         internal static void Plug(ProgramFixture program, string[] lines) => File.AppendAllLines(program.DeviceFile, lines);
 
         internal static void Unplug(ProgramFixture program, string[] lines)
-            => File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Except(lines).ToArray());
+            => File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Where(l => !lines.Contains(l)).ToArray());
 
-        /// <summary>The reports written to a device, as hex, from the stand-in's log.</summary>
-        internal static string[] Reports(ProgramFixture program, string path, string prefix)
+        /// <summary>Where the stand-in's log ends now: reports written later are read from there.</summary>
+        internal static long Mark(ProgramFixture program) => File.Exists(program.DeviceLog) ? new FileInfo(program.DeviceLog).Length : 0;
+
+        /// <summary>The reports written to a device since the mark, as hex, from the stand-in's log.</summary>
+        internal static string[] Reports(ProgramFixture program, string path, string prefix, long from = 0)
         {
             if (!File.Exists(program.DeviceLog)) return new string[0];
-            using (var reader = new StreamReader(new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            using (var stream = new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
+                stream.Position = from;
                 return reader.ReadToEnd().Split('\n').Select(l => l.Split(' ')).Where(f => f.Length == 3 && f[1] == path && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+            }
         }
 
-        internal static string WaitReport(ProgramFixture program, string path, string prefix, Func<string, bool> match = null)
+        internal static string WaitReport(ProgramFixture program, string path, string prefix, Func<string, bool> match = null, long from = 0)
         {
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
             {
-                var report = Reports(program, path, prefix).LastOrDefault(r => match == null || match(r));
+                var reports = Reports(program, path, prefix, from);
+                var report = reports.LastOrDefault(r => match == null || match(r));
                 if (report != null) return report;
             }
             throw new TimeoutException("no report " + prefix + " to " + path);
@@ -61,13 +69,14 @@ namespace ValriRex.Tests
             program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
             program.Send(new DeviceRemovedCommand { Mode = EventCommandMode.Subscribe });
 
+            var mark = Mark(program);
             Plug(program, lines);
             program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
             var keyboard = Assert.IsType<KeyboardAlloyElite>(SelviTecCenter.Center.FindDevice(path));
             Assert.Equal(PathOf(lines[1]), keyboard.NotificationDeviceID);
             Assert.False(keyboard.UpgradeMode);
             // SetCurrentProfile from InitDevice, acked on the notification endpoint: profile 3, at the saved brightness.
-            WaitReport(program, path, "00040301");
+            WaitReport(program, path, "00040301", null, mark);
 
             Unplug(program, lines);
             program.NextEvent<DeviceRemovedCommand>(e => e.DeviceId == path);
@@ -81,10 +90,11 @@ namespace ValriRex.Tests
             var path = PathOf(lines[0]);
             program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
 
+            var mark = Mark(program);
             Plug(program, lines);
             program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
             Assert.True(SelviTecCenter.Center.FindDevice(path).UpgradeMode);
-            Assert.Empty(Reports(program, path, ""));
+            Assert.Empty(Reports(program, path, "", mark));
 
             Unplug(program, lines);
             for (int i = 0; i < 50 && SelviTecCenter.Center.FindDevice(path) != null; i++) Thread.Sleep(100);

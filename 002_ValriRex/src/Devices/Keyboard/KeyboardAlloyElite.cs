@@ -616,6 +616,12 @@ namespace ValriRex.Devices.Keyboard
         }
 
         /// <summary>
+        /// A simulated keyboard has no HID caps to size its reports from: it takes the device's
+        /// 264-byte feature report (8 header bytes and a 256-byte page).
+        /// </summary>
+        public override byte[] CreateBuffer() => IsSimulator ? new byte[264] : base.CreateBuffer();
+
+        /// <summary>
         /// Always uses the 104 layout; no device is queried.
         /// </summary>
         public override void SetupSimulator()

@@ -802,6 +802,12 @@ namespace ValriRex.Devices.Keyboard
             base.AddCommand(cmdList);
         }
 
+        /// <summary>
+        /// A simulated keyboard has no HID caps to size its reports from: it takes the device's
+        /// 264-byte feature report (8 header bytes and a 256-byte page).
+        /// </summary>
+        public override byte[] CreateBuffer() => IsSimulator ? new byte[264] : base.CreateBuffer();
+
         public override void SetupSimulator()
         {
             // The simulator always uses the 104 layout, since there is no device to ask.
