@@ -127,5 +127,26 @@ namespace ValriRex.Tests
             Press("0904040402000600");
             Assert.False(program.NextEvent<DeviceGameModeChangedCommand>().GameMode);
         }
+
+        [Fact]
+        public void KeyAssignmentsWriteTheKeyTableAndOneMacro()
+        {
+            var macro = new Macro { Name = "A" };
+            macro.Items.Add(new MacroItem { Action = DataActionType.KeyDown, Key = KeyCode.A, Time = 50 });
+            macro.Items.Add(new MacroItem { Action = DataActionType.KeyUp, Key = KeyCode.A, Time = 50 });
+            var preset = AddPreset(keys => new KeyboardSolidEffect(keys), Color.FromRGB(0, 0xff, 0), k =>
+            {
+                k.Macros.Add(macro);
+                k.Assignments.Add(new KeyAssignment { Key = KeyCode.Escape, AssignmentType = AssignmentType.MouseFunction, MouseFunction = MouseFunctionType.Left, Path = "" });
+                k.Assignments.Add(new KeyAssignment { Key = KeyCode.F1, AssignmentType = AssignmentType.Macro, MacroID = macro.ID, Path = "" });
+            });
+            Run(SelviTecDeviceCommandType.ApplyPreset_Args, preset);
+
+            var mark = Run(SelviTecDeviceCommandType.ApplyKeyAssignments_Args, preset);
+            // The normal table (byte 3 = 1), index X + Y*10: Escape (0,0) clicks the left button.
+            WaitReport(program, Main, "00030301", r => r.Substring(16, 2) == "ce", mark);
+            // F1 (0,1) is key 10 and plays macro 0.
+            WaitReport(program, Main, "0005030a0100", null, mark);
+        }
     }
 }
