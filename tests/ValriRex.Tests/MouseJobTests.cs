@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ValriRex.Common.Commands;
+using ValriRex.Common.Commands.Devices;
+using ValriRex.Common.Commands.Devices.Events;
+using ValriRex.Devices;
+using Xunit;
+
+namespace ValriRex.Tests
+{
+    /// <summary>
+    /// Mouse, mouse pad and universal-device jobs, sent as the UI app sends them, on devices of the
+    /// HID stand-in: each answers the universal protocol's requests through reply rules.
+    /// </summary>
+    [Collection("program")]
+    public class MouseJobTests
+    {
+        readonly ProgramFixture program;
+
+        public MouseJobTests(ProgramFixture program) => this.program = program;
+
+        /// <summary>The universal protocol's acknowledgement: A7 01, the acked report and sub-report, result.</summary>
+        static string Ack(string request, string result = "00") => request + "=a701" + request + result;
+
+        /// <summary>A universal mouse's device information (Device/01): ID, vendor, product, firmware, category.</summary>
+        static string Info(int pid, byte category)
+        {
+            var b = new byte[64];
+            b[0] = 0xa8; b[1] = 1; b[2] = 7; b[35] = 0xf0; b[36] = 0x03;
+            b[41] = (byte)pid; b[42] = (byte)(pid >> 8); b[43] = 5; b[44] = 1; b[53] = category;
+            return "a801=" + string.Concat(b.Select(x => x.ToString("x2")));
+        }
+
+        static readonly object plugged = new object();
+        static SelviTecDevice haste2;
+
+        /// <summary>
+        /// A universal Haste 2 (wired), plugged once per run. Its reply rules: acks for its settings,
+        /// a failure ack for the sensor settings (so the engine re-sends them), a DPI-level report
+        /// when its brightness is set, and a left click in place of the key assignments' ack.
+        /// </summary>
+        SelviTecDevice Haste2()
+        {
+            lock (plugged)
+            {
+                if (haste2 == null)
+                    haste2 = Plug(@"\\?\hid#vid_03f0&pid_0b97&mi_02#7&d1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
+                        + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae01=ac0101000001", Ack("ad01", "01"),
+                            Ack("ac01"), Ack("ae02"), Ack("af01"), Ack("af02"), Ack("af03"), Ack("b101"), Ack("b102"), Ack("b202"), Ack("ae05"), Ack("af07")));
+                // Set up once the start's settings are through: its last one resets the macros.
+                Wait(() => Written(haste2, "af07").Length > 0);
+                return haste2;
+            }
+        }
+
+        SelviTecDevice Plug(string line)
+        {
+            var path = line.Split(' ')[0];
+            program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
+            File.AppendAllText(program.DeviceFile, line + "\n");
+            program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
+            return SelviTecCenter.Center.FindDevice(path);
+        }
+
+        /// <summary>The reports written to the device that start with prefix.</summary>
+        string[] Written(SelviTecDevice device, string prefix)
+        {
+            using (var reader = new StreamReader(new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split('\n').Select(l => l.Split(' '))
+                    .Where(f => f.Length == 3 && f[0] == "output" && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+        }
+
+        static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        /// <summary>Runs the command and gives back the reports with this prefix it wrote, once `count` of them are there.</summary>
+        string[] WrittenBy(SelviTecDevice device, string prefix, Action command, int count = 1)
+        {
+            var before = Written(device, prefix).Length;
+            command();
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                var now = Written(device, prefix);
+                if (now.Length >= before + count)
+                    return now.Skip(before).ToArray();
+            }
+            throw new TimeoutException("no report " + prefix);
+        }
+
+        void Run(SelviTecDevice device, SelviTecDeviceCommandType target) =>
+            program.Send(new SelviTecDeviceCommand { Target = target, DeviceId = device.DeviceID });
+
+        void Run<T>(SelviTecDevice device, SelviTecDeviceCommandType target, T arg) =>
+            program.Send(new SelviTecDeviceCommand<T> { Target = target, DeviceId = device.DeviceID, Arg1 = arg });
+
+        [Fact]
+        public void Haste2SensorDPIsAreWrittenAndTheMouseReportsItsLevel()
+        {
+            var mouse = Haste2();
+            var dpis = mouse.GetSafePreset().Mouse.DPIs;
+            var report = WrittenBy(mouse, "ac01", () => Run(mouse, SelviTecDeviceCommandType.ApplySensorDPIs)).Last();
+            // Each stage: 50-DPI steps less one, low byte first, then its colour.
+            var first = (dpis[0].Dpi / 50 - 1).ToString("x4");
+            Assert.Equal(first.Substring(2) + first.Substring(0, 2) + dpis[0].Color.R.ToString("x2"), report.Substring(14, 6));
+
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            Run(mouse, SelviTecDeviceCommandType.ChangeBrightness_Args, 50);
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
+    }
+}
