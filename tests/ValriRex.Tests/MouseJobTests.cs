@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ValriRex.Common;
 using ValriRex.Common.Commands;
 using ValriRex.Common.Commands.Devices;
 using ValriRex.Common.Commands.Devices.Events;
@@ -39,7 +40,7 @@ namespace ValriRex.Tests
         /// <summary>
         /// A universal Haste 2 (wired), plugged once per run. Its reply rules: acks for its settings,
         /// a failure ack for the sensor settings (so the engine re-sends them), a DPI-level report
-        /// when its brightness is set, and a left click in place of the key assignments' ack.
+        /// when its brightness is set, and a left click in place of the ack of the key assignments' reset.
         /// </summary>
         SelviTecDevice Haste2()
         {
@@ -47,8 +48,8 @@ namespace ValriRex.Tests
             {
                 if (haste2 == null)
                     haste2 = Plug(@"\\?\hid#vid_03f0&pid_0b97&mi_02#7&d1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
-                        + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae01=ac0101000001", Ack("ad01", "01"),
-                            Ack("ac01"), Ack("ae02"), Ack("af01"), Ack("af02"), Ack("af03"), Ack("b101"), Ack("b102"), Ack("b202"), Ack("ae05"), Ack("af07")));
+                        + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae05=ac01010001", Ack("ad01", "01"), Ack("ac01"),
+                            Ack("af07"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104"), Ack("b202")));
                 // Set up once the start's settings are through: its last one resets the macros.
                 Wait(() => Written(haste2, "af07").Length > 0);
                 return haste2;
@@ -82,6 +83,10 @@ namespace ValriRex.Tests
         /// <summary>Runs the command and gives back the reports with this prefix it wrote, once `count` of them are there.</summary>
         string[] WrittenBy(SelviTecDevice device, string prefix, Action command, int count = 1)
         {
+            // Whatever is still queued goes first: settings are quiet for a second (the live
+            // lighting frames B1 01/02 run all the time).
+            for (int last = -1, now; (now = Written(device, "").Count(r => !r.StartsWith("b10"))) != last; last = now)
+                Thread.Sleep(1000);
             var before = Written(device, prefix).Length;
             command();
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
@@ -112,6 +117,49 @@ namespace ValriRex.Tests
             program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
             Run(mouse, SelviTecDeviceCommandType.ChangeBrightness_Args, 50);
             Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
+
+        [Fact]
+        public void Haste2SettingsCarryThePollingRateAndAreResentOnAFailureAck()
+        {
+            var mouse = Haste2();
+            // The mouse answers the sensor settings (lift distance) with a failure: the engine
+            // sends the queue again, three times at most.
+            var before = Written(mouse, "ad01").Length;
+            WrittenBy(mouse, "ad01", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 4);
+            Thread.Sleep(1500);
+            Assert.Equal(4, Written(mouse, "ad01").Length - before);
+            Assert.Equal(mouse.GetSafePreset().Mouse.PollingRate.ToString("x2"), Written(mouse, "ac01").Last().Substring(8, 2));
+        }
+
+        [Fact]
+        public void Haste2KeyAssignmentsAreSentAndAClickOfTheMouseReachesTheUI()
+        {
+            var mouse = Haste2();
+            program.Send(new DeviceKeyReceivedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            // A preset the program does not hold sends nothing.
+            var sent = WrittenBy(mouse, "ae05", () =>
+            {
+                Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, Guid.NewGuid());
+                Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, mouse.GetSafePreset().ID);
+            });
+            Assert.Single(sent);
+            Assert.Equal(KeyCode.MouseButtonLeft, program.NextEvent<DeviceKeyReceivedCommand>(e => e.DeviceId == mouse.DeviceID).keyCode);
+            // The click came in place of the ack: after waiting for it, the macros follow.
+            Wait(() => Written(mouse, "af07").Length > 0);
+        }
+
+        [Fact]
+        public void Haste2EffectsAreRenderedAndSyncedIntoAnOnboardProfile()
+        {
+            var mouse = Haste2();
+            Assert.NotEmpty(WrittenBy(mouse, "b101", () => Run(mouse, SelviTecDeviceCommandType.ApplyEffects)));
+
+            program.Send(new DeviceSyncProcessUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            var frames = WrittenBy(mouse, "b2", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0));
+            // Onboard profile 1: bit 0 of the profile mask.
+            Assert.Equal("0100", frames[0].Substring(4, 4));
+            Assert.Equal(10000, program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.Progress == 10000).Progress);
         }
     }
 }

@@ -185,6 +185,19 @@ namespace ValriRex.Devices
             }
         }
 
+        /// <summary>
+        /// The UI names the preset's list (ApplyKeyAssignments_Args); each mouse sends the
+        /// assignments of its own preset, so both forms end in the model's ApplyKeyAssignments().
+        /// </summary>
+        public override void ApplyKeyAssignments(IEnumerable<KeyAssignment> keyAssignments)
+        {
+            ApplyKeyAssignments();
+        }
+
+        public override void ApplyKeyAssignments()
+        {
+        }
+
         public override void ApplyBasicSettings()
         {
             base.ApplyBasicSettings();
