@@ -161,5 +161,27 @@ namespace ValriRex.Tests
             Assert.Equal("0100", frames[0].Substring(4, 4));
             Assert.Equal(10000, program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.Progress == 10000).Progress);
         }
+
+        [Fact]
+        public void AWirelessHaste2MiniWakesReportsItsBatteryAndSleeps()
+        {
+            // The dongle reports the mouse connected, at 50 % and charging; a low-battery
+            // threshold of 5 is answered with 15 %, not charging; the onboard lighting with sleep.
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0da0&mi_02#7&d2&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
+                + string.Join(" ", Info(0x0da0, 0x81), "ab01=ab0101", "aa02=aa023201", "aa0105=aa020f00", "b202=ac0400", Ack("aa01"),
+                    Ack("ac01"), Ack("ad01"), Ack("ae05"), Ack("af07"), Ack("b001"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104")));
+            Wait(() => mouse.Battery == 50 && !mouse.Sleeping);
+            program.Send(new DeviceBatteryUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceChargingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceSleepingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+
+            // 3 is below the mouse's range: 5 is sent.
+            WrittenBy(mouse, "aa0105", () => Run(mouse, SelviTecDeviceCommandType.ApplyLowBatteryThreshold_Args, 3));
+            Assert.Equal(15, program.NextEvent<DeviceBatteryUpdatedCommand>(e => e.DeviceId == mouse.DeviceID).Battery);
+            Assert.Equal(ChargingStatus.NoCharging, program.NextEvent<DeviceChargingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).ChargingStatus);
+
+            Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0);
+            Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).Sleeping);
+        }
     }
 }
