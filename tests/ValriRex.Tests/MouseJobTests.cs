@@ -34,6 +34,9 @@ namespace ValriRex.Tests
             return "a801=" + string.Concat(b.Select(x => x.ToString("x2")));
         }
 
+        /// <summary>Live lighting frames: universal per-key, HX SetLED, mouse pad ShowLighting.</summary>
+        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2" };
+
         static readonly object plugged = new object();
         static SelviTecDevice haste2;
 
@@ -56,11 +59,11 @@ namespace ValriRex.Tests
             }
         }
 
-        SelviTecDevice Plug(string line)
+        SelviTecDevice Plug(params string[] lines)
         {
-            var path = line.Split(' ')[0];
+            var path = lines[0].Split(' ')[0];
             program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
-            File.AppendAllText(program.DeviceFile, line + "\n");
+            File.AppendAllLines(program.DeviceFile, lines);
             program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
             return SelviTecCenter.Center.FindDevice(path);
         }
@@ -70,7 +73,7 @@ namespace ValriRex.Tests
         {
             using (var reader = new StreamReader(new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 return reader.ReadToEnd().Split('\n').Select(l => l.Split(' '))
-                    .Where(f => f.Length == 3 && f[0] == "output" && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+                    .Where(f => f.Length == 3 && (f[0] == "output" || f[0] == "feature") && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
         }
 
         static void Wait(Func<bool> done)
@@ -84,8 +87,8 @@ namespace ValriRex.Tests
         string[] WrittenBy(SelviTecDevice device, string prefix, Action command, int count = 1)
         {
             // Whatever is still queued goes first: settings are quiet for a second (the live
-            // lighting frames B1 01/02 run all the time).
-            for (int last = -1, now; (now = Written(device, "").Count(r => !r.StartsWith("b10"))) != last; last = now)
+            // lighting frames run all the time).
+            for (int last = -1, now, i = 0; (now = Written(device, "").Count(r => !LiveFrames.Any(r.StartsWith))) != last && i < 10; last = now, i++)
                 Thread.Sleep(1000);
             var before = Written(device, prefix).Length;
             command();
@@ -182,6 +185,31 @@ namespace ValriRex.Tests
 
             Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0);
             Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).Sleeping);
+        }
+
+        [Fact]
+        public void ASurgeTakesItsProfilePagesAckedOnItsNotificationEndpointAndReportsItsDPILevel()
+        {
+            // Its notification endpoint acks every report (00 00 00); applying a profile is
+            // answered with the mouse's DPI-stage report (stage 2) instead.
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0490&mi_01&col05#7&f1&0&0004&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65",
+                @"\\?\hid#vid_03f0&pid_0490&mi_02#7&f2&0&0001&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff01 1 65 0 0 0703=00074104f002 07=000000");
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            var pages = WrittenBy(mouse, "0701", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 2);
+            // Report 7, SetProfileData, the running profile, sub-command 0, page 0 of 2.
+            Assert.StartsWith("0701" + mouse.CurrentPresetID.ToString("x2") + "000002", pages[0]);
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
+
+        [Fact]
+        public void ThePulsefireMatShowsItsEffectsAndIgnoresADPILevel()
+        {
+            var pad = Plug(@"\\?\hid#vid_03f0&pid_0f8d&mi_01#7&f3&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65");
+            // A DPI level is a mouse's: the pad leaves it.
+            var color = new MemoryStream();
+            new Color { R = 255 }.Serialize(new BinaryWriter(color));
+            Run(pad, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray());
+            Assert.NotEmpty(WrittenBy(pad, "0004f2", () => Run(pad, SelviTecDeviceCommandType.ApplyEffects)));
         }
     }
 }
