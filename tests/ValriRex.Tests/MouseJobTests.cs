@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ValriRex.Common;
+using ValriRex.Common.Commands;
+using ValriRex.Common.Commands.Devices;
+using ValriRex.Common.Commands.Devices.Events;
+using ValriRex.Devices;
+using Xunit;
+
+namespace ValriRex.Tests
+{
+    /// <summary>
+    /// Mouse, mouse pad and universal-device jobs, sent as the UI app sends them, on devices of the
+    /// HID stand-in: each answers the universal protocol's requests through reply rules.
+    /// </summary>
+    [Collection("program")]
+    public class MouseJobTests
+    {
+        readonly ProgramFixture program;
+
+        public MouseJobTests(ProgramFixture program) => this.program = program;
+
+        /// <summary>The universal protocol's acknowledgement: A7 01, the acked report and sub-report, result.</summary>
+        static string Ack(string request, string result = "00") => request + "=a701" + request + result;
+
+        /// <summary>A universal mouse's device information (Device/01): ID, vendor, product, firmware, category.</summary>
+        static string Info(int pid, byte category)
+        {
+            var b = new byte[64];
+            b[0] = 0xa8; b[1] = 1; b[2] = 7; b[35] = 0xf0; b[36] = 0x03;
+            b[41] = (byte)pid; b[42] = (byte)(pid >> 8); b[43] = 5; b[44] = 1; b[53] = category;
+            return "a801=" + string.Concat(b.Select(x => x.ToString("x2")));
+        }
+
+        /// <summary>Live lighting frames: universal per-key, HX SetLED, mouse pad ShowLighting.</summary>
+        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2" };
+
+        static readonly object plugged = new object();
+        static SelviTecDevice haste2;
+
+        /// <summary>
+        /// A universal Haste 2 (wired), plugged once per run. Its reply rules: acks for its settings,
+        /// a failure ack for the sensor settings (so the engine re-sends them), a DPI-level report
+        /// when its brightness is set, and a left click in place of the ack of the key assignments' reset.
+        /// </summary>
+        SelviTecDevice Haste2()
+        {
+            lock (plugged)
+            {
+                if (haste2 == null)
+                    haste2 = Plug(@"\\?\hid#vid_03f0&pid_0b97&mi_02#7&d1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
+                        + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae05=ac01010001", Ack("ad01", "01"), Ack("ac01"),
+                            Ack("af07"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104"), Ack("b202")));
+                // Set up once the start's settings are through: its last one resets the macros.
+                Wait(() => Written(haste2, "af07").Length > 0);
+                return haste2;
+            }
+        }
+
+        SelviTecDevice Plug(params string[] lines)
+        {
+            var path = lines[0].Split(' ')[0];
+            program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
+            File.AppendAllLines(program.DeviceFile, lines);
+            program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
+            return SelviTecCenter.Center.FindDevice(path);
+        }
+
+        /// <summary>The reports written to the device that start with prefix.</summary>
+        string[] Written(SelviTecDevice device, string prefix)
+        {
+            using (var reader = new StreamReader(new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split('\n').Select(l => l.Split(' '))
+                    .Where(f => f.Length == 3 && (f[0] == "output" || f[0] == "feature") && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+        }
+
+        static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        /// <summary>Runs the command and gives back the reports with this prefix it wrote, once `count` of them are there.</summary>
+        string[] WrittenBy(SelviTecDevice device, string prefix, Action command, int count = 1)
+        {
+            // Whatever is still queued goes first: settings are quiet for a second (the live
+            // lighting frames run all the time).
+            for (int last = -1, now, i = 0; (now = Written(device, "").Count(r => !LiveFrames.Any(r.StartsWith))) != last && i < 10; last = now, i++)
+                Thread.Sleep(1000);
+            var before = Written(device, prefix).Length;
+            command();
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                var now = Written(device, prefix);
+                if (now.Length >= before + count)
+                    return now.Skip(before).ToArray();
+            }
+            throw new TimeoutException("no report " + prefix);
+        }
+
+        void Run(SelviTecDevice device, SelviTecDeviceCommandType target) =>
+            program.Send(new SelviTecDeviceCommand { Target = target, DeviceId = device.DeviceID });
+
+        void Run<T>(SelviTecDevice device, SelviTecDeviceCommandType target, T arg) =>
+            program.Send(new SelviTecDeviceCommand<T> { Target = target, DeviceId = device.DeviceID, Arg1 = arg });
+
+        [Fact]
+        public void Haste2SensorDPIsAreWrittenAndTheMouseReportsItsLevel()
+        {
+            var mouse = Haste2();
+            var dpis = mouse.GetSafePreset().Mouse.DPIs;
+            var report = WrittenBy(mouse, "ac01", () => Run(mouse, SelviTecDeviceCommandType.ApplySensorDPIs)).Last();
+            // Each stage: 50-DPI steps less one, low byte first, then its colour.
+            var first = (dpis[0].Dpi / 50 - 1).ToString("x4");
+            Assert.Equal(first.Substring(2) + first.Substring(0, 2) + dpis[0].Color.R.ToString("x2"), report.Substring(14, 6));
+
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            Run(mouse, SelviTecDeviceCommandType.ChangeBrightness_Args, 50);
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
+
+        [Fact]
+        public void Haste2SettingsCarryThePollingRateAndAreResentOnAFailureAck()
+        {
+            var mouse = Haste2();
+            // The mouse answers the sensor settings (lift distance) with a failure: the engine
+            // sends the queue again, three times at most.
+            var before = Written(mouse, "ad01").Length;
+            WrittenBy(mouse, "ad01", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 4);
+            Thread.Sleep(1500);
+            Assert.Equal(4, Written(mouse, "ad01").Length - before);
+            Assert.Equal(mouse.GetSafePreset().Mouse.PollingRate.ToString("x2"), Written(mouse, "ac01").Last().Substring(8, 2));
+        }
+
+        [Fact]
+        public void Haste2KeyAssignmentsAreSentAndAClickOfTheMouseReachesTheUI()
+        {
+            var mouse = Haste2();
+            program.Send(new DeviceKeyReceivedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            // A preset the program does not hold sends nothing.
+            var sent = WrittenBy(mouse, "ae05", () =>
+            {
+                Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, Guid.NewGuid());
+                Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, mouse.GetSafePreset().ID);
+            });
+            Assert.Single(sent);
+            Assert.Equal(KeyCode.MouseButtonLeft, program.NextEvent<DeviceKeyReceivedCommand>(e => e.DeviceId == mouse.DeviceID).keyCode);
+            // The click came in place of the ack: after waiting for it, the macros follow.
+            Wait(() => Written(mouse, "af07").Length > 0);
+        }
+
+        [Fact]
+        public void Haste2EffectsAreRenderedAndSyncedIntoAnOnboardProfile()
+        {
+            var mouse = Haste2();
+            Assert.NotEmpty(WrittenBy(mouse, "b101", () => Run(mouse, SelviTecDeviceCommandType.ApplyEffects)));
+
+            program.Send(new DeviceSyncProcessUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            var frames = WrittenBy(mouse, "b2", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0));
+            // Onboard profile 1: bit 0 of the profile mask.
+            Assert.Equal("0100", frames[0].Substring(4, 4));
+            Assert.Equal(10000, program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.Progress == 10000).Progress);
+        }
+
+        [Fact]
+        public void AWirelessHaste2MiniWakesReportsItsBatteryAndSleeps()
+        {
+            // The dongle reports the mouse connected, at 50 % and charging; a low-battery
+            // threshold of 5 is answered with 15 %, not charging; the onboard lighting with sleep.
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0da0&mi_02#7&d2&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
+                + string.Join(" ", Info(0x0da0, 0x81), "ab01=ab0101", "aa02=aa023201", "aa0105=aa020f00", "b202=ac0400", Ack("aa01"),
+                    Ack("ac01"), Ack("ad01"), Ack("ae05"), Ack("af07"), Ack("b001"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104")));
+            Wait(() => mouse.Battery == 50 && !mouse.Sleeping);
+            program.Send(new DeviceBatteryUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceChargingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceSleepingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+
+            // 3 is below the mouse's range: 5 is sent.
+            WrittenBy(mouse, "aa0105", () => Run(mouse, SelviTecDeviceCommandType.ApplyLowBatteryThreshold_Args, 3));
+            Assert.Equal(15, program.NextEvent<DeviceBatteryUpdatedCommand>(e => e.DeviceId == mouse.DeviceID).Battery);
+            Assert.Equal(ChargingStatus.NoCharging, program.NextEvent<DeviceChargingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).ChargingStatus);
+
+            Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0);
+            Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).Sleeping);
+        }
+
+        [Fact]
+        public void ASurgeTakesItsProfilePagesAckedOnItsNotificationEndpointAndReportsItsDPILevel()
+        {
+            // Its notification endpoint acks every report (00 00 00); applying a profile is
+            // answered with the mouse's DPI-stage report (stage 2) instead.
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0490&mi_01&col05#7&f1&0&0004&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65",
+                @"\\?\hid#vid_03f0&pid_0490&mi_02#7&f2&0&0001&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff01 1 65 0 0 0703=00074104f002 07=000000");
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            var pages = WrittenBy(mouse, "0701", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 2);
+            // Report 7, SetProfileData, the running profile, sub-command 0, page 0 of 2.
+            Assert.StartsWith("0701" + mouse.CurrentPresetID.ToString("x2") + "000002", pages[0]);
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
+
+        [Fact]
+        public void ThePulsefireMatShowsItsEffectsAndIgnoresADPILevel()
+        {
+            var pad = Plug(@"\\?\hid#vid_03f0&pid_0f8d&mi_01#7&f3&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65");
+            // A DPI level is a mouse's: the pad leaves it.
+            var color = new MemoryStream();
+            new Color { R = 255 }.Serialize(new BinaryWriter(color));
+            Run(pad, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray());
+            Assert.NotEmpty(WrittenBy(pad, "0004f2", () => Run(pad, SelviTecDeviceCommandType.ApplyEffects)));
+        }
+    }
+}
