@@ -27,7 +27,7 @@ namespace ValriRex.Tests
         static readonly string[] Fps =
         {
             @"\\?\hid#vid_0951&pid_16dc&mi_02&col05&rev_0900#8&a1&0&0004#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 0 0 264",
-            @"\\?\hid#vid_0951&pid_16dc&mi_02&col07&rev_0900#8&a1&0&0006#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 2 65 0 0 00=090000",
+            @"\\?\hid#vid_0951&pid_16dc&mi_02&col07&rev_0900#8&a1&0&0006#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 2 65 0 0 00=090000 07=090000",
         };
 
         static readonly string Main = PathOf(Fps[0]);
@@ -147,6 +147,20 @@ namespace ValriRex.Tests
             WaitReport(program, Main, "00030301", r => r.Substring(16, 2) == "ce", mark);
             // F1 (0,1) is key 10 and plays macro 0.
             WaitReport(program, Main, "0005030a0100", null, mark);
+        }
+
+        [Fact]
+        public void SyncPresetUploadsTheFramesAndSwitchingProfilesIsReported()
+        {
+            program.Send(new DeviceSyncProcessUpdatedCommand { Mode = EventCommandMode.Subscribe, DeviceId = Main });
+            var mark = Run(SelviTecDeviceCommandType.SyncPreset_Args, 1);
+            program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.Progress == 10000);
+            // Frame planes go to report 7, in groups of 7 frames.
+            Assert.NotEmpty(Reports(program, Main, "071801", mark));
+
+            program.Send(new DeviceOnboardProfileChangedCommand { Mode = EventCommandMode.Subscribe, DeviceId = Main });
+            Run(SelviTecDeviceCommandType.SwitchToOnboardProfile_Args, 1);
+            Assert.Equal(1, program.NextEvent<DeviceOnboardProfileChangedCommand>().ProfileId);
         }
     }
 }
