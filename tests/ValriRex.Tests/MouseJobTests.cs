@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -16,7 +17,7 @@ namespace ValriRex.Tests
     /// HID stand-in: each answers the universal protocol's requests through reply rules.
     /// </summary>
     [Collection("program")]
-    public class MouseJobTests
+    public class MouseJobTests : IDisposable
     {
         readonly ProgramFixture program;
 
@@ -37,66 +38,100 @@ namespace ValriRex.Tests
         /// <summary>Live lighting frames: universal per-key, HX SetLED, mouse pad ShowLighting.</summary>
         static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2" };
 
-        static readonly object plugged = new object();
-        static SelviTecDevice haste2;
-
         /// <summary>
-        /// A universal Haste 2 (wired), plugged once per run. Its reply rules: acks for its settings,
-        /// a failure ack for the sensor settings (so the engine re-sends them), a DPI-level report
-        /// when its brightness is set, and a left click in place of the ack of the key assignments' reset.
+        /// A universal Haste 2 (wired). Its reply rules: acks for its settings, a failure ack for
+        /// the sensor settings (so the engine re-sends them), a DPI-level report when its brightness
+        /// is set, and a left click in place of the ack of the key assignments' reset.
         /// </summary>
         SelviTecDevice Haste2()
         {
-            lock (plugged)
-            {
-                if (haste2 == null)
-                    haste2 = Plug(@"\\?\hid#vid_03f0&pid_0b97&mi_02#7&d1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
-                        + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae05=ac01010001", Ack("ad01", "01"), Ack("ac01"),
-                            Ack("af07"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104"), Ack("b202")));
-                // Set up once the start's settings are through: its last one resets the macros.
-                Wait(() => Written(haste2, "af07").Length > 0);
-                return haste2;
-            }
+            var mark = Mark();
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0b97&mi_02#7&d1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64 "
+                + string.Join(" ", Info(0x0b97, 0x01), "b001=ac0202", "ae05=ac01010001", Ack("ad01", "01"), Ack("ac01"),
+                    Ack("af07"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104"), Ack("b202")));
+            // Set up once the start's settings are through: its last one resets the macros.
+            Wait(() => Written(mouse, "af07", mark).Length > 0);
+            return mouse;
         }
+
+        readonly List<string> plugged = new List<string>();
 
         SelviTecDevice Plug(params string[] lines)
         {
             var path = lines[0].Split(' ')[0];
             program.Send(new DeviceAddedCommand { Mode = EventCommandMode.Subscribe });
+            // Events of earlier plugs of the same device are stale now.
+            while (program.Lights.TryTake(out _))
+            {
+            }
+            plugged.AddRange(lines);
             File.AppendAllLines(program.DeviceFile, lines);
-            program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
-            return SelviTecCenter.Center.FindDevice(path);
+            // Arrivals queue behind the devices still being set up: up to half a minute.
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    program.NextEvent<DeviceAddedCommand>(e => e.DeviceId == path);
+                    SelviTecDevice device = null;
+                    Wait(() => (device = SelviTecCenter.Center.FindDevice(path)) != null);
+                    return device;
+                }
+                catch (TimeoutException) when (i < 2)
+                {
+                }
+            }
         }
 
-        /// <summary>The reports written to the device that start with prefix.</summary>
-        string[] Written(SelviTecDevice device, string prefix)
+        /// <summary>Unplugs this test's devices: their live frames stop filling the log.</summary>
+        public void Dispose()
         {
-            using (var reader = new StreamReader(new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return reader.ReadToEnd().Split('\n').Select(l => l.Split(' '))
+            File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Except(plugged).ToArray());
+            var paths = plugged.Select(l => l.Split(' ')[0]).ToList();
+            Wait(() => paths.All(p => SelviTecCenter.Center.FindDevice(p) == null));
+        }
+
+        long Mark() => File.Exists(program.DeviceLog) ? new FileInfo(program.DeviceLog).Length : 0;
+
+        /// <summary>The reports written to the device, from `from` bytes into the log, that start with prefix.</summary>
+        string[] Written(SelviTecDevice device, string prefix, long from)
+        {
+            using (var stream = new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(from, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd().Split('\n').Select(l => l.Split(' '))
                     .Where(f => f.Length == 3 && (f[0] == "output" || f[0] == "feature") && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+            }
         }
 
         static void Wait(Func<bool> done)
         {
-            for (int i = 0; i < 100 && !done(); i++)
+            for (int i = 0; i < 150 && !done(); i++)
                 Thread.Sleep(100);
             Assert.True(done());
         }
+
+        /// <summary>Where the last command run by WrittenBy starts in the log.</summary>
+        long commandMark;
 
         /// <summary>Runs the command and gives back the reports with this prefix it wrote, once `count` of them are there.</summary>
         string[] WrittenBy(SelviTecDevice device, string prefix, Action command, int count = 1)
         {
             // Whatever is still queued goes first: settings are quiet for a second (the live
             // lighting frames run all the time).
-            for (int last = -1, now, i = 0; (now = Written(device, "").Count(r => !LiveFrames.Any(r.StartsWith))) != last && i < 10; last = now, i++)
-                Thread.Sleep(1000);
-            var before = Written(device, prefix).Length;
-            command();
-            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            for (int i = 0; i < 10; i++)
             {
-                var now = Written(device, prefix);
-                if (now.Length >= before + count)
-                    return now.Skip(before).ToArray();
+                var quiet = Mark();
+                Thread.Sleep(1000);
+                if (Written(device, "", quiet).All(r => LiveFrames.Any(r.StartsWith)))
+                    break;
+            }
+            commandMark = Mark();
+            command();
+            for (int i = 0; i < 150; i++, Thread.Sleep(100))
+            {
+                var now = Written(device, prefix, commandMark);
+                if (now.Length >= count)
+                    return now;
             }
             throw new TimeoutException("no report " + prefix);
         }
@@ -128,11 +163,10 @@ namespace ValriRex.Tests
             var mouse = Haste2();
             // The mouse answers the sensor settings (lift distance) with a failure: the engine
             // sends the queue again, three times at most.
-            var before = Written(mouse, "ad01").Length;
             WrittenBy(mouse, "ad01", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 4);
             Thread.Sleep(1500);
-            Assert.Equal(4, Written(mouse, "ad01").Length - before);
-            Assert.Equal(mouse.GetSafePreset().Mouse.PollingRate.ToString("x2"), Written(mouse, "ac01").Last().Substring(8, 2));
+            Assert.Equal(4, Written(mouse, "ad01", commandMark).Length);
+            Assert.Equal(mouse.GetSafePreset().Mouse.PollingRate.ToString("x2"), Written(mouse, "ac01", commandMark).Last().Substring(8, 2));
         }
 
         [Fact]
@@ -149,7 +183,7 @@ namespace ValriRex.Tests
             Assert.Single(sent);
             Assert.Equal(KeyCode.MouseButtonLeft, program.NextEvent<DeviceKeyReceivedCommand>(e => e.DeviceId == mouse.DeviceID).keyCode);
             // The click came in place of the ack: after waiting for it, the macros follow.
-            Wait(() => Written(mouse, "af07").Length > 0);
+            Wait(() => Written(mouse, "af07", commandMark).Length > 0);
         }
 
         [Fact]
