@@ -20,6 +20,7 @@
 #define HIDSIM_H
 
 #include <ctype.h>
+#include <pthread.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -124,16 +125,28 @@ static inline int hidsim_find(struct hidsim_device *devs, int n, const char *pat
     return -1;
 }
 
+/* The log stays open (appending, a line at a time) while its name stays the same. */
 static inline void hidsim_log(const char *fmt, ...)
 {
+    static pthread_mutex_t log_lock = PTHREAD_MUTEX_INITIALIZER;
+    static FILE *log;
+    static char log_name[512];
     const char *file = getenv("VALRIREX_HID_LOG");
-    FILE *f = (file && *file) ? fopen(file, "a") : stderr;
-    if (!f) return;
-    va_list ap;
-    va_start(ap, fmt);
-    vfprintf(f, fmt, ap);
-    va_end(ap);
-    if (f != stderr) fclose(f);
+    pthread_mutex_lock(&log_lock);
+    if (file && *file && (!log || strcmp(file, log_name) != 0)) {
+        if (log) fclose(log);
+        log = fopen(file, "a");
+        if (log) setvbuf(log, NULL, _IOLBF, 0);
+        snprintf(log_name, sizeof log_name, "%s", file);
+    }
+    FILE *f = (file && *file) ? log : stderr;
+    if (f) {
+        va_list ap;
+        va_start(ap, fmt);
+        vfprintf(f, fmt, ap);
+        va_end(ap);
+    }
+    pthread_mutex_unlock(&log_lock);
 }
 
 static inline void hidsim_log_report(const char *what, const char *path, const uint8_t *buf, int len)

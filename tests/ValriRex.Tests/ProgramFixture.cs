@@ -69,7 +69,10 @@ namespace ValriRex.Tests
         /// <summary>Sends a command as the UI app does and gives back the program's reply.</summary>
         public ValueSet Send(object command)
         {
-            return Commands.SendMessageAsync(command.Serialize()).GetAwaiter().GetResult().Message;
+            var message = command.Serialize();
+            var reply = System.Threading.Tasks.Task.Run(() => Commands.SendMessageAsync(message).GetAwaiter().GetResult());
+            Assert.True(reply.Wait(TimeSpan.FromSeconds(60)), "no reply to " + command.GetType().Name);
+            return reply.Result.Message;
         }
 
         public T Reply<T>(object command)
@@ -78,10 +81,10 @@ namespace ValriRex.Tests
             return value;
         }
 
-        /// <summary>The next lights-channel message of type T within a few seconds.</summary>
+        /// <summary>The next lights-channel message of type T within half a minute.</summary>
         public T NextEvent<T>(Func<T, bool> match = null)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var deadline = DateTime.UtcNow.AddSeconds(30);
             while (Lights.TryTake(out var message, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
             {
                 if (message.TryDeserialize(out T value) && (match == null || match(value)))
