@@ -119,7 +119,10 @@ namespace ValriRex.Tests
 
             Assert.Contains(events, e => e.State == UpdateFirmwareState.UpdatingProduct && e.Progress == 120000);
             Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
-            var blocks = File.ReadLines(program.DeviceLog).Where(line => line.Contains("pid_088c") && line.Contains(" 00c4")).ToList();
+            // Output reports reach the log from the stand-in's reader thread, a moment after the write.
+            List<string> blocks = null;
+            for (int i = 0; i < 50 && (blocks == null || blocks.Count < 3); i++, Thread.Sleep(100))
+                blocks = File.ReadLines(program.DeviceLog).Where(line => line.Contains("pid_088c") && line.Contains(" 00c4")).ToList();
             Assert.Equal(3, blocks.Count);
             Assert.Contains(" 00c4003c00000102030405", blocks[0]);
         }
