@@ -12,7 +12,9 @@
  * (hex bytes) is a reply rule: a report written to any interface of the same device (VID and
  * PID) that starts with <prefix> queues <answer> as the next input report of the interface whose
  * line holds the rule; <answer>+<answer>... queues several in turn. The first rule of a line that
- * matches answers. A line "> <path> <hex>" added while the program runs has that interface send
+ * matches answers. HidD_GetFeature and HidD_GetInputReport on that interface give the last
+ * such answer, as it stands, until the device is written to again; without one they give the
+ * last report written under the report ID asked for. A line "> <path> <hex>" added while the program runs has that interface send
  * the input report <hex> once, as a key pressed on the device would. Every report written is appended, as hex, to the file named by
  * VALRIREX_HID_LOG (standard error when unset).
  */

@@ -27,6 +27,8 @@ struct device_state {
     struct hidsim_device dev;
     uint8_t *last[256]; /* last report written under each report ID */
     int last_len[256];
+    uint8_t answer[HIDSIM_MAX_REPORT]; /* the last rule answer since the device was written to */
+    int answer_len;
 };
 
 struct open_handle {
@@ -123,12 +125,17 @@ static void written_locked(struct device_state *s, const char *what, const uint8
     /* The rules of every interface of the same device (VID and PID) apply; the answer arrives on
        the interface whose line holds the rule, as a keyboard acks on its notification endpoint. */
     for (int i = 0; i < nstates; i++) {
+        if (states[i]->dev.vid == s->dev.vid && states[i]->dev.pid == s->dev.pid) states[i]->answer_len = 0;
+    }
+    for (int i = 0; i < nstates; i++) {
         struct device_state *t = states[i];
         for (int r = 0; t->dev.vid == s->dev.vid && t->dev.pid == s->dev.pid && r < t->dev.nrules; r++) {
             struct hidsim_rule *rule = &t->dev.rules[r];
             if (rule->prefix_len <= len && memcmp(rule->prefix, buf, rule->prefix_len) == 0) {
                 do {
                     queue_input(t, rule->answer, rule->answer_len);
+                    memcpy(t->answer, rule->answer, rule->answer_len);
+                    t->answer_len = rule->answer_len;
                     rule++;
                 } while (++r < t->dev.nrules && rule->chained);
                 break;
@@ -293,17 +300,21 @@ int hidsim_written(void *handle, const char *what, const uint8_t *buf, int len)
     return h != NULL;
 }
 
-/* Fills buf with the last report written under buf[0]'s report ID (zeros when none was). */
+/* Fills buf with the last rule answer since the device was written to, else with the last report
+   written under buf[0]'s report ID (zeros when none was). */
 int hidsim_last_report(void *handle, uint8_t *buf, int len)
 {
     pthread_mutex_lock(&lock);
     struct open_handle *h = find_handle(handle);
     if (h) {
         uint8_t id = buf[0];
-        int n = h->state->last_len[id] < len ? h->state->last_len[id] : len;
+        struct device_state *s = h->state;
+        int from_rule = s->answer_len > 0;
+        int have = from_rule ? s->answer_len : s->last_len[id];
+        int n = have < len ? have : len;
         memset(buf, 0, len);
         buf[0] = id;
-        if (n > 0) memcpy(buf, h->state->last[id], n);
+        if (n > 0) memcpy(buf, from_rule ? s->answer : s->last[id], n);
     }
     pthread_mutex_unlock(&lock);
     return h != NULL;
