@@ -4,7 +4,8 @@
 # Mono 6.8 looks for that program name as written (backslashes and all), first in the current
 # folder and then in each PATH folder, so a link to this script under that name goes into a folder
 # on PATH (see README). Of the commands after /c, joined by &, it runs `chcp <n>` and
-# `netsh wlan show interfaces`, and prints their output with Windows line ends.
+# `netsh wlan show interfaces`, and prints their output with Windows line ends; any other
+# command it runs from PATH (002's `pnputil`, stubs/drivers). It exits as the last command did.
 #
 # The interface comes from the file named by VALRIREX_WLAN_INTERFACE (default: wlan.txt beside
 # this script), one `<label>=<value>` a line, the labels as netsh writes them (Name, Description,
@@ -42,14 +43,19 @@ show_interfaces() {
 }
 
 [ "$1" = "/c" ] || [ "$1" = "/C" ] && shift
-cmd=""
-for arg in "$@" "&"; do
-    if [ "$arg" != "&" ]; then cmd="${cmd:+$cmd }$arg"; continue; fi
-    case "$cmd" in
-        "chcp "*) printf 'Active code page: %s\r\n' "${cmd#chcp }" ;;
+line="$*"
+status=0
+set -f
+IFS='&'
+for cmd in $line; do
+    IFS=' '
+    set -- $cmd
+    case "$*" in
+        "chcp "*) printf 'Active code page: %s\r\n' "$2" ;;
         "netsh wlan show interfaces") printf '\r\n'; show_interfaces ;;
         "") ;;
-        *) printf "'%s' is not recognized as an internal or external command,\r\noperable program or batch file.\r\n" "${cmd%% *}" >&2 ;;
+        *) if command -v "$1" > /dev/null; then "$@"; status=$?; else
+            printf "'%s' is not recognized as an internal or external command,\r\noperable program or batch file.\r\n" "$1" >&2; status=1; fi ;;
     esac
-    cmd=""
 done
+exit $status

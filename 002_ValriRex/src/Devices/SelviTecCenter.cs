@@ -1778,6 +1778,7 @@ namespace ValriRex.Devices {
 
             string outputStdResult = process.StandardOutput.ReadToEnd();
             string outputErrResult = process.StandardError.ReadToEnd();
+            process.WaitForExit();
             // A failed run gives null rather than an empty list; both callers turn null into an
             // empty list with ??.
             if (process.ExitCode != 0) {
