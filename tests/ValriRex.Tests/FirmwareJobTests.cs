@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,9 @@ using System.Threading;
 using ValriRex.Common.Commands;
 using ValriRex.Common.Commands.Devices;
 using ValriRex.Common.Commands.Devices.Events;
+using ValriRex.Common.Communication;
 using ValriRex.Devices;
+using Windows.ApplicationModel.AppService;
 using Xunit;
 
 namespace ValriRex.Tests
@@ -75,6 +78,16 @@ namespace ValriRex.Tests
             return events;
         }
 
+        // The same interfaces as the headset tests' DuoCast: one device per VID/PID in the program.
+        static readonly string[] Duocast =
+        {
+            @"\\?\hid#vid_03f0&pid_0a8c&mi_03#9&b15&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64",
+            @"\\?\hid#vid_03f0&pid_098c&mi_00#9&b15&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 64 64 64",
+            HidPath("vid_03f0&pid_088c", "d3"),
+        };
+
+        static readonly string Cloud2Core = HidPath("vid_03f0&pid_0995&mi_03&col02&rev_0001", "f2");
+
         static void Image(string name, int size) => File.WriteAllBytes(Path.Combine(FirmwareFolder, name), new byte[size]);
 
         [Fact]
@@ -91,8 +104,9 @@ namespace ValriRex.Tests
         }
 
         [Fact]
-        public void HidUpdateFailsWithoutAnImageAndWhenTheDeviceDoesNotAnswer()
+        public void HidUpdateStreamsTheImageToADeviceThatAnswersItsQuery()
         {
+            // An Origins 60 without its image, then without an answer to the query.
             var path = HidPath("vid_0951&pid_1734&mi_03&rev_0001", "c1");
             File.Delete(Path.Combine(FirmwareFolder, "09511734.bin"));
             Plug(path);
@@ -102,15 +116,25 @@ namespace ValriRex.Tests
             var events = Update(path, SelviTecDeviceModel.KeyboardAlloyOrigins60);
             Assert.Equal(UpdateFirmwareState.Updating, events.First().State);
             Assert.Equal(UpdateFirmwareState.Failure, events.Last().State);
+
+            // A Haste answers the query (02 01 aa 55) with 0xfa in byte 5: unlock, query, count, 3 blocks, finish.
+            var haste = HidPath("vid_0951&pid_1727&mi_03&rev_0001", "c2");
+            File.WriteAllBytes(Path.Combine(FirmwareFolder, "09511727.bin"), Enumerable.Range(0, 130).Select(i => (byte)i).ToArray());
+            Plug(haste + " ff13 1 65 65 65 0201aa55=0201aa5500fa");
+            events = Update(haste, SelviTecDeviceModel.MousePulsefireHaste);
+            Assert.Equal(new[] { 0, 142, 285, 428, 571, 714, 857, 1000 }, events.Select(e => e.Progress));
+            Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
+            var reports = File.ReadLines(program.DeviceLog).Where(line => line.StartsWith("feature " + haste)).Select(line => line.Split(' ')[2].TrimEnd('0')).ToList();
+            var image = string.Concat(Enumerable.Range(0, 128).Select(i => i.ToString("x2")));
+            Assert.Equal(new[] { "0205aa55000000000003", "02" + image.Substring(0, 128), "02" + image.Substring(128), "028081", "0407aa55" }, reports.Skip(reports.LastIndexOf("0201aa55") + 1).Take(5));
         }
 
         [Fact]
         public void DuocastFlashesItsCodecThrough003AndItsControllerBlocksOverHid()
         {
-            // The same interfaces as the headset tests' DuoCast: one device per VID/PID in the program.
-            var codec = @"\\?\hid#vid_03f0&pid_0a8c&mi_03#9&b15&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+            var codec = Duocast[0].Split(' ')[0];
             File.Delete(Path.Combine(FirmwareFolder, "03F00A8C.rfw"));
-            Plug(codec + " ff00 1 64 64 64", codec.Replace("0a8c&mi_03#9&b15&0&0000", "098c&mi_00#9&b15&0&0001") + " ff00 1 64 64 64", HidPath("vid_03f0&pid_088c", "d3"));
+            Plug(Duocast);
             Assert.Equal(UpdateFirmwareState.Failure, Update(codec, SelviTecDeviceModel.Microphone_Duocast).Last().State);
 
             Image("03F00A8C.rfw", 100);
@@ -149,11 +173,10 @@ namespace ValriRex.Tests
             Image("095116E2.sfw", 500);
             Assert.Equal(UpdateFirmwareState.Success, Update(dart, SelviTecDeviceModel.MousePulsefireDart).Last().State);
 
-            var headset = HidPath("vid_03f0&pid_0995&mi_03&col02&rev_0001", "f2");
             Image("03F00795.bin", 4096);
             Image("03F00995.bin", 4096);
-            Plug(headset);
-            Assert.Equal(UpdateFirmwareState.Success, Update(headset, SelviTecDeviceModel.Headset_Cloud2CoreWireless).Last().State);
+            Plug(Cloud2Core);
+            Assert.Equal(UpdateFirmwareState.Success, Update(Cloud2Core, SelviTecDeviceModel.Headset_Cloud2CoreWireless).Last().State);
         }
 
         [Fact]
@@ -168,6 +191,41 @@ namespace ValriRex.Tests
             var events = Update(path, SelviTecDeviceModel.UniversalMousePulsefireHaste2Wireless);
             Assert.Equal(UpdateFirmwareState.UpdatingProduct, events.First().State);
             Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
+        }
+
+        [Fact]
+        public void InstallDriversAddsTheDtsPackagesAndReportsTheEnd()
+        {
+            // cmd.exe, pnputil (its store in the local folder) and the installer are stood in under stubs/.
+            var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+            Environment.SetEnvironmentVariable("PATH", $"{stubs}/wlan:{stubs}/drivers:" + Environment.GetEnvironmentVariable("PATH"));
+            var dts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Native", "AudioDTS");
+            Directory.CreateDirectory(dts);
+            foreach (var inf in Directory.GetFiles(Path.Combine(stubs, "drivers", "AudioDTS")))
+                File.Copy(inf, Path.Combine(dts, Path.GetFileName(inf)), true);
+            // A DTS headset, and a DuoCast whose driver files are missing: it is left out.
+            Plug(Cloud2Core);
+            Plug(Duocast);
+            var progress = new BlockingCollection<SelviTecCenterCommand<int, int>>();
+            Windows.Foundation.TypedEventHandler<AppServiceConnection, AppServiceRequestReceivedEventArgs> handler = (sender, e) =>
+            {
+                if (e.Request.Message.TryDeserialize(out SelviTecCenterCommand<int, int> command))
+                    progress.Add(command);
+            };
+            program.Commands.RequestReceived += handler;
+            try
+            {
+                program.Send(new SelviTecCenterCommand { CommandType = SelviTecCenterCommandType.InstallDrivers });
+                Assert.True(progress.TryTake(out var end, TimeSpan.FromSeconds(10)));
+                Assert.Equal((SelviTecCenterCommandType.UpdateDriverInstallationProgress, 1000, -10000), (end.CommandType, end.Arg1, end.Arg2));
+            }
+            finally
+            {
+                program.Commands.RequestReceived -= handler;
+                Directory.Delete(dts, true);
+            }
+            var store = File.ReadLines(Path.Combine(program.LocalFolder, "DriverStore.txt")).Select(line => line.Split('|')[1]);
+            Assert.Equal(new[] { "dtsapo4xhpxv2x64.inf", "dtshpxv2_selvitec_ext.inf", "dtshpxv2apo4xservice.inf" }, store.OrderBy(name => name));
         }
 
         [Fact]
