@@ -35,8 +35,8 @@ namespace ValriRex.Tests
             return "a801=" + string.Concat(b.Select(x => x.ToString("x2")));
         }
 
-        /// <summary>Live lighting frames: universal per-key, HX SetLED, mouse pad ShowLighting.</summary>
-        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2" };
+        /// <summary>Live lighting frames: universal per-key, HX SetLED, Haste and mouse pad ShowLighting, Dart / Haste Wireless ShowLighting.</summary>
+        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2", "0081", "000000", "00d20000" };
 
         /// <summary>
         /// A universal Haste 2 (wired). Its reply rules: acks for its settings, a failure ack for
@@ -85,10 +85,14 @@ namespace ValriRex.Tests
         /// <summary>Unplugs this test's devices: their live frames stop filling the log.</summary>
         public void Dispose()
         {
-            File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Except(plugged).ToArray());
+            // Input lines stay, repeated ones too: the stand-in counts them.
+            File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Where(l => !plugged.Contains(l)).ToArray());
             var paths = plugged.Select(l => l.Split(' ')[0]).ToList();
             Wait(() => paths.All(p => SelviTecCenter.Center.FindDevice(p) == null));
         }
+
+        /// <summary>The interface at path sends one input report, as the device does.</summary>
+        void Input(string path, string report) => File.AppendAllText(program.DeviceFile, "> " + path + " " + report + "\n");
 
         long Mark() => File.Exists(program.DeviceLog) ? new FileInfo(program.DeviceLog).Length : 0;
 
@@ -209,13 +213,13 @@ namespace ValriRex.Tests
                     Ack("ac01"), Ack("ad01"), Ack("ae05"), Ack("af07"), Ack("b001"), Ack("b101"), Ack("b102"), Ack("b103"), Ack("b104")));
             Wait(() => mouse.Battery == 50 && !mouse.Sleeping);
             program.Send(new DeviceBatteryUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
-            program.Send(new DeviceChargingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
             program.Send(new DeviceSleepingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
 
             // 3 is below the mouse's range: 5 is sent.
             WrittenBy(mouse, "aa0105", () => Run(mouse, SelviTecDeviceCommandType.ApplyLowBatteryThreshold_Args, 3));
             Assert.Equal(15, program.NextEvent<DeviceBatteryUpdatedCommand>(e => e.DeviceId == mouse.DeviceID).Battery);
-            Assert.Equal(ChargingStatus.NoCharging, program.NextEvent<DeviceChargingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).ChargingStatus);
+            // Its charging event may pass the battery's on the way: the state is read.
+            Wait(() => mouse.ChargingStatus == ChargingStatus.NoCharging);
 
             Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0);
             Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).Sleeping);
@@ -244,6 +248,92 @@ namespace ValriRex.Tests
             new Color { R = 255 }.Serialize(new BinaryWriter(color));
             Run(pad, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray());
             Assert.NotEmpty(WrittenBy(pad, "0004f2", () => Run(pad, SelviTecDeviceCommandType.ApplyEffects)));
+        }
+
+        /// <summary>
+        /// A wired Pulsefire Haste. Its feature reports answer each request with the opcode in byte 2
+        /// and 1 in byte 4, the device information with the skin in byte 21; its notification
+        /// endpoint acks every report (05 AC AC AC). The key map's header is left unanswered.
+        /// </summary>
+        [Fact]
+        public void AWiredHasteWritesItsProfileReportsItsDPILevelAndStopsAtAnUnackedKeyMap()
+        {
+            var notification = @"\\?\hid#vid_03f0&pid_0f8f&mi_01&col04#7&e2&0&0003#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+            var mark = Mark();
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0f8f&mi_03#7&e1&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65 000405=0004050001"
+                + new string('0', 32) + "01 " + string.Join(" ", new[] { "000466", "000467", "000477", "070402" }.Select(op => op + "=" + op + "0001")),
+                notification + " ff13 1 65 0 0 00=05acacac 07=05acacac");
+            Wait(() => Written(mouse, "070451", mark).Length > 0);
+            Assert.Equal(Common.Devices.ColorSkins.WhiteWhite, mouse.ColorSkin);
+            // The profile: each stage's sensor key from byte 21, low byte first.
+            var dpis = mouse.GetSafePreset().Mouse.DPIs;
+            var profile = WrittenBy(mouse, "000300", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings))[0];
+            Assert.Equal(((SelviTecMouseDevice)mouse).GetDPIKey(dpis[0].Dpi).ToString("x2") + "00", profile.Substring(42, 4));
+
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            Input(notification, "0509000002");
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+
+            // The key map's header goes out unanswered: neither the table nor the macros follow.
+            WrittenBy(mouse, "070451", () => Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, mouse.GetSafePreset().ID));
+            Thread.Sleep(2000);
+            Assert.Empty(Written(mouse, "070465", commandMark));
+        }
+
+        /// <summary>
+        /// A Pulsefire Haste Wireless dongle (firmware 0x100A, as bundled) whose mouse is connected:
+        /// each output report is answered with the same command byte.
+        /// </summary>
+        [Fact]
+        public void AHasteWirelessDongleSyncsItsLightingAndReportsDPIChargingAndSleep()
+        {
+            var mark = Mark();
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_028e&mi_02&rev_100a#7&e3&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 0 0046=004600000101 "
+                + "0057=005712010000000403020100 005000=005000000000000000000302 005004=00500400000200 005001=00500100008e04000000030201 0051=00510000005a0005 "
+                + string.Join(" ", new[] { "00d0", "00d1", "00d2", "00d3", "00d4", "00de" }.Select(c => c + "=" + c)));
+            // Set up once the low-battery threshold is through; the skin is the most frequent colour read.
+            Wait(() => Written(mouse, "00d1", mark).Length > 0);
+            Assert.Equal(Common.Devices.ColorSkins.WhiteWhite, mouse.ColorSkin);
+
+            program.Send(new DeviceSyncProcessUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            Assert.NotEmpty(WrittenBy(mouse, "00da", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0)));
+            program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.DeviceId == mouse.DeviceID && e.Progress == 10000);
+
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceChargingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            program.Send(new DeviceSleepingStatusChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            // Its status reports, one change each: stage 1 with the DPI button, charging by wire, then
+            // the mouse gone to sleep.
+            Input(mouse.DeviceID, "00ff03010001000020");
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+            Input(mouse.DeviceID, "00ff03010101000000");
+            Assert.Equal(ChargingStatus.WireCharging, program.NextEvent<DeviceChargingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).ChargingStatus);
+            Input(mouse.DeviceID, "00ff03010100000000");
+            Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID && e.Sleeping).Sleeping);
+        }
+
+        /// <summary>A Pulsefire Dart dongle (firmware 0x1008, as bundled; its mouse 1230), connected.</summary>
+        [Fact]
+        public void ADartTakesItsPollingRateAndThresholdAndStepsItsDPIOnItsToggleButtonAlone()
+        {
+            var mark = Mark();
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_068e&mi_02&rev_1008#7&e4&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 0 0046=004600000101 "
+                + "0057=005712010000000403020100 005000=00500000000000000000000302010000 0051=0051000000460100 "
+                + string.Join(" ", new[] { "00d0", "00d1", "00d2", "00d3", "00d4", "00d5", "00d6", "00de" }.Select(c => c + "=" + c)));
+            Wait(() => Written(mouse, "00d1", mark).Length > 0);
+            var preset = mouse.GetSafePreset().Mouse;
+            // 8, 4, 2, 1 ms are the mouse's rates 0 to 3.
+            var rate = WrittenBy(mouse, "00d0", () => Run(mouse, SelviTecDeviceCommandType.ApplyPollingRate)).Last();
+            Assert.Equal("01" + Array.IndexOf(new[] { 8, 4, 2, 1 }, (int)preset.PollingRate).ToString("x2"), rate.Substring(8, 4));
+            Assert.Equal("010f", WrittenBy(mouse, "00d1", () => Run(mouse, SelviTecDeviceCommandType.ApplyLowBatteryThreshold_Args, 15)).Last().Substring(8, 4));
+
+            // Its status reports the stage before the step. With the left button also down, the
+            // DPI button steps nothing.
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            int count = preset.DPIs.Count, skipped = (preset.DPIStage + 1) % count, taken = (preset.DPIStage + 2) % count;
+            Input(mouse.DeviceID, "00ff03" + ((skipped + count - 1) % count).ToString("x2") + "0101000021");
+            Input(mouse.DeviceID, "00ff03" + ((taken + count - 1) % count).ToString("x2") + "0101000020");
+            Assert.Equal(taken, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
         }
     }
 }

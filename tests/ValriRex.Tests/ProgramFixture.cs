@@ -37,6 +37,10 @@ namespace ValriRex.Tests
 
         public ProgramFixture()
         {
+            // Mono reads each HID interface on a pool thread for the device's life (Windows waits
+            // on the overlapped read without one): with a pool as small as the cores, the
+            // program's own work then waits for threads the pool adds only while the CPU is idle.
+            ThreadPool.SetMinThreads(64, 64);
             Directory.CreateDirectory(LocalFolder);
             File.WriteAllText(DeviceFile, "");
             Environment.SetEnvironmentVariable("VALRIREX_HID_DEVICES", DeviceFile);
