@@ -335,5 +335,30 @@ namespace ValriRex.Tests
             Input(mouse.DeviceID, "00ff03" + ((taken + count - 1) % count).ToString("x2") + "0101000020");
             Assert.Equal(taken, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
         }
+
+        /// <summary>
+        /// A Pulsefire Core (firmware 0x0462, as bundled): its notification endpoint acks every
+        /// report; the device information is answered with the skin in the first data byte.
+        /// </summary>
+        [Fact]
+        public void ACoreReadsItsSkinSyncsIntoTheNextOnboardProfileAndTakesOnlyItsDPIReports()
+        {
+            var notification = @"\\?\hid#vid_03f0&pid_0d8f&mi_02&rev_0462#7&e6&0&0001#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0d8f&mi_01&col05&rev_0462#7&e5&0&0004#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65 07810002=078100020001000101",
+                notification + " ff01 1 65 0 0 07=000000");
+            Wait(() => mouse.ColorSkin == Common.Devices.ColorSkins.WhiteWhite);
+
+            program.Send(new DeviceSyncProcessUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            // Preset 1 goes to onboard profile 2, its lighting frames with it.
+            Assert.StartsWith("07010200", WrittenBy(mouse, "070102", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 1))[0]);
+            program.NextEvent<DeviceSyncProcessUpdatedCommand>(e => e.DeviceId == mouse.DeviceID && e.Progress == 10000);
+            Assert.NotEmpty(Written(mouse, "07040201", commandMark));
+
+            // A DPI report whose kind is neither 1 nor 2 carries no level.
+            program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
+            Input(notification, "0007410403010000");
+            Input(notification, "0007410401020000");
+            Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+        }
     }
 }
