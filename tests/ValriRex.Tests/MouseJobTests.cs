@@ -35,8 +35,11 @@ namespace ValriRex.Tests
             return "a801=" + string.Concat(b.Select(x => x.ToString("x2")));
         }
 
-        /// <summary>Live lighting frames: universal per-key, HX SetLED, Haste and mouse pad ShowLighting, Dart / Haste Wireless ShowLighting.</summary>
-        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2", "0081", "000000", "00d20000" };
+        /// <summary>
+        /// Reports sent all the time: live lighting frames (universal per-key, HX SetLED, Haste and
+        /// mouse pad ShowLighting, Dart / Haste Wireless ShowLighting) and the wireless mice's battery query.
+        /// </summary>
+        static readonly string[] LiveFrames = { "b101", "b102", "070400", "0004f2", "0081", "000000", "00d20000", "0051" };
 
         /// <summary>
         /// A universal Haste 2 (wired). Its reply rules: acks for its settings, a failure ack for
@@ -334,6 +337,11 @@ namespace ValriRex.Tests
             Input(mouse.DeviceID, "00ff03" + ((skipped + count - 1) % count).ToString("x2") + "0101000021");
             Input(mouse.DeviceID, "00ff03" + ((taken + count - 1) % count).ToString("x2") + "0101000020");
             Assert.Equal(taken, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
+
+            // The UI's DPI flash shows its colour on the mouse.
+            var color = new MemoryStream();
+            new Color { R = 1, G = 2, B = 3 }.Serialize(new BinaryWriter(color));
+            WrittenBy(mouse, "00d2000008010203", () => Run(mouse, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray()));
         }
 
         /// <summary>
