@@ -44,6 +44,11 @@ namespace ValriRex.Tests
             listener.Start();
             Environment.SetEnvironmentVariable("VALRIREX_LOCALFOLDER", LocalFolder);
             Environment.SetEnvironmentVariable("VALRIREX_APPSERVICE_PORT", ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+            // Crash reports go to a free loopback port: AppJobTests listens there for one.
+            var sentry = new TcpListener(IPAddress.Loopback, 0);
+            sentry.Start();
+            Environment.SetEnvironmentVariable("SENTRY_DSN", $"http://key@127.0.0.1:{((IPEndPoint)sentry.LocalEndpoint).Port}/1");
+            sentry.Stop();
             var main = typeof(MainForm).Assembly.GetType("ValriRex.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
             new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
             AcceptChannels(2);
