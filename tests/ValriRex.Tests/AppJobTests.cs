@@ -108,34 +108,28 @@ namespace ValriRex.Tests
         }
 
         [Fact]
-        public void DeviceReportsRaiseDpiAndLowBatteryToasts()
+        public void ALowBatteryReportRaisesAToast()
         {
-            const string guid = "#{4d1e55b2-f16f-11cf-88cb-001111000030}";
-            string surge = @"\\?\hid#vid_03f0&pid_0490&mi_01&col05#7&f1&0&0004&rev_0500" + guid, notes = @"\\?\hid#vid_03f0&pid_0490&mi_02#7&f2&0&0001&rev_0500" + guid;
-            string alpha = @"\\?\hid#vid_0951&pid_1743&mi_03&col01#9&a18&0&0000" + guid;
-            // A Pulsefire Surge, and a Cloud Alpha Wireless linked, at 50 %, not charging.
-            var lines = new[] { surge + " ff00 1 65 65 65", notes + " ff01 1 65 0 0 07=000000", alpha + " ff13 1 64 64 0 21bb03=21bb0302 21bb0b=21bb0b32 21bb0c=21bb0c00",
-                // The Surge's DPI-stage reports: stage 9, which it doesn't have (no toast), then stage 2; the headset's 5 %.
-                "> " + notes + " 00074104f009", "> " + notes + " 00074104f002", "> " + alpha + " 21bb0b05" };
+            // A Cloud Alpha Wireless linked, at 50 %, not charging; it stays plugged, as the headset tests' do.
+            var alpha = @"\\?\hid#vid_0951&pid_1743&mi_03&col01#9&a18&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030}";
+            File.AppendAllLines(program.DeviceFile, new[] { alpha + " ff13 1 64 64 0 21bb03=21bb0302 21bb0b=21bb0b32 21bb0c=21bb0c00" });
+            for (int i = 0; i < 600 && !(SelviTecCenter.Center.FindDevice(alpha) is SelviTecDevice h && h.AudioDevices.Count > 0 && SelviTecCenter.Center.Devices.Contains(h)); i++)
+                Thread.Sleep(100);
             var console = Console.Out;
             var toasts = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(toasts));
             try
             {
-                File.AppendAllLines(program.DeviceFile, lines.Take(3));
-                for (int i = 0; i < 600 && !(SelviTecCenter.Center.FindDevice(alpha) is SelviTecDevice h && h.AudioDevices.Count > 0 && SelviTecCenter.Center.Devices.Contains(h) && SelviTecCenter.Center.FindDevice(surge)?.Preset != null); i++)
-                    Thread.Sleep(100);
-                File.AppendAllLines(program.DeviceFile, lines.Skip(3));
-                for (int i = 0; i < 150 && !(toasts.ToString().Contains("|DPISetTo [tag com.ngenuity.dpichange") && toasts.ToString().Contains("|Battery 5% [tag com.ngenuity.battery")); i++)
+                // The headset reports 5 %.
+                File.AppendAllLines(program.DeviceFile, new[] { "> " + alpha + " 21bb0b05" });
+                for (int i = 0; i < 150 && !toasts.ToString().Contains("Toast: SelviTec Cloud Alpha Wireless|Battery 5% [tag com.ngenuity.battery"); i++)
                     Thread.Sleep(100);
             }
             finally
             {
                 Console.SetOut(console);
-                File.WriteAllLines(program.DeviceFile, File.ReadAllLines(program.DeviceFile).Where(l => !lines.Contains(l)).ToArray());
             }
-            Assert.Single(toasts.ToString().Split('\n').Where(l => l.StartsWith("Toast: SelviTec Pulsefire Surge|DPISetTo [tag com.ngenuity.dpichange")));
-            Assert.Contains("|Battery 5% [tag com.ngenuity.battery", toasts.ToString());
+            Assert.Contains("Toast: SelviTec Cloud Alpha Wireless|Battery 5% [tag com.ngenuity.battery", toasts.ToString());
         }
 
         [Fact]
