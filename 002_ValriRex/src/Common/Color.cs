@@ -79,8 +79,9 @@ namespace ValriRex.Common
         }
 
         /// <summary>
-        /// Composes top over below ("over" operator). A fully transparent pair gives transparent
-        /// black.
+        /// Composes top over below ("over" operator) as it shows over black: R, G and B come out
+        /// premultiplied, so a translucent colour over a transparent one is dimmed (keys show no
+        /// alpha). A fully transparent pair gives transparent black.
         /// </summary>
         public static Color Blend(Color top, Color below)
         {
@@ -91,7 +92,7 @@ namespace ValriRex.Common
             {
                 return new Color();
             }
-            Func<byte, byte, byte> mix = (ct, cb) => (byte)Math.Round((ct * at + cb * ab * (1 - at)) / a);
+            Func<byte, byte, byte> mix = (ct, cb) => (byte)Math.Round(ct * at + cb * ab * (1 - at));
             return new Color
             {
                 A = (byte)Math.Round(a * 255),

@@ -12,6 +12,9 @@ namespace ValriRex.Devices
     {
         public virtual void AddCommand(T1 cmd)
         {
+            // A new lighting frame replaces the ones still queued: the engine renders faster than
+            // a keyboard takes frames, so they would otherwise pile up and show ever later.
+            if (cmd is T2) ClearLightingCommands();
             AddCommandInternal(cmd);
         }
 

@@ -64,7 +64,7 @@ namespace ValriRex.Effects.Keyboard
             if(!effect.Color.IsRandom)
             {
                 var color = Item.Color.GetSolidColor();
-                if (!_color.Equals(color))
+                if (!color.Equals(_color))
                 {
                     _color = color;
                 }
