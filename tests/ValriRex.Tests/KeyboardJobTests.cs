@@ -207,7 +207,6 @@ namespace ValriRex.Tests
         /// <summary>Escape's colour in a lighting report: 16 LEDs of 81 R G B from byte 1, Escape's LED is 0.</summary>
         static string Escape(string report) => report.Substring(4, 6);
 
-
         [Fact]
         public void BreathingDimsItsKeysAndAPreviewTakesOverTheClearedEngine()
         {
