@@ -274,9 +274,14 @@ namespace ValriRex.Tests
     [Collection("program")]
     public class MKW100PresetTests
     {
+        readonly ProgramFixture program;
+
+        public MKW100PresetTests(ProgramFixture program) => this.program = program;
+
         [Fact]
         public void TheSixEffectsSavedLoadBackAfterARestart()
         {
+            Assert.True(program.Reply<bool>(new AppCommand { CommandType = AppCommandType.CheckConnection }));
             var breathing = MKW100Preset.Instance.Effects[3];
             breathing.Speed = breathing.Speed == 12000 ? 12500 : 12000;
             MKW100Preset.Instance.Save();
