@@ -338,7 +338,8 @@ namespace ValriRex.Tests
             Input(mouse.DeviceID, "00ff03" + ((taken + count - 1) % count).ToString("x2") + "0101000020");
             Assert.Equal(taken, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
 
-            // The UI's DPI flash shows its colour on the mouse.
+            // The UI's DPI flash shows its colour on the mouse (over no other effect).
+            Run(mouse, SelviTecDeviceCommandType.ClearEngineEffects);
             var color = new MemoryStream();
             new Color { R = 1, G = 2, B = 3 }.Serialize(new BinaryWriter(color));
             WrittenBy(mouse, "00d2000008010203", () => Run(mouse, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray()));
