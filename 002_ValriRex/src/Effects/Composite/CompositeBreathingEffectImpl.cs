@@ -104,7 +104,7 @@ namespace ValriRex.Effects.Composite
             if (!effect.Color.IsRandom)
             {
                 Color color = Item.Color.GetSolidColor();
-                if (!_color.Equals(color))
+                if (!color.Equals(_color))
                 {
                     _color = color;
                 }

@@ -76,7 +76,7 @@ namespace ValriRex.Effects.Mouse
             {
                 var color = Item.Color.GetSolidColor();
 
-                if (!_color.Equals(color))
+                if (!color.Equals(_color))
                 {
                     _color = color;
                 }

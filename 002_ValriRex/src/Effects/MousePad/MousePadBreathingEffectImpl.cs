@@ -67,7 +67,7 @@ namespace ValriRex.Effects.MousePad
             if (!item.Color.IsRandom)
             {
                 var color = Item.Color.GetSolidColor();
-                if (!_color.Equals(color))
+                if (!color.Equals(_color))
                 {
                     _color = color;
                 }
