@@ -25,14 +25,18 @@ namespace ValriRex.Devices.Mouse
         public Color[] DPIColors { get; set; }
         public uint[] Buttons { get; set; }
 
-        public ProfilePulsefireFPSPro()
+        public ProfilePulsefireFPSPro() : this(10)
+        {
+        }
+
+        protected ProfilePulsefireFPSPro(int buttons)
         {
             DPIs = new ushort[5];
             DPIBans = new byte[5];
             DPIColors = new Color[5];
             for (int i = 0; i < DPIColors.Length; i++)
                 DPIColors[i] = Color.FromRGB(0, 0, 0);
-            Buttons = new uint[10];
+            Buttons = new uint[buttons];
         }
 
         public void ToBuffer(byte[] buffer, int offset)

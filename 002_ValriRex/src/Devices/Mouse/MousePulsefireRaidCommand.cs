@@ -6,51 +6,14 @@ using ValriRex.Model;
 namespace ValriRex.Devices.Mouse
 {
     /// <summary>
-    /// Onboard profile of the Pulsefire Raid: five DPI stages in steps of 50 with their colours
-    /// and enable flags, the report rate and 13 32-bit button words.
+    /// Onboard profile of the Pulsefire Raid: the FPS Pro's layout with 13 32-bit button words.
     /// </summary>
-    public class ProfilePulsefireRaid
+    public class ProfilePulsefireRaid : ProfilePulsefireFPSPro
     {
-        /// <summary>
-        /// Layout: intensity, stage, report rate at 0..2, DPIs (16-bit) at 3..12, enable flags at
-        /// 13..17, colours at 18..32, button words (little-endian) from 33 on.
-        /// </summary>
-        public const int Length = 33 + 13 * 4;
+        public new const int Length = 33 + 13 * 4;
 
-        public byte LEDIntensity { get; set; }
-        public byte DPIStage { get; set; }
-        public byte ReportRate { get; set; }
-        public ushort[] DPIs { get; set; }
-        public byte[] DPIBans { get; set; }
-        public Color[] DPIColors { get; set; }
-        public uint[] Buttons { get; set; }
-
-        public ProfilePulsefireRaid()
+        public ProfilePulsefireRaid() : base(13)
         {
-            DPIs = new ushort[5];
-            DPIBans = new byte[5];
-            DPIColors = new Color[5];
-            for (int i = 0; i < DPIColors.Length; i++)
-                DPIColors[i] = Color.FromRGB(0, 0, 0);
-            Buttons = new uint[13];
-        }
-
-        public void ToBuffer(byte[] buffer, int offset)
-        {
-            buffer[offset] = LEDIntensity;
-            buffer[offset + 1] = DPIStage;
-            buffer[offset + 2] = ReportRate;
-            for (int i = 0; i < DPIs.Length; i++)
-                Utils.ConvertShort2Bytes(DPIs[i], buffer, offset + 3 + i * 2);
-            Array.Copy(DPIBans, 0, buffer, offset + 13, 5);
-            for (int i = 0; i < DPIColors.Length; i++)
-            {
-                buffer[offset + 18 + i * 3] = DPIColors[i].R;
-                buffer[offset + 19 + i * 3] = DPIColors[i].G;
-                buffer[offset + 20 + i * 3] = DPIColors[i].B;
-            }
-            for (int i = 0; i < Buttons.Length; i++)
-                Array.Copy(BitConverter.GetBytes(Buttons[i]), 0, buffer, offset + 33 + i * 4, 4);
         }
     }
 
