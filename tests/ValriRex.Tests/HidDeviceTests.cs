@@ -38,15 +38,18 @@ namespace ValriRex.Tests
         /// <summary>Where the stand-in's log ends now: reports written later are read from there.</summary>
         internal static long Mark(ProgramFixture program) => File.Exists(program.DeviceLog) ? new FileInfo(program.DeviceLog).Length : 0;
 
-        /// <summary>The reports written to a device since the mark, as hex, from the stand-in's log.</summary>
-        internal static string[] Reports(ProgramFixture program, string path, string prefix, long from = 0)
+        /// <summary>
+        /// The reports on a device's interface since the mark, as hex, from the stand-in's log; with
+        /// writtenOnly, those the program wrote (feature and output), not the device's input.
+        /// </summary>
+        internal static string[] Reports(ProgramFixture program, string path, string prefix, long from = 0, bool writtenOnly = false)
         {
             if (!File.Exists(program.DeviceLog)) return new string[0];
             using (var stream = new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
             {
                 stream.Position = from;
-                return reader.ReadToEnd().Split('\n').Select(l => l.Split(' ')).Where(f => f.Length == 3 && f[1] == path && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
+                return reader.ReadToEnd().Split('\n').Select(l => l.Split(' ')).Where(f => f.Length == 3 && (!writtenOnly || f[0] != "input") && f[1] == path && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
             }
         }
 

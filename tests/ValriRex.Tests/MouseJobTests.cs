@@ -97,18 +97,10 @@ namespace ValriRex.Tests
         /// <summary>The interface at path sends one input report, as the device does.</summary>
         void Input(string path, string report) => File.AppendAllText(program.DeviceFile, "> " + path + " " + report + "\n");
 
-        long Mark() => File.Exists(program.DeviceLog) ? new FileInfo(program.DeviceLog).Length : 0;
+        long Mark() => HidDeviceTests.Mark(program);
 
         /// <summary>The reports written to the device, from `from` bytes into the log, that start with prefix.</summary>
-        string[] Written(SelviTecDevice device, string prefix, long from)
-        {
-            using (var stream = new FileStream(program.DeviceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(from, SeekOrigin.Begin);
-                return new StreamReader(stream).ReadToEnd().Split('\n').Select(l => l.Split(' '))
-                    .Where(f => f.Length == 3 && (f[0] == "output" || f[0] == "feature") && f[1] == device.DeviceID && f[2].StartsWith(prefix)).Select(f => f[2]).ToArray();
-            }
-        }
+        string[] Written(SelviTecDevice device, string prefix, long from) => HidDeviceTests.Reports(program, device.DeviceID, prefix, from, writtenOnly: true);
 
         static void Wait(Func<bool> done)
         {
