@@ -190,6 +190,8 @@ namespace ValriRex.Tests
         {
             var mouse = Haste2();
             Assert.NotEmpty(WrittenBy(mouse, "b101", () => Run(mouse, SelviTecDeviceCommandType.ApplyEffects)));
+            // The live frames carry the effect's colours (RGB from byte 4), not black.
+            Wait(() => Written(mouse, "b10200", commandMark).Any(r => r.Substring(8, 6) != "000000"));
 
             program.Send(new DeviceSyncProcessUpdatedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
             var frames = WrittenBy(mouse, "b2", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0));

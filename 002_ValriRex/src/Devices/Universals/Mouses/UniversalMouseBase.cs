@@ -101,7 +101,8 @@ namespace ValriRex.Devices.Universals.Mouses
 
         protected override void RenderFrameToDevice(List<LightingItem> items)
         {
-            // The items argument is not used; the whole Keys list is sent as per-key colors.
+            // The frame's colours go onto Keys, and the whole Keys list is sent as per-key colors.
+            base.RenderFrameToDevice(items);
             SetLightings(Keys);
         }
 
