@@ -1,8 +1,9 @@
 /*
  * Stand-in for the Airoha DFU library AirohaHidCoreLib.dll (imported by 002 as
  * Airoha_SDK_2_10_2/, Airoha_SDK_3_3_1/ and Airoha_SDK_3_3_4/AirohaHidCoreLib.dll; see the
- * AirohaSDK_* wrappers). There is no device to flash: it keeps the state it is given (device type,
- * VID/PID, target, mode, image paths), reads the package header and the images from disk, and
+ * AirohaSDK_* wrappers). It finds the headset in the simulated HID device list (hidsim.h) and
+ * flashes nothing: it keeps the state it is given (device type, VID/PID, target, mode, image
+ * paths), reads the package header and the images from disk, and
  * reports through the registered result callback as the updaters wait for it: the DFU info query,
  * transfer progress in percent, the reboot after the transfer and the result of applying it.
  * Each call is recorded as one line in the file named by AIROHA_LOG (standard error when unset).
@@ -12,6 +13,8 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+
+#include "hidsim.h"
 
 #if defined(__i386__)
 #define SDKCALL __attribute__((stdcall))
@@ -100,10 +103,16 @@ void setDfuPartnerFilepath(const char *path)
     record("setDfuPartnerFilepath %s", partner_path);
 }
 
-/* -1 without a device id, 0 once the library holds the device. */
+/* 0 once the library holds the device: one listed in the simulated HID device list (hidsim.h)
+ * with this VID and PID; -1 when none is. */
 int initialize(uint16_t vid, uint16_t pid)
 {
-    initialized = vid != 0 && pid != 0;
+    struct hidsim_device *devs = malloc(HIDSIM_MAX_DEVICES * sizeof *devs);
+    int n = devs ? hidsim_load(devs, HIDSIM_MAX_DEVICES) : 0;
+    initialized = 0;
+    for (int i = 0; i < n && !initialized; i++)
+        initialized = vid != 0 && devs[i].vid == vid && devs[i].pid == pid;
+    free(devs);
     transferred = 0;
     dev_vid = vid;
     dev_pid = pid;

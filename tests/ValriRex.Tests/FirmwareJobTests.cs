@@ -66,10 +66,20 @@ namespace ValriRex.Tests
         /// </summary>
         List<DeviceFirmwareUpdatingCommand> Update(string deviceId, SelviTecDeviceModel model)
         {
+            Start(deviceId);
+            return Events(deviceId, model);
+        }
+
+        void Start(string deviceId)
+        {
             if (!subscribed)
                 program.Send(new DeviceFirmwareUpdatingCommand { Mode = EventCommandMode.Subscribe });
             subscribed = true;
             program.Send(new SelviTecCenterCommand<string> { CommandType = SelviTecCenterCommandType.UpdateFirmware, Arg1 = deviceId });
+        }
+
+        List<DeviceFirmwareUpdatingCommand> Events(string deviceId, SelviTecDeviceModel model)
+        {
             var events = new List<DeviceFirmwareUpdatingCommand>();
             do
                 events.Add(program.NextEvent<DeviceFirmwareUpdatingCommand>(e => e.Model == model));
@@ -176,7 +186,13 @@ namespace ValriRex.Tests
             Image("03F00795.bin", 4096);
             Image("03F00995.bin", 4096);
             Plug(Cloud2Core);
-            Assert.Equal(UpdateFirmwareState.Success, Update(Cloud2Core, SelviTecDeviceModel.Headset_Cloud2CoreWireless).Last().State);
+            // The library takes only a listed device: until the headset's own interface is
+            // plugged, the updater asks for it and waits.
+            Start(Cloud2Core);
+            Assert.Equal(UpdateFirmwareState.PlugProduct, program.NextEvent<DeviceFirmwareUpdatingCommand>(e => e.Model == SelviTecDeviceModel.Headset_Cloud2CoreWireless).State);
+            Assert.Throws<TimeoutException>(() => program.NextEvent<DeviceFirmwareUpdatingCommand>(e => e.Model == SelviTecDeviceModel.Headset_Cloud2CoreWireless, 5));
+            File.AppendAllLines(program.DeviceFile, new[] { HidPath("vid_03f0&pid_0795", "f3") + " ff13 1 65 65 65" });
+            Assert.Equal(UpdateFirmwareState.Success, Events(Cloud2Core, SelviTecDeviceModel.Headset_Cloud2CoreWireless).Last().State);
         }
 
         [Fact]

@@ -90,10 +90,10 @@ namespace ValriRex.Tests
             return value;
         }
 
-        /// <summary>The next lights-channel message of type T within half a minute.</summary>
-        public T NextEvent<T>(Func<T, bool> match = null)
+        /// <summary>The next lights-channel message of type T within the seconds given (half a minute).</summary>
+        public T NextEvent<T>(Func<T, bool> match = null, int seconds = 30)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(30);
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (Lights.TryTake(out var message, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
             {
                 if (message.TryDeserialize(out T value) && (match == null || match(value)))
