@@ -127,6 +127,9 @@ namespace ValriRex.Tests
             program.Send(new SelviTecCenterCommand<string, string> { CommandType = SelviTecCenterCommandType.SendOsdData, Arg1 = "no monitor", Arg2 = "{\"Brightness\":{\"CurrentValue\":10,\"MaxValue\":100}}" });
             program.Send(new SelviTecCenterCommand<string, string> { CommandType = SelviTecCenterCommandType.SendOsdData, Arg1 = id, Arg2 = "{\"Brightness\":{\"CurrentValue\":40,\"MaxValue\":100}}" });
             Assert.Contains("\"Brightness\":{\"CurrentValue\":40,", program.NextEvent<MonitorDataRefreshCommand>().OsdJson);
+            // A value above the monitor's maximum is refused, and the UI is told the one it holds.
+            program.Send(new SelviTecCenterCommand<string, string> { CommandType = SelviTecCenterCommandType.SendOsdData, Arg1 = id, Arg2 = "{\"Brightness\":{\"CurrentValue\":150,\"MaxValue\":100}}" });
+            Assert.Contains("\"Brightness\":{\"CurrentValue\":40,", program.NextEvent<MonitorDataRefreshCommand>().OsdJson);
 
             File.WriteAllText(osdOpen, "");
             Assert.Equal(id, program.NextEvent<MonitorOsdOnCommand>().DeviceId);

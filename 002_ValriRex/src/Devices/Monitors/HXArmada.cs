@@ -120,7 +120,7 @@ namespace ValriRex.Devices.Monitors
             {
                 if (update.Crosshair.IsEnable != null)
                     SetVendorVCP(VCP_CROSSHAIR_ENABLE, update.Crosshair.IsEnable.Value ? 1u : 0u);
-                // Written only when Update will take it, that is with the same number of shapes.
+                // Written only with the same number of shapes as the monitor has.
                 if (update.Crosshair.Configures != null && OsdData.Crosshair?.Configures != null
                     && update.Crosshair.Configures.Count == OsdData.Crosshair.Configures.Count)
                 {

@@ -9,7 +9,7 @@ namespace ValriRex.Devices.Monitors
     /// <summary>
     /// A monitor driven over DDC/CI. The OSD settings are read once at construction; OsdData is
     /// null when the monitor does not answer, and the center then drops it. Settings are written
-    /// by VCP code and merged into OsdData, and a poll of the OSD-open code tells the center when
+    /// by VCP code and OsdData is read back after them, and a poll of the OSD-open code tells the center when
     /// the monitor's own menu opens.
     /// </summary>
     public abstract class SelviTecMonitorBase
@@ -58,7 +58,8 @@ namespace ValriRex.Devices.Monitors
                 return;
             }
             WriteOsdData(update);
-            new OsdConfig.Builder().Update(OsdData, update);
+            // Read back: a value the monitor refused keeps the one it holds.
+            OsdData = ReadOsdData() ?? OsdData;
             SelviTecCenter.Center.RequestFreshOsd(this);
         }
 
