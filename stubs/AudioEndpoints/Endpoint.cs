@@ -1,7 +1,10 @@
 // Stand-in for a Windows audio endpoint (IMMDevice with IAudioEndpointVolume, IAudioMeterInformation
 // and the sidetone volume/mute of the device topology): a simulated endpoint that keeps its volume,
-// mute, sidetone and peak level in memory.
+// mute and sidetone in memory and carries the level a user gives it in the file named by
+// VALRIREX_AUDIO_LEVELS.
 using System;
+using System.Globalization;
+using System.IO;
 
 namespace AudioEndpoints
 {
@@ -64,11 +67,35 @@ namespace AudioEndpoints
         }
 
         /// <summary>
-        /// The level the endpoint carries (0..1), as IAudioMeterInformation.GetPeakValue reads it.
-        /// A muted endpoint reads 0.
+        /// The level the endpoint carries (0..1): its line "VID:PID render|capture LEVEL" (hex ids)
+        /// in the file named by VALRIREX_AUDIO_LEVELS ('#' starts a comment), read at each call;
+        /// 0 without one.
         /// </summary>
-        public float PeakLevel { get; set; }
+        public float PeakLevel
+        {
+            get
+            {
+                var path = Environment.GetEnvironmentVariable("VALRIREX_AUDIO_LEVELS");
+                try
+                {
+                    foreach (var line in string.IsNullOrEmpty(path) ? new string[0] : File.ReadAllLines(path))
+                    {
+                        var f = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                        if (f.Length == 3 && f[0].Equals($"{VendorId:x4}:{ProductId:x4}", StringComparison.OrdinalIgnoreCase) && f[1].Equals(Flow.ToString(), StringComparison.OrdinalIgnoreCase)
+                            && float.TryParse(f[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float level))
+                        {
+                            return level;
+                        }
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                return 0f;
+            }
+        }
 
+        /// <summary>The peak meter: PeakLevel at the endpoint's volume, 0 while muted.</summary>
         public float GetPeakValue()
         {
             return _muted ? 0f : Math.Max(0f, Math.Min(1f, PeakLevel * _volume));
