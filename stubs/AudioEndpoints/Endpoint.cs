@@ -1,10 +1,12 @@
-// Stand-in for a Windows audio endpoint (IMMDevice with IAudioEndpointVolume, IAudioMeterInformation
-// and the sidetone volume/mute of the device topology): a simulated endpoint that keeps its volume,
-// mute and sidetone in memory and carries the level a user gives it in the file named by
-// VALRIREX_AUDIO_LEVELS.
+// Stand-in for a Windows audio endpoint (IMMDevice with IAudioEndpointVolume, IAudioMeterInformation,
+// the sidetone volume/mute of the device topology, and the audio client that plays and records on
+// it): a simulated endpoint that keeps its volume, mute and sidetone in memory and carries the level
+// a user gives it in the file named by VALRIREX_AUDIO_LEVELS.
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 
 namespace AudioEndpoints
 {
@@ -16,6 +18,9 @@ namespace AudioEndpoints
 
     public class Endpoint
     {
+        /// <summary>Mono float samples (-1..1) at this rate are what Play and Record take and give.</summary>
+        public const int SampleRate = 48000;
+
         private float _volume = 1.0f;
         private bool _muted;
         private float _sidetoneVolume;
@@ -93,6 +98,29 @@ namespace AudioEndpoints
                 }
                 return 0f;
             }
+        }
+
+        /// <summary>Plays the samples, taking as long as they last; one line on standard error per buffer.</summary>
+        public void Play(float[] samples)
+        {
+            Log("played", samples);
+            Thread.Sleep(samples.Length * 1000 / SampleRate);
+        }
+
+        /// <summary>Records `count` samples, taking as long as they last: a 1 kHz tone at GetPeakValue().</summary>
+        public float[] Record(int count)
+        {
+            Thread.Sleep(count * 1000 / SampleRate);
+            var level = GetPeakValue();
+            var samples = Enumerable.Range(0, count).Select(n => level * (float)Math.Sin(2 * Math.PI * 1000 * n / SampleRate)).ToArray();
+            Log("recorded", samples);
+            return samples;
+        }
+
+        private void Log(string what, float[] samples)
+        {
+            var peak = samples.Select(o => Math.Abs(o)).DefaultIfEmpty().Max();
+            Console.Error.WriteLine($"audio: {Flow.ToString().ToLowerInvariant()} {VendorId:x4}:{ProductId:x4} {what} {samples.Length} samples, peak {peak.ToString("0.00", CultureInfo.InvariantCulture)}");
         }
 
         /// <summary>The peak meter: PeakLevel at the endpoint's volume, 0 while muted.</summary>

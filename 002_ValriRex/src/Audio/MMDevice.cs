@@ -8,7 +8,8 @@ namespace ValriRex.Audio
 {
     /// <summary>
     /// One audio endpoint of a device (render or capture): volume, mute, the sidetone (monitoring)
-    /// level of the same device, and a peak meter that reports while it is started.
+    /// level of the same device, a peak meter that reports while it is started, and the sound
+    /// played on it or recorded from it.
     /// </summary>
     public class MMDevice
     {
@@ -54,6 +55,21 @@ namespace ValriRex.Audio
         }
 
         internal Endpoint Endpoint => _endpoint;
+
+        /// <summary>Play and Record take and give mono samples (-1..1) at this rate.</summary>
+        public int SampleRate => Endpoint.SampleRate;
+
+        /// <summary>Plays the samples on a render endpoint; returns once they have played.</summary>
+        public void Play(float[] samples)
+        {
+            _endpoint.Play(samples);
+        }
+
+        /// <summary>Records `count` samples from a capture endpoint; returns once they are recorded.</summary>
+        public float[] Record(int count)
+        {
+            return _endpoint.Record(count);
+        }
 
         /// <summary>
         /// Raised every 50 ms with the endpoint's peak level (0..1) while the meter runs.

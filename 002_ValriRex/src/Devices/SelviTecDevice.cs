@@ -1417,12 +1417,12 @@ namespace ValriRex.Devices
 
         public void TestSpeaker()
         {
-            RunAudioTest();
+            RunAudioTest(false);
         }
 
         public void TestMicrophone()
         {
-            RunAudioTest();
+            RunAudioTest(true);
         }
 
         /// <summary>
@@ -1435,20 +1435,47 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// A test runs three seconds and reports its progress (0..1) ten times a second.
+        /// The speaker test plays a one-second 1 kHz tone on the device's render endpoint; the
+        /// microphone test records one second from its capture endpoint and plays it back there.
+        /// Progress (0..1) follows the tenth-second buffers recorded and played; a device without
+        /// those endpoints reports none.
         /// </summary>
-        private void RunAudioTest()
+        private void RunAudioTest(bool microphone)
         {
+            var render = AudioDevices.SafeClone().FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Render);
+            var capture = AudioDevices.SafeClone().FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Capture);
+            if (render == null || microphone && capture == null)
+            {
+                return;
+            }
             _audioTest?.Cancel();
             var cts = new CancellationTokenSource();
             _audioTest = cts;
-            Task.Run(async () =>
+            Task.Run(() =>
             {
-                const int steps = 30;
-                for (int i = 0; i <= steps && !cts.IsCancellationRequested; i++)
+                const int buffers = 10;
+                int length = render.SampleRate / buffers, steps = microphone ? 2 * buffers : buffers, done = 0;
+                var sound = new List<float[]>();
+                for (int i = 0; i < buffers && !cts.IsCancellationRequested; i++)
                 {
-                    AudioDeviceTestProgressUpdated?.Invoke(this, (float)i / steps);
-                    await Task.Delay(100);
+                    if (microphone)
+                    {
+                        sound.Add(capture.Record(length));
+                        AudioDeviceTestProgressUpdated?.Invoke(this, (float)++done / steps);
+                    }
+                    else
+                    {
+                        sound.Add(Enumerable.Range(i * length, length).Select(n => 0.5f * (float)Math.Sin(2 * Math.PI * 1000 * n / render.SampleRate)).ToArray());
+                    }
+                }
+                foreach (var buffer in sound)
+                {
+                    if (cts.IsCancellationRequested)
+                    {
+                        break;
+                    }
+                    render.Play(buffer);
+                    AudioDeviceTestProgressUpdated?.Invoke(this, (float)++done / steps);
                 }
             });
         }
