@@ -1,4 +1,5 @@
 using AudioEndpoints;
+using Libs.NGeniousAudio.IPCService;
 using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Common;
 using ValriRex.Common.Commands;
@@ -15,8 +16,8 @@ namespace ValriRex.Audio
     /// <summary>
     /// The program's audio layer: it matches each registered device with its audio endpoints
     /// (render and capture, found by the device's USB ids), forwards endpoint mute changes to the
-    /// device, serves the shortcut keys (mute, microphone volume) and keeps the APO settings that
-    /// the NGenious APO commands write, per endpoint and DSP mode.
+    /// device, serves the shortcut keys (mute, microphone volume) and hands the NGenious APO
+    /// commands to the audio toolbox's APO service, per endpoint and DSP mode.
     /// </summary>
     public sealed class HXAudio
     {
@@ -26,7 +27,7 @@ namespace ValriRex.Audio
 
         private readonly List<SelviTecDevice> _devices = new List<SelviTecDevice>();
         private readonly Dictionary<string, MMDevice> _endpoints = new Dictionary<string, MMDevice>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, object> _apoValues = new Dictionary<string, object>();
+        private readonly HashSet<string> _apoEndpoints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, (bool Muted, float Volume, bool SidetoneMuted, float SidetoneVolume)> _endpointState = new Dictionary<string, (bool, float, bool, float)>();
 
         public static HXAudio Instance => _instance.Value;
@@ -109,16 +110,16 @@ namespace ValriRex.Audio
                 Logger.WriteLine($"HXAudio: no render endpoint for {device?.Model}");
                 return string.Empty;
             }
-            lock (_apoValues)
+            lock (_apoEndpoints)
             {
-                _apoValues[Key(render.Id, DSP_MODE.DSP_MODE_UNSET, APOCommandType.None)] = true;
+                _apoEndpoints.Add(render.Id);
             }
             return render.Id;
         }
 
         /// <summary>
-        /// Stores a set request. SetEQBand carries (band, EQ_BAND_SETTING) and is kept per band;
-        /// LoadPropFile carries the file path; every other request keeps its single value.
+        /// Hands a set request to the APO service. SetEQBand carries (band, EQ_BAND_SETTING) and is
+        /// set per band; LoadPropFile carries the file path; every other request sets its single value.
         /// </summary>
         public void APOSetCommand(APOCommandType type, string deviceId, DSP_MODE mode, params object[] args)
         {
@@ -128,32 +129,26 @@ namespace ValriRex.Audio
                 return;
             }
             object value = args == null || args.Length == 0 ? null : args.Length == 1 ? args[0] : args;
-            lock (_apoValues)
+            if (type == APOCommandType.SetEQBand && args != null && args.Length == 2 && args[1] is EQ_BAND_SETTING band)
             {
-                if (type == APOCommandType.SetEQBand && args != null && args.Length == 2)
-                {
-                    _apoValues[Key(deviceId, mode, type) + "/" + Convert.ToUInt32(args[0])] = args[1];
-                }
-                else
-                {
-                    _apoValues[Key(deviceId, mode, type)] = value;
-                }
+                APOService.Current.SetEQBand(deviceId, mode, Convert.ToUInt32(args[0]), band);
+            }
+            else
+            {
+                APOService.Current.Set(deviceId, mode, type.ToString(), value);
             }
             Logger.WriteLine($"HXAudio: APO {type} {deviceId} {mode} = {string.Join(", ", (args ?? new object[0]).Select(Describe))}");
         }
 
         /// <summary>
-        /// Reads back what the matching set request stored; default(T) when it was never set.
+        /// Asks the APO service for the value of the matching set request; default(T) when it was
+        /// never set.
         /// </summary>
         public T APOGetCommand<T>(APOCommandType type, string deviceId, DSP_MODE mode)
         {
-            var setType = SetTypeOf(type);
-            lock (_apoValues)
+            if (APOService.Current.TryGet(deviceId, mode, SetTypeOf(type).ToString(), out object value) && value is T)
             {
-                if (_apoValues.TryGetValue(Key(deviceId, mode, setType), out object value) && value is T)
-                {
-                    return (T)value;
-                }
+                return (T)value;
             }
             return default(T);
         }
@@ -165,9 +160,9 @@ namespace ValriRex.Audio
         public void ApplyPropFile(string path)
         {
             List<string> ids;
-            lock (_apoValues)
+            lock (_apoEndpoints)
             {
-                ids = _apoValues.Keys.Where(o => o.EndsWith("|" + DSP_MODE.DSP_MODE_UNSET + "|" + APOCommandType.None)).Select(o => o.Split('|')[0]).ToList();
+                ids = _apoEndpoints.ToList();
             }
             foreach (var id in ids)
             {
@@ -345,11 +340,6 @@ namespace ValriRex.Audio
                 case APOCommandType.GetSpeakerAngle: return APOCommandType.SetSpeakerAngle;
                 default: return type;
             }
-        }
-
-        private static string Key(string deviceId, DSP_MODE mode, APOCommandType type)
-        {
-            return (deviceId ?? string.Empty).ToLowerInvariant() + "|" + mode + "|" + type;
         }
 
         private static string Describe(object value)

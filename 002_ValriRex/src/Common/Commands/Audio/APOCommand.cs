@@ -1,3 +1,4 @@
+using Libs.NGeniousAudio.IPCService;
 using Libs.NGeniousAudio.Toolbox;
 using ValriRex.Audio;
 using ValriRex.Common.Communication;
