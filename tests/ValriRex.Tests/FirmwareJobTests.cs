@@ -8,6 +8,7 @@ using ValriRex.Common.Commands;
 using ValriRex.Common.Commands.Devices;
 using ValriRex.Common.Commands.Devices.Events;
 using ValriRex.Common.Communication;
+using ValriRex.Common.Devices;
 using ValriRex.Devices;
 using Windows.ApplicationModel.AppService;
 using Xunit;
@@ -193,8 +194,17 @@ namespace ValriRex.Tests
             Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
         }
 
+        /// <summary>Takes the interface out of the device file until the program lets it go, then plugs it again.</summary>
+        SelviTecDevice Replug(string path)
+        {
+            HidDeviceTests.Unplug(program, new[] { path + " ff13 1 65 65 65" });
+            for (int i = 0; i < 100 && SelviTecCenter.Center.FindDevice(path) != null; i++)
+                Thread.Sleep(100);
+            return Plug(path);
+        }
+
         [Fact]
-        public void InstallDriversAddsTheDtsPackagesAndReportsTheEnd()
+        public void InstallDriversAddsTheDtsPackagesThatADtsHeadsetPluggedAgainBinds()
         {
             // cmd.exe, pnputil (its store in the local folder) and the installer are stood in under stubs/.
             var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
@@ -203,8 +213,12 @@ namespace ValriRex.Tests
             Directory.CreateDirectory(dts);
             foreach (var inf in Directory.GetFiles(Path.Combine(stubs, "drivers", "AudioDTS")))
                 File.Copy(inf, Path.Combine(dts, Path.GetFileName(inf)), true);
-            // A DTS headset, and a DuoCast whose driver files are missing: it is left out.
-            Plug(Cloud2Core);
+            // A DTS headset whose packages the store lacks binds no APO; a DuoCast whose driver files are missing is left out.
+            File.Delete(Path.Combine(program.LocalFolder, "DriverStore.txt"));
+            program.Send(new DeviceUpdatedCommand { Mode = EventCommandMode.Subscribe });
+            var headset = Replug(Cloud2Core);
+            program.NextEvent<DeviceUpdatedCommand>(e => e.DeviceId == headset.DeviceID);
+            Assert.Equal((DriverInstallationState.NotInstalled, false), (headset.DriverInstallationState, headset.DriverActivated));
             Plug(Duocast);
             var progress = new BlockingCollection<SelviTecCenterCommand<int, int>>();
             Windows.Foundation.TypedEventHandler<AppServiceConnection, AppServiceRequestReceivedEventArgs> handler = (sender, e) =>
@@ -218,6 +232,10 @@ namespace ValriRex.Tests
                 program.Send(new SelviTecCenterCommand { CommandType = SelviTecCenterCommandType.InstallDrivers });
                 Assert.True(progress.TryTake(out var end, TimeSpan.FromSeconds(10)));
                 Assert.Equal((SelviTecCenterCommandType.UpdateDriverInstallationProgress, 1000, -10000), (end.CommandType, end.Arg1, end.Arg2));
+                // Plugged again, it finds its packages in the store and binds its DTS endpoint.
+                headset = Replug(Cloud2Core);
+                program.NextEvent<DeviceUpdatedCommand>(e => e.DeviceId == headset.DeviceID);
+                Assert.True(headset.DriverActivated);
             }
             finally
             {

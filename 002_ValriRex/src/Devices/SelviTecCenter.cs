@@ -1751,7 +1751,7 @@ namespace ValriRex.Devices {
 
         #region driver installation
 
-        private struct DriverInfo {
+        internal struct DriverInfo {
             public string PublishedName { get; set; }
             public string OriginalName { get; set; }
             public string ProviderName { get; set; }
@@ -1762,7 +1762,7 @@ namespace ValriRex.Devices {
             public string SignerName { get; set; }
         }
 
-        private List<DriverInfo> GetInstalledSelviTecDriverInfo() {
+        internal List<DriverInfo> GetInstalledSelviTecDriverInfo() {
             List<DriverInfo> driverInfoList = new List<DriverInfo>();
             Process process = new Process();
             process.StartInfo.FileName = @"C:\Windows\System32\cmd.exe";

@@ -1531,11 +1531,18 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// The .inf files of the required drivers that ship with the program, to be installed.
+        /// The .inf files of the required drivers that ship with the program and that the driver
+        /// store (as InstallDrivers lists it) lacks or holds at a lower version: those to be installed.
         /// </summary>
         protected List<string> CheckDrivers(List<DriverInfo> requiredDrivers)
         {
-            return requiredDrivers.Where(o => !string.IsNullOrEmpty(o.FileName) && File.Exists(o.FileName)).Select(o => o.FileName).ToList();
+            var bundled = requiredDrivers.Where(o => !string.IsNullOrEmpty(o.FileName) && File.Exists(o.FileName)).ToList();
+            if (bundled.Count == 0)
+            {
+                return new List<string>();
+            }
+            var installed = SelviTecCenter.Center.GetInstalledSelviTecDriverInfo() ?? new List<SelviTecCenter.DriverInfo>();
+            return bundled.Where(o => !installed.Exists(i => Path.GetFileName(o.FileName).Equals(i.OriginalName) && !(o.Version > i.Version))).Select(o => o.FileName).ToList();
         }
 
         /// <summary>
