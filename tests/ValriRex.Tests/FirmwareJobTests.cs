@@ -197,8 +197,8 @@ namespace ValriRex.Tests
         public void InstallDriversAddsTheDtsPackagesAndReportsTheEnd()
         {
             // cmd.exe, pnputil (its store in the local folder) and the installer are stood in under stubs/.
-            var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
-            Environment.SetEnvironmentVariable("PATH", $"{stubs}/wlan:{stubs}/drivers:" + Environment.GetEnvironmentVariable("PATH"));
+            var stubs = ProgramFixture.Stubs;
+            Environment.SetEnvironmentVariable("PATH", $"{stubs}/drivers:" + Environment.GetEnvironmentVariable("PATH"));
             var dts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "Native", "AudioDTS");
             Directory.CreateDirectory(dts);
             foreach (var inf in Directory.GetFiles(Path.Combine(stubs, "drivers", "AudioDTS")))

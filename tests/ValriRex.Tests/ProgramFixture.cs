@@ -25,6 +25,9 @@ namespace ValriRex.Tests
 
         public string DeviceLog => Path.Combine(LocalFolder, "hid.log");
 
+        /// <summary>The checkout's stubs folder.</summary>
+        public static string Stubs { get; } = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+
         public AppServiceConnection Commands { get; private set; }
 
         /// <summary>What the program sent on the lights channel: the events the UI subscribed to.</summary>
@@ -53,6 +56,9 @@ namespace ValriRex.Tests
             sentry.Start();
             Environment.SetEnvironmentVariable("SENTRY_DSN", $"http://key@127.0.0.1:{((IPEndPoint)sentry.LocalEndpoint).Port}/1");
             sentry.Stop();
+            // wmic, which the program runs at its start, answers from the machine facts in MachineFacts.
+            Environment.SetEnvironmentVariable("PATH", $"{Stubs}/wlan:" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("VALRIREX_WMIC_ROOT", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../MachineFacts")));
             var main = typeof(MainForm).Assembly.GetType("ValriRex.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
             new Thread(() => main.Invoke(null, null)) { IsBackground = true }.Start();
             AcceptChannels(2);

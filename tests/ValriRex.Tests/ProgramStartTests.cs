@@ -30,7 +30,16 @@ namespace ValriRex.Tests
         public void LinkCheckAndMachineInfoAnswer()
         {
             Assert.True(program.Reply<bool>(new AppCommand { CommandType = AppCommandType.CheckConnection }));
-            Assert.NotNull(program.Reply<System.Collections.Generic.List<KeyValue>>(new AppCommand { CommandType = AppCommandType.GetMachineInfo }));
+            // The machine's facts that wmic answers from (ProgramFixture): two 8 GB modules and an empty slot, one display adapter.
+            var info = program.Reply<List<KeyValue>>(new AppCommand { CommandType = AppCommandType.GetMachineInfo }).ToDictionary(kv => (string)kv.Key, kv => (string)kv.Value);
+            Assert.Equal("Intel(R) Core(TM) i7-8700 CPU @ 3.20GHz", info["cpu"]);
+            Assert.Equal("BFEBFBFF000906EA-180912345678", info["id"]);
+            Assert.Equal("Kingston: KF3200C16D4/8GX, Kingston: KF3200C16D4/8GX", info["dramModel"]);
+            Assert.Equal("16", info["memorySize(GB)"]);
+            Assert.Equal("Advanced Micro Devices, Inc. [AMD/ATI] Ellesmere [Radeon RX 470/480/570/570X/580/580X/590]", info["gpuName"]);
+            Assert.Equal("8", info["gpuMemorySize"]);
+            Assert.Equal("Debian GNU/Linux 12 (bookworm), 6.1.0-18-amd64", info["osBuild"]);
+            Assert.Equal("ASUSTeK COMPUTER INC., System Product Name", info["systemModel"]);
         }
 
         static Settings NewSettings() => (Settings)Activator.CreateInstance(typeof(Settings), true);
