@@ -10,6 +10,7 @@ using global::System.Collections.Generic;
 using global::System.IO;
 using global::System.Reflection;
 using global::System.Threading.Tasks;
+using global::System.Xml.Linq;
 using Windows.Foundation;
 using Windows.Storage;
 
@@ -100,25 +101,42 @@ namespace Windows.ApplicationModel
 
 namespace Windows.ApplicationModel.Resources.Core
 {
-    /// <summary>
-    /// The program ships no resource file here, so every look-up finds nothing.
-    /// </summary>
     public sealed class ResourceManager
     {
         public static ResourceManager Current { get; } = new ResourceManager();
 
-        public ResourceMap MainResourceMap { get; } = new ResourceMap();
+        public ResourceMap MainResourceMap { get; } = new ResourceMap(new Dictionary<string, string>());
     }
 
     public sealed class ResourceMap
     {
-        internal ResourceMap()
+        private readonly Dictionary<string, string> values;
+
+        internal ResourceMap(Dictionary<string, string> values)
         {
+            this.values = values;
         }
 
-        public ResourceMap GetSubtree(string reference) => this;
+        /// <summary>
+        /// Reads the subtree's .resw file at each call; without the file it holds nothing.
+        /// </summary>
+        public ResourceMap GetSubtree(string reference)
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Strings", reference + ".resw");
+            var values = new Dictionary<string, string>();
+            if (File.Exists(file))
+            {
+                foreach (var data in XDocument.Load(file).Root.Elements("data"))
+                    values[(string)data.Attribute("name")] = (string)data.Element("value");
+            }
+            return new ResourceMap(values);
+        }
 
-        public ResourceCandidate GetValue(string resource, ResourceContext context) => null;
+        /// <summary>
+        /// A key not in the map has no candidate (null).
+        /// </summary>
+        public ResourceCandidate GetValue(string resource, ResourceContext context)
+            => values.TryGetValue(resource, out var value) ? new ResourceCandidate(value) : null;
     }
 
     public sealed class ResourceContext
@@ -134,8 +152,9 @@ namespace Windows.ApplicationModel.Resources.Core
 
     public sealed class ResourceCandidate
     {
-        private ResourceCandidate()
+        internal ResourceCandidate(string value)
         {
+            ValueAsString = value;
         }
 
         public string ValueAsString { get; }

@@ -115,21 +115,9 @@ namespace ValriRex.Tests
             File.AppendAllLines(program.DeviceFile, new[] { alpha + " ff13 1 64 64 0 21bb03=21bb0302 21bb0b=21bb0b32 21bb0c=21bb0c00" });
             for (int i = 0; i < 600 && !(SelviTecCenter.Center.FindDevice(alpha) is SelviTecDevice h && h.AudioDevices.Count > 0 && SelviTecCenter.Center.Devices.Contains(h)); i++)
                 Thread.Sleep(100);
-            var console = Console.Out;
-            var toasts = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(toasts));
-            try
-            {
-                // The headset reports 5 %.
-                File.AppendAllLines(program.DeviceFile, new[] { "> " + alpha + " 21bb0b05" });
-                for (int i = 0; i < 150 && !toasts.ToString().Contains("Toast: SelviTec Cloud Alpha Wireless|Battery 5% [tag com.ngenuity.battery"); i++)
-                    Thread.Sleep(100);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("Toast: SelviTec Cloud Alpha Wireless|Battery 5% [tag com.ngenuity.battery", toasts.ToString());
+            // The headset reports 5 %.
+            const string toast = "Toast: SelviTec Cloud Alpha Wireless|Battery 5% [tag com.ngenuity.battery";
+            Assert.Contains(toast, ProgramFixture.Printed(toast, () => File.AppendAllLines(program.DeviceFile, new[] { "> " + alpha + " 21bb0b05" })));
         }
 
         [Fact]

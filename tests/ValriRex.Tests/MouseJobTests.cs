@@ -228,7 +228,10 @@ namespace ValriRex.Tests
             var mouse = Plug(@"\\?\hid#vid_03f0&pid_0490&mi_01&col05#7&f1&0&0004&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65",
                 @"\\?\hid#vid_03f0&pid_0490&mi_02#7&f2&0&0001&rev_0500#{4d1e55b2-f16f-11cf-88cb-001111000030} ff01 1 65 0 0 0703=00074104f002 07=000000");
             program.Send(new DeviceMouseDPILevelChangedCommand(mouse.DeviceID) { Mode = EventCommandMode.Subscribe });
-            var pages = WrittenBy(mouse, "0701", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 2);
+            string[] pages = null;
+            // The stage's DPI is shown in the toast's text, from the program's string resources.
+            const string toast = "Toast: SelviTec Pulsefire Surge|DPI set to 3200 [tag com.ngenuity.dpichange";
+            Assert.Contains(toast, ProgramFixture.Printed(toast, () => pages = WrittenBy(mouse, "0701", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 2)));
             // Report 7, SetProfileData, the running profile, sub-command 0, page 0 of 2.
             Assert.StartsWith("0701" + mouse.CurrentPresetID.ToString("x2") + "000002", pages[0]);
             Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);

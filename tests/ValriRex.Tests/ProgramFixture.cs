@@ -96,6 +96,25 @@ namespace ValriRex.Tests
             return value;
         }
 
+        /// <summary>What the program prints on its standard output while run runs and until it has printed expected (at most 15 s more).</summary>
+        public static string Printed(string expected, Action run)
+        {
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(printed));
+            try
+            {
+                run();
+                for (int i = 0; i < 150 && !printed.ToString().Contains(expected); i++)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
+        }
+
         /// <summary>The next lights-channel message of type T within half a minute.</summary>
         public T NextEvent<T>(Func<T, bool> match = null)
         {
