@@ -182,6 +182,14 @@ namespace ValriRex.Tests
                 program.Send(new SelviTecDeviceCommand<string> { Target = SelviTecDeviceCommandType.UnlinkDevice_Args, DeviceId = composite, Arg1 = device.DeviceID });
             Assert.False(devices.Any(d => d.Linked));
             Assert.Empty(SelviTecCenter.Center.CompositeDevice.Keys);
+
+            // Dismissed, it gives a linked device its own lighting back and leaves the list; the
+            // next light sync makes a new one.
+            program.Send(Link(composite, devices[0], CompositeDeviceDirection.Auto));
+            program.Send(new SelviTecCompositeDeviceCommand { CommandType = SelviTecCompositeDeviceCommandType.DismissCompositeDevice });
+            Assert.False(devices[0].Linked);
+            Assert.Null(SelviTecCenter.Center.FindDevice(composite));
+            Assert.Equal(composite, program.Reply<string>(new SelviTecCompositeDeviceCommand<string, string> { CommandType = SelviTecCompositeDeviceCommandType.CreateCompositeDevice }));
         }
     }
 }

@@ -1745,6 +1745,17 @@ namespace ValriRex.Devices {
         }
 
         public void DismissCompositeDevice() {
+            // Light sync ends: the linked devices get their own lighting back and the composite
+            // leaves the device list.
+            List<SelviTecDevice> devices;
+            lock (_devices) {
+                devices = _devices.ToList();
+            }
+            var composite = devices.FirstOrDefault(dev => dev.Model == SelviTecDeviceModel.Composite) as SelviTecCompositeDevice;
+            if (composite != null) {
+                devices.Where(dev => dev.Linked).ToList().ForEach(composite.UnlinkDevice);
+                RemoveDevice(composite);
+            }
         }
 
         #endregion
