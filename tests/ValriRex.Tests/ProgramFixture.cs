@@ -96,12 +96,14 @@ namespace ValriRex.Tests
             return value;
         }
 
-        /// <summary>What the program prints on its standard output while run runs and until it has printed expected (at most 15 s more).</summary>
+        /// <summary>What the program prints on its standard output and error while run runs and until it has printed expected (at most 15 s more).</summary>
         public static string Printed(string expected, Action run)
         {
-            var console = Console.Out;
+            var (output, error) = (Console.Out, Console.Error);
             var printed = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(printed));
+            var writer = TextWriter.Synchronized(printed);
+            Console.SetOut(writer);
+            Console.SetError(writer);
             try
             {
                 run();
@@ -110,7 +112,8 @@ namespace ValriRex.Tests
             }
             finally
             {
-                Console.SetOut(console);
+                Console.SetOut(output);
+                Console.SetError(error);
             }
             return printed.ToString();
         }

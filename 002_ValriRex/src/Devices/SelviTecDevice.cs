@@ -1442,8 +1442,9 @@ namespace ValriRex.Devices
         /// </summary>
         private void RunAudioTest(bool microphone)
         {
-            var render = AudioDevices.SafeClone().FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Render);
-            var capture = AudioDevices.SafeClone().FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Capture);
+            var endpoints = AudioDevices.SafeClone();
+            var render = endpoints.FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Render);
+            var capture = endpoints.FirstOrDefault(o => o.DataFlow == AudioDeviceDataFlow.Capture);
             if (render == null || microphone && capture == null)
             {
                 return;
