@@ -115,7 +115,7 @@ videocontroller() {
         case $(cat "$pci/class" 2>/dev/null) in 0x03*) ;; *) continue ;; esac
         vendor=$(cut -c3- "$pci/vendor"); device=$(cut -c3- "$pci/device")
         ram=$(cat "$pci/mem_info_vram_total" 2>/dev/null || awk '
-            function hex(s,   v, i) { for (v = 0, i = 3; i <= length(s); i++) v = v * 16 + index("0123456789abcdef", substr(s, i, 1)) - 1; return v }
+            function hex(s,   v, i) { for (i = 3; i <= length(s); i++) v = v * 16 + index("0123456789abcdef", substr(s, i, 1)) - 1; return v }
             hex($3) % 1024 >= 512 && hex($2) - hex($1) + 1 > max { max = hex($2) - hex($1) + 1 }
             END { if (max) printf "%.0f", max }' "$pci/resource" 2>/dev/null)
         name=$(cat "$root/usr/share/misc/pci.ids" "$root/usr/share/hwdata/pci.ids" 2>/dev/null | awk -v v="$vendor" -v d="$device" '
