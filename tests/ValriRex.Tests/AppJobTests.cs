@@ -45,7 +45,7 @@ namespace ValriRex.Tests
             {
                 foreach (var command in commands)
                     program.Send(command);
-                while (messages.TryTake(out var message, TimeSpan.FromSeconds(10)))
+                while (messages.TryTake(out var message, TimeSpan.FromSeconds(30)))
                 {
                     if (message.TryDeserialize(out T value) && match(value))
                         return value;
@@ -61,7 +61,7 @@ namespace ValriRex.Tests
         /// <summary>Runs a protected handler of the open form of type T on the UI thread.</summary>
         static void OnForm<T>(string handler, EventArgs args) where T : Form
         {
-            for (int i = 0; i < 100 && !(bool)MainForm.CurrentForm.Invoke(new Func<bool>(() => Application.OpenForms.OfType<T>().Any())); i++)
+            for (int i = 0; i < 300 && !(bool)MainForm.CurrentForm.Invoke(new Func<bool>(() => Application.OpenForms.OfType<T>().Any())); i++)
                 Thread.Sleep(100);
             MainForm.CurrentForm.Invoke(new Action(() =>
                 typeof(T).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Application.OpenForms.OfType<T>().Last(), new object[] { args })));

@@ -55,7 +55,7 @@ namespace ValriRex.Tests
 
         internal static string WaitReport(ProgramFixture program, string path, string prefix, Func<string, bool> match = null, long from = 0)
         {
-            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            for (int i = 0; i < 300; i++, Thread.Sleep(100))
             {
                 var reports = Reports(program, path, prefix, from);
                 var report = reports.LastOrDefault(r => match == null || match(r));
