@@ -102,12 +102,14 @@ namespace ValriRex.Tests
             var (output, error) = (Console.Out, Console.Error);
             var printed = new StringWriter();
             var writer = TextWriter.Synchronized(printed);
+            // The synchronized writer locks itself while it writes: read the text under the same lock.
+            string Text() { lock (writer) return printed.ToString(); }
             Console.SetOut(writer);
             Console.SetError(writer);
             try
             {
                 run();
-                for (int i = 0; i < 150 && !printed.ToString().Contains(expected); i++)
+                for (int i = 0; i < 150 && !Text().Contains(expected); i++)
                     Thread.Sleep(100);
             }
             finally
@@ -115,7 +117,7 @@ namespace ValriRex.Tests
                 Console.SetOut(output);
                 Console.SetError(error);
             }
-            return printed.ToString();
+            return Text();
         }
 
         /// <summary>The next lights-channel message of type T within the seconds given (half a minute).</summary>
