@@ -1712,7 +1712,7 @@ namespace ValriRex.Analytics
                 }
             }
             // enqueue, then send, send as soon as possible depends on process time.
-            s_requests.Enqueue(request);
+            lock (s_requests) { s_requests.Enqueue(request); }
         }
 
         /// <summary>
@@ -1746,7 +1746,7 @@ namespace ValriRex.Analytics
                 }
             }
             // enqueue, then send, send as soon as possible depends on process time.
-            s_requests.Enqueue(request);
+            lock (s_requests) { s_requests.Enqueue(request); }
         }
 
         /// <summary>
@@ -2263,7 +2263,8 @@ namespace ValriRex.Analytics
                     try
                     {
                         IsBusy = true;
-                        var request = s_requests.Dequeue();
+                        IGoogleAnalyticsRequest request;
+                        lock (s_requests) { request = s_requests.Dequeue(); }
                         request.Parameters.Add(new CustomDimension(SysInfo.id, customDimMap["Client ID"]));
                         // Not awaited. Posting errors from the request don't reach the catch
                         // below; only errors thrown while starting it do.
