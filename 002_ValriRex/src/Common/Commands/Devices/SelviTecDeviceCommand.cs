@@ -233,7 +233,7 @@ namespace ValriRex.Common.Commands.Devices
                                         keyAssignments = preset.Mouse.Assignments;
                                     break;
                                 case SelviTecDeviceType.Headset:
-                                    if (preset.Keyboard.UseBaseKeyAssignments)
+                                    if (preset.Headset.UseBaseKeyAssignments)
                                         keyAssignments = Preset.BasePreset.Headset.Assignments;
                                     else
                                         keyAssignments = preset.Headset.Assignments;
