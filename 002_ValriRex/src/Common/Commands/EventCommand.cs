@@ -54,11 +54,17 @@ namespace ValriRex.Common.Commands
         protected virtual void SubscribeHandler()
         {
             subscribedCount++;
+            ConnectionProvider.CurrentConnection.ServiceClosed -= CurrentConnection_ServiceClosed;
+            ConnectionProvider.CurrentConnection.ServiceClosed += CurrentConnection_ServiceClosed;
         }
 
         protected virtual void UnsubscribeHandler()
         {
             subscribedCount--;
+            if (subscribedCount <= 0)
+            {
+                ConnectionProvider.CurrentConnection.ServiceClosed -= CurrentConnection_ServiceClosed;
+            }
         }
 
         protected virtual void EventHandler()
@@ -107,16 +113,15 @@ namespace ValriRex.Common.Commands
         }
 
         /// <summary>
-        /// Every instance, including each one made on arrival, hooks ServiceClosed for its own
-        /// cleanup.
+        /// An instance hooks ServiceClosed for its own cleanup only while it holds subscriptions.
         /// </summary>
         public EventCommandBase()
         {
-            ConnectionProvider.CurrentConnection.ServiceClosed += CurrentConnection_ServiceClosed;
         }
 
         private void CurrentConnection_ServiceClosed(ConnectionProvider sender, AppServiceClosedEventArgs args)
         {
+            sender.ServiceClosed -= CurrentConnection_ServiceClosed;
             // Only instances with open subscriptions clean up. More than one means several
             // subscribes were not balanced by unsubscribes, so that case is logged.
             if (subscribedCount > 0)
