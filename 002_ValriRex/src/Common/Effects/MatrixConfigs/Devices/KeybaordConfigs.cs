@@ -37,8 +37,9 @@ namespace ValriRex.Common.Effects.MatrixConfigs.Devices
 
         public override EffectItemBase Clone()
         {
-            // A DataContract round trip that yields an independent copy of the object graph.
-            return this.Object2Buffer().Buffer2Object<KeybaordConfigs>();
+            // The shared settings are copied as every keyboard effect's Clone does; the config uses
+            // its own byte format to yield an independent copy of its concrete type.
+            return CloneInto(new KeybaordConfigs(null, CurrentConfig.Deserialize(CurrentConfig.Serialize(CurrentConfig)), CurrentEffect));
         }
 
         /// <summary>
