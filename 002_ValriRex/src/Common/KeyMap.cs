@@ -38,6 +38,7 @@ namespace ValriRex.Common
                 Row = Row,
                 Column = Column,
                 Highlighted = Highlighted,
+                Brightness = Brightness,
                 Actived = Actived,
                 KeyMatrix = new KeyMatrix() { X = KeyMatrix.X, Y = KeyMatrix.Y },
                 LEDMatrix = new LEDMatrix() { X = LEDMatrix.X, Y = LEDMatrix.Y },
