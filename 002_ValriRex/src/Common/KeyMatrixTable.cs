@@ -379,7 +379,7 @@ namespace ValriRex.Common
             Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed18, R = 71, G = 103, B = 87 });
             Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed19, R = 8, G = 41, B = 57 });
             Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed20, R = 72, G = 40, B = 56 });
-            Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed21, R = 136, G = 120, B = 96 });
+            Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed21, R = 136, G = 120, B = 104 });
             Colors.Add(new SpecialKeyColor() { Code = KeyCode.TopLed22, R = 9, G = 25, B = 58 });
             // These media keys also have switch cells in row 8 of KeyMatrixTable, but their
             // lighting is looked up only here.
