@@ -71,7 +71,7 @@ namespace ValriRex.Common
 
                 ToastNotification toast = new ToastNotification(toastXml);
 
-                ToastNotificationManager.CreateToastNotifier().Show(toast);
+                DesktopNotificationManagerCompat.CreateToastNotifier().Show(toast);
             }
             catch (Exception) { }
         }
