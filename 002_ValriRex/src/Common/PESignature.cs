@@ -247,7 +247,7 @@ namespace ValriRex.Common
                         var chars = CertGetNameString(pCertContext, CERT_NAME_SIMPLE_DISPLAY_TYPE, 0, IntPtr.Zero, IntPtr.Zero, 0);
                         if (chars > 0)
                         {
-                            var namePtr = Marshal.AllocHGlobal((int)chars);
+                            var namePtr = Marshal.AllocHGlobal((int)chars * Marshal.SystemDefaultCharSize);
                             CertGetNameString(pCertContext, CERT_NAME_SIMPLE_DISPLAY_TYPE, 0, IntPtr.Zero, namePtr, chars);
                             String certName = Marshal.PtrToStringAuto(namePtr);
                             Marshal.FreeHGlobal(namePtr);
