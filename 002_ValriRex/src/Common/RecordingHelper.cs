@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ValriRex.Common
@@ -32,6 +33,10 @@ namespace ValriRex.Common
         private string _currentFramesID = string.Empty;
 
         private readonly object _locker = new object();
+
+        private readonly object _saveLocker = new object();
+
+        private long _saveVersion;
 
         public RecordingHelper()
         {
@@ -187,14 +192,22 @@ namespace ValriRex.Common
 
         private void Save(Dictionary<String, List<CaptureProfileCache>> allProfilesFrames)
         {
-            // Serialization and the settings write run on a thread-pool thread, so the caller
-            // returns before the data is written.
+            // Serialization runs on the caller thread; the settings write runs on a thread-pool
+            // thread, so the caller returns before the data is written.
+            var caches = JsonConvert.SerializeObject(allProfilesFrames);
+            var version = Interlocked.Increment(ref _saveVersion);
             Task.Run(() =>
             {
-                // Store settings.
-                var caches = JsonConvert.SerializeObject(allProfilesFrames);
-                Settings.Default.RecordingSettings = caches;
-                Settings.Default.Save();
+                lock (_saveLocker)
+                {
+                    if (version != Interlocked.Read(ref _saveVersion))
+                    {
+                        return;
+                    }
+                    // Store settings.
+                    Settings.Default.RecordingSettings = caches;
+                    Settings.Default.Save();
+                }
             });
         }
     }
