@@ -66,6 +66,8 @@ namespace Windows.Storage.Streams
 
         public ulong Size => (ulong)Memory.Length;
 
+        public void Seek(ulong position) => Memory.Position = (long)position;
+
         /// <summary>
         /// Reads up to count bytes from the current position into a buffer made by AsBuffer.
         /// </summary>
@@ -152,7 +154,7 @@ namespace Windows.Graphics.Imaging
 
         /// <summary>
         /// Scales the image to ScaledWidth x ScaledHeight, keeps the Bounds part of it and writes
-        /// it to the stream in the source's format; the stream is left at its start.
+        /// it to the stream in the source's format; the stream is left at its end.
         /// </summary>
         public IAsyncAction FlushAsync()
         {
@@ -163,7 +165,6 @@ namespace Windows.Graphics.Imaging
                     graphics.DrawImage(decoder.Image, -(int)bounds.X, -(int)bounds.Y, (int)BitmapTransform.ScaledWidth, (int)BitmapTransform.ScaledHeight);
                 stream.Memory.SetLength(0);
                 bitmap.Save(stream.Memory, decoder.Image.RawFormat);
-                stream.Memory.Position = 0;
             }
             return new TaskAsyncAction(Task.CompletedTask);
         }

@@ -367,6 +367,9 @@ BOOL QueryFullProcessImageNameW(void *process, uint32_t flags, uint16_t *name, i
     return 1;
 }
 
+/* A process handle is the process id (see OpenProcess), so closing it frees nothing. */
+BOOL CloseHandle(void *handle) { return handle != NULL; }
+
 /* There is no file-system redirection here to turn off. */
 BOOL Wow64DisableWow64FsRedirection(void **old) { if (old) *old = NULL; return 1; }
 

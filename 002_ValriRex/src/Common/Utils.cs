@@ -739,6 +739,7 @@ namespace ValriRex.Common {
                         BitmapBounds bounds = new BitmapBounds() { X = (uint)((w - width) / 2), Y = (uint)((h - height) / 2), Width = (uint)width, Height = (uint)height };
                         encoder.BitmapTransform.Bounds = bounds;
                         await encoder.FlushAsync();
+                        memStream.Seek(0);
                         byte[] buffer = new byte[memStream.Size];
                         await memStream.ReadAsync(buffer.AsBuffer(), (uint)memStream.Size, Windows.Storage.Streams.InputStreamOptions.None);
                         outStream.Write(buffer, 0, buffer.Length);
@@ -838,10 +839,15 @@ namespace ValriRex.Common {
             if (hprocess == IntPtr.Zero || !Win32API.QueryFullProcessImageName(hprocess,0,buffer
                 ,ref maxPath))
             {
+                if (hprocess != IntPtr.Zero)
+                    CloseHandle(hprocess);
                 return string.Empty;
             }
+            CloseHandle(hprocess);
             return buffer.ToString();
         }
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
         /// <summary>
         /// Decodes a zero-terminated device string whose encoding is chosen from its second byte.
         /// </summary>
