@@ -223,10 +223,10 @@ namespace ValriRex.Devices.Headset
             Thread.Sleep(50);
             var input = device.GetInputReport(0);
             if (input == null) return;
-            // Only a reply with 0xBB and sub-code 0x03 is parsed. Each version is two bytes packed
+            // Only a reply with 0xBB and sub-code 0x11 is parsed. Each version is two bytes packed
             // as first*100+second, so bytes 2 and 5 give 205. DongleVersion uses bytes 4 and 5,
             // and Version uses bytes 6 and 7.
-            if (input[2] == 0xBB && input[3] == 0x03)
+            if (input[2] == 0xBB && input[3] == 0x11)
             {
                 DongleVersion = input[4];
                 DongleVersion *= 100;
