@@ -13,6 +13,7 @@ namespace ValriRex.Devices.Headset.CloudAlphaWireless
             data[0] = 33;
             data[1] = 187;
             data[2] = 17;
+            data[3] = (byte)Volume;
 
             device.SetOutputReport(data);
         }
