@@ -302,6 +302,7 @@ namespace ValriRex.Devices.Headset
         private async void DisableDSPAsync()
         {
             AudioFunctions.APOEnableVirtualSurround(true, APODeviceId, 1);
+            AudioFunctions.APOSetDSP(false, APODeviceId, 1);
         }
     }
 }
