@@ -216,7 +216,10 @@ namespace ValriRex.Devices.Keyboard
             Buffer[1] = (byte)Command;
             device.SetOutputReport(Command, Buffer);
             Buffer = device.GetInputReport(Command);
-            BrightnessLevel = Buffer[5];
+            if (Buffer != null)
+            {
+                BrightnessLevel = Buffer[5];
+            }
 
             // Handler receives the level as its argument.
             if (Handler != null)
