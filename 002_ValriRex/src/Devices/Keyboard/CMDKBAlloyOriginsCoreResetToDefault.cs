@@ -15,8 +15,8 @@ namespace ValriRex.Devices.Keyboard
         private byte[] ledInfo;
         private byte[] keymatrix;
         /// <summary>
-        /// Keys are macro indexes taken from key-matrix entries. A repeated index, or a second
-        /// backup run on the same instance, makes Add throw.
+        /// Keys are macro indexes taken from key-matrix entries. A repeated index keeps the last
+        /// macro read, and each backup run starts from an empty set.
         /// </summary>
         private Dictionary<byte, byte[]> macros;
         private byte[] gameMode;
@@ -140,6 +140,7 @@ namespace ValriRex.Devices.Keyboard
 
             // Key-matrix entries are 8 bytes each, 96 in all. Byte 4 equal to 0x02 marks a macro
             // key, and byte 7 holds its macro index.
+            macros.Clear();
             for (int i = 0; i < keymatrix.Length / 8; i++)
             {
                 if (keymatrix[i * 8 + 4] == 0x02)
@@ -161,7 +162,7 @@ namespace ValriRex.Devices.Keyboard
                         device.SetOutputReport(reportID, buf);
                         Array.Copy(device.GetInputReport(reportID), 5, macro, j * 60, buf[4]);
                     }
-                    macros.Add(keymatrix[i * 8 + 7], macro);
+                    macros[keymatrix[i * 8 + 7]] = macro;
                 }
             }
 
