@@ -166,9 +166,9 @@ namespace ValriRex.Devices.Keyboard
                         buf[22] = color.G;
                         buf[23] = color.B;
                         color = TriggerColor.Colors[1].Color;
-                        buf[23] = color.R;
-                        buf[24] = color.G;
-                        buf[25] = color.B;
+                        buf[24] = color.R;
+                        buf[25] = color.G;
+                        buf[26] = color.B;
                         break;
                 }
 
