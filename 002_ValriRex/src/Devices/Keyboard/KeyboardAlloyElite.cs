@@ -606,7 +606,7 @@ namespace ValriRex.Devices.Keyboard
                 new SpecialKeyColor { Code = KeyCode.TopLed18, R = 71, G = 103, B = 87 },
                 new SpecialKeyColor { Code = KeyCode.TopLed19, R = 8, G = 41, B = 57 },
                 new SpecialKeyColor { Code = KeyCode.TopLed20, R = 72, G = 40, B = 56 },
-                new SpecialKeyColor { Code = KeyCode.TopLed21, R = 136, G = 120, B = 96 },
+                new SpecialKeyColor { Code = KeyCode.TopLed21, R = 136, G = 120, B = 104 },
                 new SpecialKeyColor { Code = KeyCode.TopLed22, R = 9, G = 25, B = 58 },
                 new SpecialKeyColor { Code = KeyCode.MM_Mute, R = 10, G = 26, B = 42 },
                 new SpecialKeyColor { Code = KeyCode.MM_PlayOrPause, R = 11, G = 27, B = 43 },
@@ -1331,24 +1331,24 @@ namespace ValriRex.Devices.Keyboard
             keys.Add(new KeyMap(KeyCode.TopLed18, 688, 44, 40, 7, 1, 17));
 
             keys.Add(new KeyMap(KeyCode.Escape, 17, 65, 21, 25, 2, 0));
-            keys.Add(new KeyMap(KeyCode.F1, 79, 65, 22, 25, 2, 1));
-            keys.Add(new KeyMap(KeyCode.F2, 110, 65, 22, 25, 2, 2));
-            keys.Add(new KeyMap(KeyCode.F3, 141, 65, 22, 25, 2, 3));
-            keys.Add(new KeyMap(KeyCode.F4, 173, 65, 22, 25, 2, 4));
+            keys.Add(new KeyMap(KeyCode.F1, 79, 65, 22, 25, 2, 2));
+            keys.Add(new KeyMap(KeyCode.F2, 110, 65, 22, 25, 2, 3));
+            keys.Add(new KeyMap(KeyCode.F3, 141, 65, 22, 25, 2, 4));
+            keys.Add(new KeyMap(KeyCode.F4, 173, 65, 22, 25, 2, 5));
 
-            keys.Add(new KeyMap(KeyCode.F5, 220, 65, 22, 25, 2, 5));
-            keys.Add(new KeyMap(KeyCode.F6, 251, 65, 22, 25, 2, 6));
-            keys.Add(new KeyMap(KeyCode.F7, 283, 65, 22, 25, 2, 7));
-            keys.Add(new KeyMap(KeyCode.F8, 314, 65, 22, 25, 2, 8));
+            keys.Add(new KeyMap(KeyCode.F5, 220, 65, 22, 25, 2, 6));
+            keys.Add(new KeyMap(KeyCode.F6, 251, 65, 22, 25, 2, 7));
+            keys.Add(new KeyMap(KeyCode.F7, 283, 65, 22, 25, 2, 8));
+            keys.Add(new KeyMap(KeyCode.F8, 314, 65, 22, 25, 2, 9));
 
-            keys.Add(new KeyMap(KeyCode.F9, 361, 65, 22, 25, 2, 9));
-            keys.Add(new KeyMap(KeyCode.F10, 392, 65, 22, 25, 2, 10));
-            keys.Add(new KeyMap(KeyCode.F11, 424, 65, 22, 25, 2, 11));
-            keys.Add(new KeyMap(KeyCode.F12, 455, 65, 22, 25, 2, 12));
+            keys.Add(new KeyMap(KeyCode.F9, 361, 65, 22, 25, 2, 10));
+            keys.Add(new KeyMap(KeyCode.F10, 392, 65, 22, 25, 2, 11));
+            keys.Add(new KeyMap(KeyCode.F11, 424, 65, 22, 25, 2, 12));
+            keys.Add(new KeyMap(KeyCode.F12, 455, 65, 22, 25, 2, 13));
 
-            keys.Add(new KeyMap(KeyCode.Print, 495, 65, 21, 25, 2, 13));
-            keys.Add(new KeyMap(KeyCode.Scroll, 526, 65, 21, 25, 2, 14));
-            keys.Add(new KeyMap(KeyCode.Pause, 557, 65, 21, 25, 2, 15));
+            keys.Add(new KeyMap(KeyCode.Print, 495, 65, 21, 25, 2, 14));
+            keys.Add(new KeyMap(KeyCode.Scroll, 526, 65, 21, 25, 2, 15));
+            keys.Add(new KeyMap(KeyCode.Pause, 557, 65, 21, 25, 2, 16));
 
             keys.Add(new KeyMap(KeyCode.Tilde, 17, 107, 21, 25, 3, 0));
             keys.Add(new KeyMap(KeyCode.Digit_1, 48, 107, 21, 25, 3, 1));
@@ -1848,7 +1848,7 @@ namespace ValriRex.Devices.Keyboard
         {
             base.OpenDevice(deviceId);
             UpdateID();
-            if (!IsOpened)
+            if (!IsOpened || Device == null)
             {
                 return;
             }
