@@ -595,7 +595,7 @@ namespace ValriRex.Devices.Keyboard
             if (data.Length % 64 > 0) num++;
 
             byte cmd = (byte)(0x25 + ProfileID * 16);
-            byte pages = (byte)num;
+            int pages = num;
 
             byte[] buffer = device.CreateBuffer();
             InitCommand(buffer, 0x18);
@@ -605,7 +605,7 @@ namespace ValriRex.Devices.Keyboard
             device.GetFeatureReport();
             
             InitCommand(buffer, cmd);
-            buffer[9] = pages;
+            Utils.ConvertShort2Bytes(pages, buffer, 9);
             device.RequestAck();
             device.SetFeatureReport(buffer);
             device.WaitAck();
