@@ -634,7 +634,7 @@ namespace ValriRex.Devices.Keyboard
         {
             base.OpenDevice(deviceId);
             UpdateID();
-            if (!this.IsOpened)
+            if (!this.IsOpened || this.Device == null)
             {
                 return;
             }
