@@ -701,7 +701,7 @@ namespace ValriRex.Devices.Keyboard
                 packages++;
 
             var cmd = (byte)(0x25 + ProfileID * 0x10);
-            var cmdCount = (byte)packages;
+            var cmdCount = packages;
 
             var cmdBuf = device.CreateBuffer();
             // Commands 0x18 before and 0x19 after bracket the upload. Their replies are read and
@@ -716,7 +716,7 @@ namespace ValriRex.Devices.Keyboard
             cmdKeepAlive.Execute(device);
 
             InitCommand(cmdBuf, cmd);
-            cmdBuf[9] = cmdCount;
+            Common.Utils.ConvertShort2Bytes(cmdCount, cmdBuf, 0x9);
 
             device.RequestAck();
             device.SetFeatureReport(cmdBuf);
