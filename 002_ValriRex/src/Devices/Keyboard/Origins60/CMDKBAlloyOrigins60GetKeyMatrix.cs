@@ -31,7 +31,7 @@ namespace ValriRex.Devices.Keyboard.Origins60
             }
 
             byte[] b = null;
-            for (int i = 0; i < count - 1; i++)
+            for (int i = 0; i < count; i++)
             {
                 ZeroBuffer(buffer);
                 b = device.GetFeatureReport();
