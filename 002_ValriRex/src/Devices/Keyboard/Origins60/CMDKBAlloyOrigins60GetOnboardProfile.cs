@@ -578,9 +578,15 @@ namespace ValriRex.Devices.Keyboard.Origins60
                 return;
             }
 
+            byte[][] reports = new byte[2][];
             for (int i = 0; i < 2; i++)
             {
-                byte[] b = device.GetFeatureReport();
+                reports[i] = device.GetFeatureReport();
+            }
+
+            for (int i = 0; i < 2; i++)
+            {
+                byte[] b = reports[i];
 
                 lightingIdxs[i] = b[1];
 
