@@ -165,7 +165,8 @@ namespace ValriRex.Devices.Keyboard.Origins60
             device.SetFeatureReport(buffer);
             device.WaitAck();
 
-            VerifyCommand(device, packet);
+            if (!VerifyCommand(device, packet))
+                return;
 
             progress++;
             Handler(this, (int)((float)progress / (float)size * 1000f));
