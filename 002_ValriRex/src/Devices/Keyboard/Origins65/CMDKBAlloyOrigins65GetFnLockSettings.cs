@@ -65,13 +65,16 @@ namespace ValriRex.Devices.Keyboard.Origins65
                     if (recordCount == 0) break;
                 }
                 var key = FindKeyMap(device, result[16]);
-                var fn = new KeyAssignment()
+                if (key != null)
                 {
-                    AssignmentType = AssignmentType.FunctionLock,
-                    Key = key.Key,
-                    FunctionLockColor = Color.FromRGB(result[17], result[18], result[19])
-                };
-                FnLocks.Add(fn);
+                    var fn = new KeyAssignment()
+                    {
+                        AssignmentType = AssignmentType.FunctionLock,
+                        Key = key.Key,
+                        FunctionLockColor = Color.FromRGB(result[17], result[18], result[19])
+                    };
+                    FnLocks.Add(fn);
+                }
                 System.Threading.Thread.Sleep(20);
             }
         }
