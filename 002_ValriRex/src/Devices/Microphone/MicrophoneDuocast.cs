@@ -784,7 +784,7 @@ namespace ValriRex.Devices.Microphone
                         // The noise gate is stored on the service as mode eHPXLv2.
                         APOSetMode(eBssMode.eHPXLv2);
                     }
-                    else if (FilterAINR != 0)
+                    else if (FilterAINR == 0)
                     {
                         APOSetMode(eBssMode.eBssOff);
                     }
