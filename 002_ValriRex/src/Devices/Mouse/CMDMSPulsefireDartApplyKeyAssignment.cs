@@ -462,6 +462,10 @@ namespace ValriRex.Devices.Mouse
             }
 
 
+            if (modifiers.Count > 0 || keys.Count > 0)
+            {
+                action_data[1] = 0x00;
+            }
             FillModifier(modifiers, action_data);
             for (int j = 0; j < 5; j++)
             {
@@ -553,11 +557,11 @@ namespace ValriRex.Devices.Mouse
                             {
                                 continue;
                             }
-                            if (mi.Type == MacroRenderType.Mouse || mi.Type == MacroRenderType.Single)
+                            if (mi.Type == MacroRenderType.Mouse || mi.Type == MacroRenderType.Single || mi.Type == MacroRenderType.Keyboard)
                             {
                                 Utils.ZeroBuffer(action_buffer);
                                 fillSingle = true;
-                                if (mi.Type == MacroRenderType.Single)
+                                if (mi.Type == MacroRenderType.Single || mi.Type == MacroRenderType.Keyboard)
                                 {
                                     // A 10-byte keyboard record: marker 0x1a, modifier byte, five
                                     // key slots, and the delay at byte 8.
@@ -673,7 +677,7 @@ namespace ValriRex.Devices.Mouse
                                     Utils.ZeroBuffer(buffer);
                                 }
                                 //wrap single action
-                                if (mi.Type == MacroRenderType.Single)
+                                if (mi.Type == MacroRenderType.Single || mi.Type == MacroRenderType.Keyboard)
                                 {
                                     buffer[action_buffer_total_length] = 0x1a;
                                     var length = mi.Macros[mi.Macros.Count - 1].Time;
