@@ -657,14 +657,14 @@ namespace ValriRex.Devices.Mouse
                                     continue;
                                 }
 
-                                if (mri.Type == MacroRenderType.Mouse || mri.Type == MacroRenderType.None)
+                                if (mri.Type == MacroRenderType.Mouse || mri.Type == MacroRenderType.None || mri.Type == MacroRenderType.Keyboard)
                                 {
                                     Utils.ZeroBuffer(macro_buffer);
 
                                     // skip stays true for a None group with no keyboard events, so
                                     // such a group writes nothing.
                                     skip = true;
-                                    if (mri.Type == MacroRenderType.None)
+                                    if (mri.Type == MacroRenderType.None || mri.Type == MacroRenderType.Keyboard)
                                     {
                                         macro_buffer[0] = 0x1A;
 
@@ -799,7 +799,7 @@ namespace ValriRex.Devices.Mouse
                                     // Closing 0x1A record with no keys, carrying the group's last
                                     // time. It is reached only by a None group whose last event
                                     // left something held.
-                                    if (mri.Type == MacroRenderType.None)
+                                    if (mri.Type == MacroRenderType.None || mri.Type == MacroRenderType.Keyboard)
                                     {
                                         b[offset] = 0x1A;
                                         Utils.ConvertShort2Bytes((short)mri.Macros[mri.Macros.Count - 1].Time,
