@@ -625,7 +625,7 @@ namespace ValriRex.Devices.Mouse
                         }
                     }
                 }
-                // After the loop, slots 0 and 1 are rewritten whenever the left button has a
+                // After the loop, slots 0 and 2 are rewritten whenever the left button has a
                 // mouse-function assignment, replacing what the loop wrote there. A Right
                 // assignment swaps the two codes. The return skips the right-button check below.
                 KeyAssignment ka = p.Mouse.Assignments.FirstOrDefault(o => o.AssignmentType == AssignmentType.MouseFunction && o.Key == KeyCode.MouseButtonLeft);
@@ -633,31 +633,31 @@ namespace ValriRex.Devices.Mouse
                 {
                     if (ka.MouseFunction == MouseFunctionType.Right)
                     {
-                        profile.Buttons[1] = 0x2f00000; //mouse left click
+                        profile.Buttons[2] = 0x2f00000; //mouse left click
                         profile.Buttons[0] = 0x2f20000; //mouse right click
                     }
                     else
                     {
                         profile.Buttons[0] = 0x2f00000; //mouse left click
-                        profile.Buttons[1] = 0x2f20000; //mouse right click
+                        profile.Buttons[2] = 0x2f20000; //mouse right click
                     }
                     return;
 
                 }
                 // Reached only when the left button has no mouse-function assignment. A Left
-                // assignment on the right button swaps slots 0 and 1 the same way.
+                // assignment on the right button swaps slots 0 and 2 the same way.
                 ka = p.Mouse.Assignments.FirstOrDefault(o => o.AssignmentType == AssignmentType.MouseFunction && o.Key == KeyCode.MouseButtonRight);
                 if (ka != null)
                 {
                     if (ka.MouseFunction == MouseFunctionType.Left)
                     {
-                        profile.Buttons[1] = 0x2f00000; //mouse left click
+                        profile.Buttons[2] = 0x2f00000; //mouse left click
                         profile.Buttons[0] = 0x2f20000; //mouse right click
                     }
                     else
                     {
                         profile.Buttons[0] = 0x2f00000; //mouse left click
-                        profile.Buttons[1] = 0x2f20000; //mouse right click
+                        profile.Buttons[2] = 0x2f20000; //mouse right click
                     }
                 }
             }
@@ -881,7 +881,6 @@ namespace ValriRex.Devices.Mouse
             cmd.Handler = OnUpdateSyncProgress;
             // The device profile number is presetId + 1, so preset 0 is written to profile 1.
             cmd.ProfileID = profile;
-            cmd.ID = Preset.ID;
             // With 20 frames per second this is 1000 / 20 = 50. The integer result must fit a
             // byte, so FramePerSecond has to be at least 4.
             cmd.FrameInterval = (byte)(1000 / FramePerSecond);
@@ -893,6 +892,7 @@ namespace ValriRex.Devices.Mouse
             {
                 return;
             }
+            cmd.ID = Preset.ID;
 
             if (p.Mouse.UseBaseEffects)
             {
