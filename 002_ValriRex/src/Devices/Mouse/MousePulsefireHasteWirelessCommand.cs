@@ -374,7 +374,7 @@ namespace ValriRex.Devices.Mouse
                                     }
                                     if ((macroItem.Data & (uint)MacroMouseButtonType.Button5) == (uint)MacroMouseButtonType.Button5)
                                     {
-                                        keyCode = KeyCode.MouseBackward;
+                                        keyCode = KeyCode.MouseButtonBack;
                                     }
                                 }
                                 // A button pressed more than once in the group is listed only
@@ -580,6 +580,10 @@ namespace ValriRex.Devices.Mouse
                                 actionCount -= MAX_ACTIONS;
                             }
                         }
+                        else
+                        {
+                            break;
+                        }
                     }
                 }
                 else if (item.renderType == MacroRenderType.Keyboard)
@@ -625,6 +629,10 @@ namespace ValriRex.Devices.Mouse
                                 actionCount -= MAX_ACTIONS;
                             }
                         }
+                        else
+                        {
+                            break;
+                        }
                     }
                 }
             }
@@ -660,8 +668,8 @@ namespace ValriRex.Devices.Mouse
                 device.SetOutputReport(pipe, buffer);
                 var ack = device.GetInputReport(pipe);
                 // The device acknowledges a stored batch with 0xec 0xac in bytes 5 and 6. A null
-                // reply or anything else counts as failure, and the caller then leaves its
-                // counters and buffer as they are.
+                // reply or anything else counts as failure, and the caller then stops sending
+                // further batches.
                 if ((ack != null) && (ack[5] == 0xec) && (ack[6] == 0xac))
                 {
                     return true;
