@@ -550,9 +550,9 @@ namespace ValriRex.Devices.Mouse
                             profile.Buttons[9] = value;
                         if (assignment.Key == KeyCode.MouseButtonLiltR)
                             profile.Buttons[10] = value;
-                        if (assignment.Key == KeyCode.MouseButtonDPIPlus)
+                        if (assignment.Key == KeyCode.MouseButtonDPIPlus || assignment.Key == KeyCode.MouseScrollUp)
                             profile.Buttons[11] = value;
-                        if (assignment.Key == KeyCode.MouseButtonDPIMinus)
+                        if (assignment.Key == KeyCode.MouseButtonDPIMinus || assignment.Key == KeyCode.MouseScrollDown)
                             profile.Buttons[12] = value;
                     }
                 }
