@@ -183,7 +183,7 @@ namespace ValriRex.Devices
         }
 
         /// <summary>
-        /// Only the flag matters here; the same value 1 is sent in both branches.
+        /// Auto sends the value 1; manual sends the cached Current value.
         /// </summary>
         public bool SetFlagBoolean(CameraControlProperty property, bool auto)
         {
@@ -194,7 +194,7 @@ namespace ValriRex.Devices
             }
             else
             {
-                hr = _imc.Set(property, 1, CameraControlFlags.Manual);
+                hr = _imc.Set(property, WebcamConfig.CameraControlConfig.Properties.FirstOrDefault(x => x.Type == property).Current, CameraControlFlags.Manual);
             }
             var prop = WebcamConfig.CameraControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             prop.IsAuto = auto;
@@ -219,7 +219,7 @@ namespace ValriRex.Devices
             }
             else
             {
-                hr = _imv.Set(property, 1, VideoProcAmpFlags.Manual);
+                hr = _imv.Set(property, WebcamConfig.VideoControlConfig.Properties.FirstOrDefault(x => x.Type == property).Current, VideoProcAmpFlags.Manual);
             }
             var prop = WebcamConfig.VideoControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             prop.IsAuto = auto;
