@@ -91,6 +91,7 @@ namespace ValriRex.Devices.Universals.Commands
                 if (sendSuccessfull)
                 {
                     await ExecuteAsync(device, channel);
+                    return;
                 }
 
                 // 事件回傳進度
