@@ -19,8 +19,7 @@ namespace ValriRex.Devices.Universals.Commoms
 
         /// <summary>
         /// A command is peeked and only dequeued after ExecuteAsync finishes. If it throws
-        /// something other than IOException, Dequeue is skipped and the same command runs again on
-        /// the next pass.
+        /// something other than IOException, the command is still dequeued so the next one can run.
         /// </summary>
         public void Start(SelviTecDevice device)
         {
@@ -46,7 +45,11 @@ namespace ValriRex.Devices.Universals.Commoms
                         }
                         catch (Exception)
                         {
-
+                            lock (_cmdQueues)
+                            {
+                                if (_cmdQueues.Count > 0)
+                                    _cmdQueues.Dequeue();
+                            }
                         }
                     }
                     else
