@@ -112,7 +112,10 @@ namespace ValriRex.Effects.Composite
                                 if (state == 3)
                                 {
                                     var n1 = _firstCycleItems.FirstOrDefault(o => { return o.Equals(l1); });
-                                    n.ToColor = n1.FromColor;
+                                    if (n1 != null)
+                                    {
+                                        n.ToColor = n1.FromColor;
+                                    }
                                 }
                                 Result.Add(n);
                             }
