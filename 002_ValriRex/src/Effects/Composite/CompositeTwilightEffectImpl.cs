@@ -28,6 +28,8 @@ namespace ValriRex.Effects.Composite
             TimePosition = 0;
             Result.Clear();
             CycleCount = 8;
+            inited = false;
+            syncedCycleCount = 0;
         }
 
         /// <summary>
