@@ -124,7 +124,7 @@ namespace ValriRex.Effects
                             this._RecorededFramesUpdated = false;
                         }
 
-                        foreach (var frame in frames)
+                        foreach (var frame in frames ?? Enumerable.Empty<List<LightingItem>>())
                         {
                             if (!this._playRecorededFrames )
                             {
