@@ -116,12 +116,15 @@ namespace ValriRex.Effects.Keyboard
                                 item.Color = item.FromColor;
 
                                 // The last transition heads back to each key's first-cycle start
-                                // colour, so a repeat of the run joins up seamlessly.
+                                // colour, if it has one, so a repeat of the run joins up seamlessly.
                                 if (state == 3)
                                 {
                                     var fromFirst = _firstCycleItems.FirstOrDefault(o => o.Equals(child));
 
-                                    item.ToColor = fromFirst.FromColor;
+                                    if (fromFirst != null)
+                                    {
+                                        item.ToColor = fromFirst.FromColor;
+                                    }
                                 }
 
                                 Result.Add(item);
