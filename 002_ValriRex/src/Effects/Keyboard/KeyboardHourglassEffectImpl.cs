@@ -96,8 +96,8 @@ namespace ValriRex.Effects.Keyboard
             int maxX = _items.Where(o => o.Y == layer).Select(o => o.X).Max();
             var leftXs = Item.Lightings.Where(o => o.Y == layer && o.X < minX).Select(o => o.X).ToList();
             var rightXs = Item.Lightings.Where(o => o.Y == layer && o.X > maxX).Select(o => o.X).ToList();
-            int leftEdge = leftXs.Count() == 0 ? minX : leftXs.Max();
-            int rightEdge = rightXs.Count() == 0 ? maxX : rightXs.Min();
+            int leftEdge = leftXs.Count() == 0 ? minX - 1 : leftXs.Max();
+            int rightEdge = rightXs.Count() == 0 ? maxX + 1 : rightXs.Min();
             left = leftEdge + 1;
             right = rightEdge - 1;
 
