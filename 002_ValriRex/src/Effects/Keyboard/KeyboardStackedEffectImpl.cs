@@ -219,7 +219,7 @@ namespace ValriRex.Effects.Keyboard
             } 
             else
             {
-                nextGroup = (maxColumn - offset == minGroupX);
+                nextGroup = (maxColumn - offset <= minGroupX);
             }
 
             if (nextGroup)
