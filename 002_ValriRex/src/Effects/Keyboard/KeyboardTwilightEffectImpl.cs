@@ -38,6 +38,8 @@ namespace ValriRex.Effects.Keyboard
 
             this.TimePosition = 0;
             this.Result.Clear();
+            this.inited = false;
+            this.syncedCycleCount = 0;
 
             this.CycleCount = 8;
         }
