@@ -90,10 +90,10 @@ namespace ValriRex.Effects.Mouse
                         // gives (22 − 19) / 6 = 0.5.
                         if (val >= 16 && val <= 22)
                         {
-                            val = 22 - val;
-                            val = val / 6;
+                            double alpha = 22 - val;
+                            alpha = alpha / 6;
 
-                            item.Color = this.Color.ColorWithAlpha(val);
+                            item.Color = this.Color.ColorWithAlpha(alpha);
                             item.On = true;
                         }
                         else
