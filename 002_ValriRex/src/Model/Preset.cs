@@ -1162,6 +1162,10 @@ namespace ValriRex.Model {
                 if (System.IO.File.Exists(file)) {
                     System.IO.File.Delete(file);
                 }
+                file = System.IO.Path.Combine(System.IO.Path.Combine(Utils.LocalFolder, "Presets"), ID.ToString() + ".hxp");
+                if (System.IO.File.Exists(file)) {
+                    System.IO.File.Delete(file);
+                }
 
                 ID = Guid.NewGuid();
 
@@ -1184,10 +1188,10 @@ namespace ValriRex.Model {
                 var file = System.IO.Path.Combine(System.IO.Path.Combine(Utils.LocalFolder, "PresetIcons"), ID.ToString() + "_288x64.jpg");
                 if (System.IO.File.Exists(file)) {
                     var path = @"file:///" + file.Replace("\\", "/");
-                    new Uri(path);
+                    value = new Uri(path);
                 }
                 else {
-                    new Uri("ms-appx:///Assets/Images/BasePreset.jpg");
+                    value = new Uri("ms-appx:///Assets/Images/BasePreset.jpg");
                 }
 
                 _masterIcon = value;
@@ -1203,10 +1207,10 @@ namespace ValriRex.Model {
                 var file = System.IO.Path.Combine(System.IO.Path.Combine(Utils.LocalFolder, "PresetIcons"), ID.ToString() + "_320x160.jpg");
                 if (System.IO.File.Exists(file)) {
                     var path = @"file:///" + file.Replace("\\", "/");
-                    new Uri(path);
+                    value = new Uri(path);
                 }
                 else {
-                    new Uri("ms-appx:///Assets/Images/MainPreset.jpg");
+                    value = new Uri("ms-appx:///Assets/Images/MainPreset.jpg");
                 }
 
                 _largeIcon = value;
@@ -1223,10 +1227,10 @@ namespace ValriRex.Model {
                 var file = System.IO.Path.Combine(System.IO.Path.Combine(Utils.LocalFolder, "PresetIcons"), ID.ToString() + "_128x64.jpg");
                 if (System.IO.File.Exists(file)) {
                     var path = @"file:///" + file.Replace("\\", "/");
-                    new Uri(path);
+                    value = new Uri(path);
                 }
                 else {
-                    new Uri("ms-appx:///Assets/Images/NormalPreset.jpg");
+                    value = new Uri("ms-appx:///Assets/Images/NormalPreset.jpg");
                 }
                 _listIcon = value;
             }
@@ -1240,10 +1244,10 @@ namespace ValriRex.Model {
                 var file = System.IO.Path.Combine(System.IO.Path.Combine(Utils.LocalFolder, "PresetIcons"), ID.ToString() + "_64x64.jpg");
                 if (System.IO.File.Exists(file)) {
                     var path = @"file:///" + file.Replace("\\", "/");
-                    new Uri(path);
+                    value = new Uri(path);
                 }
                 else {
-                    new Uri("ms-appx:///Assets/Images/DefaultPreset.jpg");
+                    value = new Uri("ms-appx:///Assets/Images/DefaultPreset.jpg");
                 }
                 _smallIcon = value;
             }
