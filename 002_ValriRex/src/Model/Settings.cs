@@ -360,7 +360,8 @@ namespace ValriRex.Model
                     LowBatteryThreshold = reader.ReadInt32();
                 }
 
-                ShowInternalAudioModuleConflictNotification = reader.ReadBoolean();
+                if (reader.BaseStream.Position < reader.BaseStream.Length)
+                    ShowInternalAudioModuleConflictNotification = reader.ReadBoolean();
             }
             else
                 throw new FormatException(GetType().ToString());
@@ -384,7 +385,7 @@ namespace ValriRex.Model
             MicrophoneBrightness = 100;
             CompositeBrightness = 100;
             GamelinkActived = true;
-            Language = "en-US";
+            Language = Windows.System.UserProfile.GlobalizationPreferences.Languages[0].ToString();
             CloseTipIsOff = false;
             ShowDemoProducts = false;
             EnableAnalytics = true;
