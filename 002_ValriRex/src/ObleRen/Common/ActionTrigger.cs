@@ -33,12 +33,18 @@ namespace ObleRen.Common
 
         private void TaskProc()
         {
-            action();
-            lock (this)
+            try
             {
-                // Activations made while the action ran left pending set, so exactly one more run
-                // follows; otherwise running is cleared.
-                StartTask();
+                action();
+            }
+            finally
+            {
+                lock (this)
+                {
+                    // Activations made while the action ran left pending set, so exactly one more run
+                    // follows; otherwise running is cleared.
+                    StartTask();
+                }
             }
         }
 
