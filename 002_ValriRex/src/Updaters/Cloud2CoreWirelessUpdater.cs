@@ -307,7 +307,9 @@ namespace ValriRex.Updaters
             while (dt >= DateTime.Now)
             {
                 // The event only wakes the loop; the queue holds the actual responses.
-                waitSdkResponseAutoResetEvent.WaitOne(timeout);
+                var remaining = dt - DateTime.Now;
+                if (_sdkResponseQueue.IsEmpty && remaining > TimeSpan.Zero)
+                    waitSdkResponseAutoResetEvent.WaitOne(remaining);
                 _sdkResponseQueue.TryDequeue(out Tuple<StatusCode, MessageID, string> responseValue);
                 if (responseValue != null)
                 {
