@@ -190,7 +190,7 @@ namespace ValriRex.Updaters
                 // The host is skipped only when its shipped version is exactly 0.0.0.0.
                 avneraHostUpdateRequired = !avneraHostVersion.Equals(new Version(0, 0, 0, 0));
                 //Step 1: Find CNXT Device or Avnera Device
-                devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|($" + avneraHostHidPattern2 + ")" });
+                devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|(" + avneraHostHidPattern2 + ")" });
 
                 // With no match, polls every second until exactly one appears. With several
                 // matches on the first search, it goes on with the first.
@@ -200,7 +200,7 @@ namespace ValriRex.Updaters
                     while (devices.Count != 1)
                     {
                         Thread.Sleep(1000);
-                        devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|($" + avneraHostHidPattern2 + ")" });
+                        devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|(" + avneraHostHidPattern2 + ")" });
                     }
                 }
 
@@ -272,14 +272,14 @@ namespace ValriRex.Updaters
                             devices = HidDevice.FindHidDevice(new string[] { cnxtHidPattern });
                         }
 
-                        devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|($" + avneraHostHidPattern2 + ")" });
+                        devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|(" + avneraHostHidPattern2 + ")" });
                         if (devices.Count == 0)
                         {
                             ShowConnectDeviceDialog(UpdateFirmwareState.PlugAdapter, step);
                             while(devices.Count != 1)
                             {
                                 Thread.Sleep(500);
-                                devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|($" + avneraHostHidPattern2 + ")" });
+                                devices = HidDevice.FindHidDevice(new string[] { "(" + cnxtHidPattern + ")|(" + avneraHostHidPattern1 + ")|(" + avneraHostHidPattern2 + ")" });
                             }
                         }
                     }
@@ -436,8 +436,12 @@ namespace ValriRex.Updaters
             {
                 // Every failure throws to here. ret keeps the code set before the throw: -1 for a
                 // missing host image or an init or connect failure, -2 for a missing client image,
-                // or an upgrade's own nonzero result.
+                // or an upgrade's own nonzero result. A throw that leaves ret at 0 counts as -1.
                 Console.WriteLine(ex);
+                if (ret == 0)
+                {
+                    ret = -1;
+                }
             }
 
             // A zero ret reports SuccessAndReboot at 1000; anything else reports Failure at 0.
