@@ -283,7 +283,7 @@ namespace ValriRex.Updaters
 				SentrySdk.CaptureException(exception);
 			}
 
-			return true;
+			return errorCode == 0;
 		}
 
 		/// <summary>
@@ -313,7 +313,7 @@ namespace ValriRex.Updaters
 				using (var device = new HidDevice(devices[0], Win32API.GENERIC_READ | Win32API.GENERIC_WRITE, Win32API.FILE_SHARE_WRITE))
 				{
 					//Command "Enter DFU Mode".
-					if (device.IsValid && !device.SetFeatureReport(new byte[] {0x00, 0xea}))
+					if (!device.IsValid || !device.SetFeatureReport(new byte[] {0x00, 0xea}))
 					{
 						Logger.WriteLine("Failed to enter DFU mode.");
 
@@ -384,7 +384,10 @@ namespace ValriRex.Updaters
 			writeBuffer[0x0a] = (byte) (blockCount >> 8);
 			writeBuffer[0x0b] = (byte) (blockCount >> 16);
 			writeBuffer[0x0c] = (byte) (blockCount >> 24);
-			dfuDevice.SetOutputReport(writeBuffer);
+			if (!dfuDevice.SetOutputReport(writeBuffer))
+			{
+				return FailDfuWrite(dfuDevice);
+			}
 			++progressCount;
 			SelviTecCenter.Center.Updater.OnUpdating(SelviTecDeviceModel.Microphone_QuadcastS, UpdateFirmwareState.Updating, (int) ((double) progressCount / (double) totalCount * 1000));
 
@@ -400,7 +403,10 @@ namespace ValriRex.Updaters
 			writeBuffer[0x0a] = (byte) (buffer.Length >> 8);
 			writeBuffer[0x0b] = (byte) (buffer.Length >> 16);
 			writeBuffer[0x0c] = (byte) (buffer.Length >> 24);
-			dfuDevice.SetOutputReport(writeBuffer);
+			if (!dfuDevice.SetOutputReport(writeBuffer))
+			{
+				return FailDfuWrite(dfuDevice);
+			}
 			System.Threading.Thread.Sleep(100);
 			dfuDevice.GetInputReport();
 			++progressCount;
@@ -422,7 +428,10 @@ namespace ValriRex.Updaters
 				writeBuffer[0x03] = (byte) length;
 				writeBuffer[0x04] = (byte) (length >> 8);
 				Array.Copy(buffer, 0x3c * i, writeBuffer, 0x05, length);
-				dfuDevice.SetOutputReport(writeBuffer);
+				if (!dfuDevice.SetOutputReport(writeBuffer))
+				{
+					return FailDfuWrite(dfuDevice);
+				}
 				System.Threading.Thread.Sleep(50);
 				dfuDevice.GetInputReport();
 				++progressCount;
@@ -431,7 +440,10 @@ namespace ValriRex.Updaters
 
 			Utils.ZeroBuffer(writeBuffer);
 			writeBuffer[0x01] = 0xcc;
-			dfuDevice.SetOutputReport(writeBuffer);
+			if (!dfuDevice.SetOutputReport(writeBuffer))
+			{
+				return FailDfuWrite(dfuDevice);
+			}
 			System.Threading.Thread.Sleep(50);
 			dfuDevice.GetInputReport();
 			++progressCount;
@@ -439,7 +451,10 @@ namespace ValriRex.Updaters
 
 			Utils.ZeroBuffer(writeBuffer);
 			writeBuffer[0x01] = 0xc8;
-			dfuDevice.SetOutputReport(writeBuffer);
+			if (!dfuDevice.SetOutputReport(writeBuffer))
+			{
+				return FailDfuWrite(dfuDevice);
+			}
 			System.Threading.Thread.Sleep(50);
 			dfuDevice.GetInputReport();
 			++progressCount;
@@ -451,6 +466,15 @@ namespace ValriRex.Updaters
 			SelviTecCenter.Center.Updater.OnUpdating(SelviTecDeviceModel.Microphone_QuadcastS, UpdateFirmwareState.Normal, 1000);
 			SelviTecCenter.Center.Updater.OnUpdating(SelviTecDeviceModel.Microphone_QuadcastS, UpdateFirmwareState.Success, 1000);
 			return true;
+		}
+
+		private bool FailDfuWrite(HidDevice dfuDevice)
+		{
+			Logger.WriteLine("Failed to write DFU report.");
+			dfuDevice.Dispose();
+
+			SelviTecCenter.Center.Updater.OnUpdating(SelviTecDeviceModel.Microphone_QuadcastS, UpdateFirmwareState.Failure, 0);
+			return false;
 		}
 
 		private List<string> FindQuadcastSWBControllerDfuPathes()
