@@ -489,9 +489,11 @@ namespace ValriRex.Updaters
             // FAIL/TIMEOUT are dropped, and FAIL or TIMEOUT ends the wait early with false.
             while (exceptedTimeout >= DateTime.Now)
             {
-                // The event's result is ignored and the queue is checked anyway. Each wait can
-                // last the full timeout, so the last pass may run past the deadline.
-                waitSdkResponseAutoResetEvent.WaitOne(timeout);
+                // The event only wakes the loop; the queue holds the responses, and a wait never
+                // runs past the deadline.
+                var remaining = exceptedTimeout - DateTime.Now;
+                if (_sdkResponseQueue.IsEmpty && remaining > TimeSpan.Zero)
+                    waitSdkResponseAutoResetEvent.WaitOne(remaining);
 
                 _sdkResponseQueue.TryDequeue(out var tuple);
                 if (tuple != null)
