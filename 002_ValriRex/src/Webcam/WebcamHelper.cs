@@ -173,7 +173,9 @@ namespace ValriRex.Webcam
                      new String(fourcc),
                     (System.IntPtr data, int length) => { DataCallback(data, length); return true; }))
                 {
-                    throw new Exception("WELDEVIK running loop was interupted.");
+                    this._isSDKRunning = false;
+                    Logger.WriteLine("WELDEVIK running loop was interupted.");
+                    return;
                 }
                 this._isSDKRunning = false;
             }, TaskCreationOptions.LongRunning);
