@@ -19,10 +19,15 @@ namespace PublisherStorageLib
         private FileSystemWatcher fileSystemWatcher;
 
         /// <summary>
-        /// Set after this instance writes, so the next change event is swallowed instead of being
-        /// reported as a foreign change.
+        /// Set after this instance writes, so change events for that write are swallowed instead of
+        /// being reported as a foreign change.
         /// </summary>
         private bool changeBySelf = false;
+
+        /// <summary>
+        /// Last write time of the file as left by this instance's own most recent write.
+        /// </summary>
+        private DateTime selfWriteTimeUtc = DateTime.MinValue;
 
         /// <summary>
         /// Guards changeBySelf, which Write and the watcher's event thread both touch.
@@ -69,13 +74,13 @@ namespace PublisherStorageLib
         {
             lock (locker)
             {
-                // One own write clears the flag once; later events are reported as foreign.
-                if (changeBySelf)
+                // Events are own while the file still carries the last write time of this instance's write.
+                if (changeBySelf && File.GetLastWriteTimeUtc(shareFilePath) == selfWriteTimeUtc)
                 {
-                    changeBySelf = false;
                     return;
                 }
 
+                changeBySelf = false;
                 FileChangedByOthers?.Invoke();
             }
         }
@@ -91,15 +96,16 @@ namespace PublisherStorageLib
                 // File.Delete does not throw when the file is absent, so a first write works.
                 File.Delete(shareFilePath);
 
-                using (StreamWriter sw = File.CreateText(shareFilePath))
+                lock (locker)
                 {
-                    lock (locker)
+                    using (StreamWriter sw = File.CreateText(shareFilePath))
                     {
                         var jsonString = JsonConvert.SerializeObject(configuration);
                         sw.Write(jsonString);
-                        changeBySelf = true;
-                        return true;
                     }
+                    selfWriteTimeUtc = File.GetLastWriteTimeUtc(shareFilePath);
+                    changeBySelf = true;
+                    return true;
                 }
             }
             catch (Exception)
