@@ -175,9 +175,11 @@ namespace ValriRex.Updaters
 
             while (timeoutAt >= DateTime.Now)
             {
-                // A single wait can block for the whole timeout. The deadline check above then
-                // ends the loop, so an empty wake-up just loops again.
-                waitSdkResponseAutoResetEvent.WaitOne(finalTimeout);
+                // The event only wakes the loop; the queue holds the responses, and a wait never
+                // runs past the deadline.
+                var remaining = timeoutAt - DateTime.Now;
+                if (_sdkResponseQueue.IsEmpty && remaining > TimeSpan.Zero)
+                    waitSdkResponseAutoResetEvent.WaitOne(remaining);
                 _sdkResponseQueue.TryDequeue(out var respond);
 
                 if (respond != null)
