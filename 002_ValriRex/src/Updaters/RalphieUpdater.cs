@@ -290,7 +290,9 @@ namespace ValriRex.Updaters
             bool isAnswered = false;
             while (expiredTime >= DateTime.Now)
             {
-                this.waitSdkResponseAutoResetEvent.WaitOne(waitingTimeout); //WaitForSDKResponse
+                var remaining = expiredTime - DateTime.Now;
+                if (this._sdkResponseQueue.IsEmpty && remaining > TimeSpan.Zero)
+                    this.waitSdkResponseAutoResetEvent.WaitOne(remaining); //WaitForSDKResponse
                 this._sdkResponseQueue.TryDequeue(out Tuple<AirohaSDK_3_3_1.StatusCode, AirohaSDK_3_3_1.MessageID, string> tuple);
                 if (tuple != null)
                 {
