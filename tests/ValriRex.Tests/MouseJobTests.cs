@@ -165,6 +165,8 @@ namespace ValriRex.Tests
             WrittenBy(mouse, "ad01", () => Run(mouse, SelviTecDeviceCommandType.ApplyBasicSettings), 4);
             Thread.Sleep(1500);
             Assert.Equal(4, Written(mouse, "ad01", commandMark).Length);
+            // The resend covers the rest of the queue once: the key assignments go out one time.
+            Assert.Single(Written(mouse, "ae05", commandMark));
             Assert.Equal(mouse.GetSafePreset().Mouse.PollingRate.ToString("x2"), Written(mouse, "ac01", commandMark).Last().Substring(8, 2));
         }
 

@@ -57,6 +57,12 @@ namespace ValriRex.Tests
             var restarted = NewSettings();
             typeof(Settings).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(restarted, null);
             Assert.Equal(changed.KeyboardBrightness, restarted.KeyboardBrightness);
+
+            // A file from a version before the last field (its final byte) still loads its values.
+            var buffer = changed.ToBuffer();
+            var older = NewSettings();
+            older.LoadBuffer(buffer.Take(buffer.Length - 1).ToArray());
+            Assert.Equal(changed.KeyboardBrightness, older.KeyboardBrightness);
         }
 
         [Fact]
