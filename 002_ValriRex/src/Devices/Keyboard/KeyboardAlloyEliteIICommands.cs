@@ -595,8 +595,6 @@ namespace ValriRex.Devices.Keyboard
             if (data.Length % 64 > 0) num++;
 
             byte cmd = (byte)(0x25 + ProfileID * 16);
-            int pages = num;
-
             byte[] buffer = device.CreateBuffer();
             InitCommand(buffer, 0x18);
             device.RequestAck();
@@ -605,14 +603,14 @@ namespace ValriRex.Devices.Keyboard
             device.GetFeatureReport();
             
             InitCommand(buffer, cmd);
-            Utils.ConvertShort2Bytes(pages, buffer, 9);
+            Utils.ConvertShort2Bytes(num, buffer, 9);
             device.RequestAck();
             device.SetFeatureReport(buffer);
             device.WaitAck();
             if (!VerifyCommandAsyc(device, cmd)) return;
 
             startPos = 0;
-            for (int i = 0; i < pages; i++)
+            for (int i = 0; i < num; i++)
             {
                 startPos = i * 64;
                 ZeroBuffer(buffer);

@@ -701,7 +701,6 @@ namespace ValriRex.Devices.Keyboard
                 packages++;
 
             var cmd = (byte)(0x25 + ProfileID * 0x10);
-            var cmdCount = packages;
 
             var cmdBuf = device.CreateBuffer();
             // Commands 0x18 before and 0x19 after bracket the upload. Their replies are read and
@@ -716,7 +715,7 @@ namespace ValriRex.Devices.Keyboard
             cmdKeepAlive.Execute(device);
 
             InitCommand(cmdBuf, cmd);
-            Common.Utils.ConvertShort2Bytes(cmdCount, cmdBuf, 0x9);
+            Common.Utils.ConvertShort2Bytes(packages, cmdBuf, 0x9);
 
             device.RequestAck();
             device.SetFeatureReport(cmdBuf);
@@ -728,7 +727,7 @@ namespace ValriRex.Devices.Keyboard
             }
 
             data = 0;
-            for (var i = 0; i < cmdCount; i++)
+            for (var i = 0; i < packages; i++)
             {
                 data = i * 64;
                 ZeroBuffer(cmdBuf);

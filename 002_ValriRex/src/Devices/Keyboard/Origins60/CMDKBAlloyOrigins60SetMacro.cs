@@ -194,13 +194,11 @@ namespace ValriRex.Devices.Keyboard.Origins60
             // Profile 0 uses 0x25, profile 1 uses 0x35, and so on.
             byte profile = (byte)(0x25 + ((int)this.ProfileID) * 0x10);
 
-            int totalpackets = packets;
-
             byte[] ubuffer = device.CreateBuffer();
 
             InitCommand(ubuffer, profile);
 
-            Utils.ConvertShort2Bytes(totalpackets, ubuffer, 9);
+            Utils.ConvertShort2Bytes(packets, ubuffer, 9);
 
             device.RequestAck();
             device.SetFeatureReport(ubuffer);
@@ -211,7 +209,7 @@ namespace ValriRex.Devices.Keyboard.Origins60
 
             offset = 0;
 
-            for (int i = 0; i < totalpackets; i++)
+            for (int i = 0; i < packets; i++)
             {
                 offset = i * 64;
 

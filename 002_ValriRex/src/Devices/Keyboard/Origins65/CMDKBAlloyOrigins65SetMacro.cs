@@ -162,7 +162,6 @@ namespace ValriRex.Devices.Keyboard.Origins65
             if ((content.Length % 0x40) > 0) result++;
 
             var cmd = (byte)(0x25 + ProfileID * 0x10);
-            var count = result;
 
             var buffer = device.CreateBuffer();
             // 0x18 goes before the macro data and 0x19 after it. If either one is not
@@ -177,7 +176,7 @@ namespace ValriRex.Devices.Keyboard.Origins65
 
             InitCommand(buffer, cmd);
             // Announces the data reports plus the trailer report.
-            Utils.ConvertShort2Bytes(count + 1, buffer, 9);
+            Utils.ConvertShort2Bytes(result + 1, buffer, 9);
 
             device.RequestAck();
             device.SetFeatureReport(buffer);
@@ -186,7 +185,7 @@ namespace ValriRex.Devices.Keyboard.Origins65
             if (!VerifyCommand(device, cmd)) return;
 
             pos = 0;
-            for (int ii = 0; ii < count; ii++)
+            for (int ii = 0; ii < result; ii++)
             {
                 pos = ii * 0x40;
 
