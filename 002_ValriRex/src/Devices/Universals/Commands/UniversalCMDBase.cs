@@ -29,8 +29,8 @@ namespace ValriRex.Devices.Universals.Commands
             var allBuffers = CreateBuffers();
             foreach (var buffer in allBuffers)
             {
-                var sendSuccessfull = await SendCMDToDevice(device, channel, buffer);
-                if (sendSuccessfull)
+                var resend = await SendCMDToDevice(device, channel, buffer);
+                if (resend)
                 {
                     await ExecuteAsync(device, channel);
                     return;

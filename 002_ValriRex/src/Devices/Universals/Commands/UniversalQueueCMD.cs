@@ -87,8 +87,8 @@ namespace ValriRex.Devices.Universals.Commands
             var allBuffers = CreateBuffers();
             for (int i = 0; i < allBuffers.Count; i++)
             {
-                var sendSuccessfull = await SendCMDToDevice(device, channel, allBuffers[i]);
-                if (sendSuccessfull)
+                var resend = await SendCMDToDevice(device, channel, allBuffers[i]);
+                if (resend)
                 {
                     await ExecuteAsync(device, channel);
                     return;
