@@ -803,11 +803,6 @@ namespace ValriRex.Common {
             }
         }
         /// <summary>
-        /// Returns the full image path, not only a name, and an empty string if the process cannot
-        /// be opened or queried. maxPath goes in as the buffer capacity and comes back as the
-        /// length written.
-        /// </summary>
-        /// <summary>
         /// The value seen most often; of values seen equally often, the one that got there first.
         /// </summary>
         public static T GetFrequentNumber<T>(IEnumerable<T> values)
@@ -828,6 +823,11 @@ namespace ValriRex.Common {
             return frequent;
         }
 
+        /// <summary>
+        /// Returns the full image path, not only a name, and an empty string if the process cannot
+        /// be opened or queried. maxPath goes in as the buffer capacity and comes back as the
+        /// length written.
+        /// </summary>
         public static string GetProcessName(int processId)
         {
             const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
