@@ -187,6 +187,7 @@ namespace ValriRex.Devices
         /// </summary>
         public bool SetFlagBoolean(CameraControlProperty property, bool auto)
         {
+            var prop = WebcamConfig.CameraControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             HResult hr;
             if (auto)
             {
@@ -194,9 +195,8 @@ namespace ValriRex.Devices
             }
             else
             {
-                hr = _imc.Set(property, WebcamConfig.CameraControlConfig.Properties.FirstOrDefault(x => x.Type == property).Current, CameraControlFlags.Manual);
+                hr = _imc.Set(property, prop.Current, CameraControlFlags.Manual);
             }
-            var prop = WebcamConfig.CameraControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             prop.IsAuto = auto;
 
             return Utils.CheckHResult(hr, "SetAuto CameraControlProperty");
@@ -212,6 +212,7 @@ namespace ValriRex.Devices
 
         public bool SetFlagBoolean(VideoProcAmpProperty property, bool auto)
         {
+            var prop = WebcamConfig.VideoControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             HResult hr;
             if (auto)
             {
@@ -219,9 +220,8 @@ namespace ValriRex.Devices
             }
             else
             {
-                hr = _imv.Set(property, WebcamConfig.VideoControlConfig.Properties.FirstOrDefault(x => x.Type == property).Current, VideoProcAmpFlags.Manual);
+                hr = _imv.Set(property, prop.Current, VideoProcAmpFlags.Manual);
             }
-            var prop = WebcamConfig.VideoControlConfig.Properties.FirstOrDefault(x => x.Type == property);
             prop.IsAuto = auto;
 
             return Utils.CheckHResult(hr, "SetAuto VideoProcAmpProperty");
