@@ -840,14 +840,12 @@ namespace ValriRex.Common {
                 ,ref maxPath))
             {
                 if (hprocess != IntPtr.Zero)
-                    CloseHandle(hprocess);
+                    Win32API.CloseHandle(hprocess);
                 return string.Empty;
             }
-            CloseHandle(hprocess);
+            Win32API.CloseHandle(hprocess);
             return buffer.ToString();
         }
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr hObject);
         /// <summary>
         /// Decodes a zero-terminated device string whose encoding is chosen from its second byte.
         /// </summary>
