@@ -77,7 +77,8 @@ namespace ValriRex.Common.Communication
             {
                 if (Connected)
                 {
-                    if (await CommandTransporter.SendCommandAsync<AppCommand<object>,bool>(new AppCommand<object> { CommandType = AppCommandType.CheckConnection }))
+                    var response = await SendAsync(new AppCommand<object> { CommandType = AppCommandType.CheckConnection });
+                    if (response.TryDeserialize(out bool reply) && reply)
                         return true;
                 }
                 Thread.Sleep(timeout);
