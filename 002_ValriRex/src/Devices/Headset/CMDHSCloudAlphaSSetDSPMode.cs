@@ -15,8 +15,8 @@ namespace ValriRex.Devices.Headset
         }
 
         /// <summary>
-        /// Writes one fixed report, pauses 10 ms before reading the reply, and does not inspect
-        /// that reply.
+        /// Writes one report whose byte 14 is the enable flag, pauses 10 ms before reading the
+        /// reply, and does not inspect that reply.
         /// </summary>
         public override void Execute(SelviTecDevice device)
         {
@@ -29,6 +29,7 @@ namespace ValriRex.Devices.Headset
             report[8] = 0x4A;
             report[9] = 0x8E;
             report[10] = 0x02;
+            report[14] = (byte)(Enabled ? 0x01 : 0x00);
 
             device.SetOutputReport(report);
             Thread.Sleep(10);
