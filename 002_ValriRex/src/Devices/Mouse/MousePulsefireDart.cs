@@ -899,10 +899,9 @@ namespace ValriRex.Devices.Mouse
                 {
                     eff.EffectType |= 3;
                 }
-
-                cmds.AddCommand(eff);
             }
-            // The sync command is always queued last, after the optional effect, so progress and
+            cmds.AddCommand(eff);
+            // The sync command is always queued last, after the built-in effect, so progress and
             // completion are reported for the whole batch.
             var sync = new CMDMSPulsefireDartSync();
             sync.Handler = OnUpdateSyncProgress;
