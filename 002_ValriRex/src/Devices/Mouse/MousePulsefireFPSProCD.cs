@@ -384,9 +384,9 @@ namespace ValriRex.Devices.Mouse
                     if (ka.Key == KeyCode.MouseButtonMiddle)
                         alterDPIButtons.Add(0x04);
                     if (ka.Key == KeyCode.MouseButtonForward)
-                        alterDPIButtons.Add(0x08);
-                    if (ka.Key == KeyCode.MouseButtonBack)
                         alterDPIButtons.Add(0x10);
+                    if (ka.Key == KeyCode.MouseButtonBack)
+                        alterDPIButtons.Add(0x08);
                     if (ka.Key == KeyCode.MouseButtonDPI)
                         alterDPIButtons.Add(0x20);
                 }
