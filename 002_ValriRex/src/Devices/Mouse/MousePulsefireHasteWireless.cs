@@ -639,17 +639,17 @@ namespace ValriRex.Devices.Mouse
                         if(keyAssignment.Key == KeyCode.MouseButtonMiddle)
                         {
                             // These bit values match the bits of byte 8 decoded in
-                            // OnDeviceInputReportReceived: middle 0x04, back 0x08, forward 0x10,
+                            // OnDeviceInputReportReceived: middle 0x04, forward 0x08, back 0x10,
                             // DPI 0x20.
                             tempList.Add(0x04);
                         }
                         if (keyAssignment.Key == KeyCode.MouseButtonBack)
                         {
-                            tempList.Add(0x08);
+                            tempList.Add(0x10);
                         }
                         if (keyAssignment.Key == KeyCode.MouseButtonForward)
                         {
-                            tempList.Add(0x10);
+                            tempList.Add(0x08);
                         }
                         if (keyAssignment.Key == KeyCode.MouseButtonDPI)
                         {
