@@ -144,11 +144,11 @@ namespace ValriRex.Devices.Mouse.PulsefireHaste
             if (numArray4.Length % 64 > 0)
                 ++num3;
             byte num4 = this.IsApMode ? (byte) 101 : (byte) 37;
-            byte num5 = (byte) num3;
             byte[] buffer = device.CreateBuffer();
             this.InitCommand(buffer, num4);
-            // The packet count goes to the device in byte 9 and also bounds the send loop below.
-            buffer[9] = num5;
+            // The packet count goes to the device in bytes 9 and 10 and also bounds the send loop
+            // below.
+            Utils.ConvertShort2Bytes(num3, buffer, 9);
             device.RequestAck();
             device.SetFeatureReport(buffer);
             device.WaitAck();
@@ -156,7 +156,7 @@ namespace ValriRex.Devices.Mouse.PulsefireHaste
             if (!this.VerifyCommandAsyc(device, num4))
                 return;
             num2 = 0;
-            for (int index = 0; index < (int) num5; ++index)
+            for (int index = 0; index < num3; ++index)
             {
                 num2 = index * 64;
                 this.ZeroBuffer(buffer);
