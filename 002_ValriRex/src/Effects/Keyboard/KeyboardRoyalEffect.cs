@@ -11,6 +11,7 @@ namespace ValriRex.Effects.Keyboard
         /// </summary>
         public KeyboardRoyalEffect(IReadOnlyList<KeyMap> keys) : base(keys)
         {
+            Type = KeyboardEffectType.LoopedRoyal;
             Color = new ColorItem() { Type = ColorType.TwoSolid };
             Color.Add(new ColorStop() { Position = 0, Color = ValriRex.Common.Color.FromRGB(199, 0, 255) });
             Color.Add(new ColorStop() { Position = 1, Color = ValriRex.Common.Color.FromRGB(255, 215, 0) });
@@ -18,6 +19,9 @@ namespace ValriRex.Effects.Keyboard
 
         public KeyboardRoyalEffect(BinaryReader reader, int version) : base(reader, version)
         {
+            Type = KeyboardEffectType.LoopedRoyal;
+
+            Deserialize(reader, version);
         }
 
         public override EffectItemBase Clone()
