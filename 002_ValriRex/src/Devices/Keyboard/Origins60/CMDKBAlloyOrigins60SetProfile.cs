@@ -68,7 +68,7 @@ namespace ValriRex.Devices.Keyboard.Origins60
 
             ZeroBuffer(buffer);
 
-            // The buffer must hold at least 65 bytes. ToBytes fills nothing past index 16, so the
+            // The buffer must hold at least 65 bytes. ToBytes fills nothing past index 22, so the
             // trailer at 63 and 64 overwrites only unused profile bytes 62 and 63.
             System.Array.Copy(profile.ToBytes(), 0, buffer, 1, 64);
 

@@ -86,8 +86,16 @@ namespace ValriRex.Devices.Keyboard.Origins60
 
             buffer[8] = disableKeys;
 
-            // Byte 16 is always 1, and the function-lock key and color are never written.
-            buffer[16] = 0x01;
+            // The function-lock switch, key and color go where LoadBuffer reads them. Without a
+            // lock key no color is set, and its bytes stay zero.
+            buffer[16] = (this.FunctionLockSwitch ? (byte)0x01 : (byte)0x00);
+            buffer[17] = this.FunctionLockKey;
+            if (this.FunctionLockColor != null)
+            {
+                buffer[20] = this.FunctionLockColor.R;
+                buffer[21] = this.FunctionLockColor.G;
+                buffer[22] = this.FunctionLockColor.B;
+            }
 
             buffer[12] = (byte)((double)this.Brightness * 255.00 / 100);
 
@@ -95,8 +103,8 @@ namespace ValriRex.Devices.Keyboard.Origins60
         }
 
         /// <summary>
-        /// Copies only what ToBytes writes. The copy gets FunctionLockSwitch true, key 0 and color
-        /// 0,0,0, and its brightness may be one lower.
+        /// Copies only what ToBytes writes. A profile without a function-lock color gets 0,0,0,
+        /// and the copy's brightness may be one lower.
         /// </summary>
         public void Clone(ProfileAlloyOrigins60 profile)
         {
