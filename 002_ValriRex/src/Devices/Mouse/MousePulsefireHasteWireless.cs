@@ -917,6 +917,12 @@ namespace ValriRex.Devices.Mouse
 
             lock (stopLoopedlightLock)
             {
+                // A stop asked of an earlier loop is spent: that loop has ended, since this one
+                // holds the lock. Left set, it would end this loop at once.
+                lock (stopDPILightLock)
+                {
+                    stopDPILight = false;
+                }
                 // While this is true, SetLightings skips effect frames so they do not overwrite
                 // the DPI colour.
                 stopLoopedLight = true;
