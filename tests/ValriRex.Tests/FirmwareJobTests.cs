@@ -206,7 +206,8 @@ namespace ValriRex.Tests
 
             Image("03F00D97.sfw", 800);
             var events = Update(path, SelviTecDeviceModel.UniversalMousePulsefireHaste2Wireless);
-            Assert.Equal(UpdateFirmwareState.UpdatingProduct, events.First().State);
+            // The channel hands each event to its own task, so the stage may arrive after the library's first progress.
+            Assert.Contains(events, e => e.State == UpdateFirmwareState.UpdatingProduct);
             Assert.Equal(UpdateFirmwareState.Success, events.Last().State);
         }
 

@@ -267,6 +267,40 @@ namespace ValriRex.Tests
         }
     }
 
+    /// <summary>Keyboard records: effects in a preset the UI adds, and the Origins 60's profile record.</summary>
+    [Collection("program")]
+    public class KeyboardRecordTests
+    {
+        readonly ProgramFixture program;
+
+        public KeyboardRecordTests(ProgramFixture program) => this.program = program;
+
+        [Fact]
+        public void ARoyalEffectLoadsBackAsRoyalAndTheEffectAfterItStaysInPlace()
+        {
+            var preset = new Preset { Name = "Royal" };
+            preset.Keyboard.Effects.Clear();
+            preset.Keyboard.Effects.Add(new KeyboardRoyalEffect((KeyMap[])null) { Speed = 1234 });
+            preset.Keyboard.Effects.Add(new KeyboardSolidEffect((KeyMap[])null));
+            program.Send(new PresetCommand { CommandType = PresetCommandType.Add, PresetId = preset.ID, Payload = preset.ToBuffer() });
+
+            var effects = Preset.FindPresetByID(preset.ID).Keyboard.Effects;
+            Assert.Equal(1234, Assert.IsType<KeyboardRoyalEffect>(effects[0]).Speed);
+            Assert.IsType<KeyboardSolidEffect>(effects[1]);
+        }
+
+        [Fact]
+        public void TheOrigins60ProfileRecordKeepsItsFunctionLock()
+        {
+            var profile = new ValriRex.Devices.Keyboard.Origins60.ProfileAlloyOrigins60 { FunctionLockSwitch = false, FunctionLockKey = 5, FunctionLockColor = Color.FromRGB(1, 2, 3) };
+            var back = new ValriRex.Devices.Keyboard.Origins60.ProfileAlloyOrigins60();
+            back.LoadBuffer(profile.ToBytes());
+            Assert.False(back.FunctionLockSwitch);
+            Assert.Equal(5, back.FunctionLockKey);
+            Assert.Equal(3, back.FunctionLockColor.B);
+        }
+    }
+
     /// <summary>
     /// The Alloy MK-W100's six effects, which the program saves to Settings/mkw100.db when the UI
     /// app closes its channel and loads back on first use after a restart (in the program's folder).

@@ -7,7 +7,10 @@ using ValriRex.Common;
 using ValriRex.Common.Commands;
 using ValriRex.Common.Commands.Devices;
 using ValriRex.Common.Commands.Devices.Events;
+using ValriRex.Common.Commands.Presets;
 using ValriRex.Devices;
+using ValriRex.Model;
+using ValriRex.Model.Mouse;
 using Xunit;
 
 namespace ValriRex.Tests
@@ -140,6 +143,16 @@ namespace ValriRex.Tests
 
         void Run<T>(SelviTecDevice device, SelviTecDeviceCommandType target, T arg) =>
             program.Send(new SelviTecDeviceCommand<T> { Target = target, DeviceId = device.DeviceID, Arg1 = arg });
+
+        /// <summary>Adds a preset as the UI does, with the mouse's own settings changed by setup, and applies it to the mouse.</summary>
+        void ApplyOwnPreset(SelviTecDevice mouse, Action<MousePreset> setup)
+        {
+            var preset = new Preset { Name = "Mouse job" };
+            preset.Mouse.LoadBuffer(mouse.GetSafePreset().Mouse.ToBuffer());
+            setup(preset.Mouse);
+            program.Send(new PresetCommand { CommandType = PresetCommandType.Add, PresetId = preset.ID, Payload = preset.ToBuffer() });
+            Run(mouse, SelviTecDeviceCommandType.ApplyPreset_Args, preset.ID);
+        }
 
         [Fact]
         public void Haste2SensorDPIsAreWrittenAndTheMouseReportsItsLevel()
@@ -310,6 +323,11 @@ namespace ValriRex.Tests
             Assert.Equal(2, program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID).DPILevel);
             Input(mouse.DeviceID, "00ff03010101000000");
             Assert.Equal(ChargingStatus.WireCharging, program.NextEvent<DeviceChargingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID).ChargingStatus);
+            // With the DPI function on the back button, its bit in the status report (0x10) steps the level.
+            ApplyOwnPreset(mouse, m => m.Assignments.Insert(0, new KeyAssignment { Key = KeyCode.MouseButtonBack, AssignmentType = AssignmentType.MouseFunction, MouseFunction = MouseFunctionType.DPI, Path = "" }));
+            var level = 3 % mouse.GetSafePreset().Mouse.DPIs.Count;
+            Input(mouse.DeviceID, "00ff03020101000010");
+            program.NextEvent<DeviceMouseDPILevelChangedCommand>(e => e.DeviceId == mouse.DeviceID && e.DPILevel == level);
             Input(mouse.DeviceID, "00ff03010100000000");
             Assert.True(program.NextEvent<DeviceSleepingStatusChangedCommand>(e => e.DeviceId == mouse.DeviceID && e.Sleeping).Sleeping);
         }
@@ -342,6 +360,10 @@ namespace ValriRex.Tests
             var color = new MemoryStream();
             new Color { R = 1, G = 2, B = 3 }.Serialize(new BinaryWriter(color));
             WrittenBy(mouse, "00d2000008010203", () => Run(mouse, SelviTecDeviceCommandType.TriggerDPILevel_Args, color.ToArray()));
+
+            // A preset without mouse effects syncs the built-in effect off: type 0x40.
+            ApplyOwnPreset(mouse, m => { m.Effects.Clear(); m.UseBaseEffects = false; });
+            WrittenBy(mouse, "00d22040", () => Run(mouse, SelviTecDeviceCommandType.SyncPreset_Args, 0));
         }
 
         /// <summary>
