@@ -9,6 +9,7 @@ using ValriRex.Common.Commands.Devices;
 using ValriRex.Common.Commands.Devices.Events;
 using ValriRex.Common.Commands.Presets;
 using ValriRex.Devices;
+using ValriRex.Devices.Keyboard;
 using ValriRex.Model;
 using ValriRex.Model.Mouse;
 using Xunit;
@@ -293,6 +294,25 @@ namespace ValriRex.Tests
             WrittenBy(mouse, "070451", () => Run(mouse, SelviTecDeviceCommandType.ApplyKeyAssignments_Args, mouse.GetSafePreset().ID));
             Thread.Sleep(2000);
             Assert.Empty(Written(mouse, "070465", commandMark));
+        }
+
+        /// <summary>The wired Haste, its key map header and macro upload acked: a macro of more than 255 packets goes out whole.</summary>
+        [Fact]
+        public void AWiredHasteCountsTheReportsOfALongMacroInTwoBytes()
+        {
+            var mouse = Plug(@"\\?\hid#vid_03f0&pid_0f8f&mi_03#7&e7&0&0000#{4d1e55b2-f16f-11cf-88cb-001111000030} ff00 1 65 65 65 "
+                + string.Join(" ", new[] { "000405", "000466", "000467", "000477", "070402", "070451", "070465" }.Select(op => op + "=" + op + "0001")),
+                @"\\?\hid#vid_03f0&pid_0f8f&mi_01&col04#7&e8&0&0003#{4d1e55b2-f16f-11cf-88cb-001111000030} ff13 1 65 0 0 00=05acacac 07=05acacac");
+            var macro = new Macro { Name = "Long" };
+            for (int i = 0; i < 4200; i++)
+                macro.Items.Add(new MacroItem { Action = i % 2 == 0 ? DataActionType.KeyDown : DataActionType.KeyUp, Key = KeyCode.A, Time = 10 });
+            // 400 bytes of offsets, an 8-byte header and 4 bytes an item: 269 reports of 64 bytes, low byte first.
+            var start = WrittenBy(mouse, "070465", () => ApplyOwnPreset(mouse, m =>
+            {
+                m.Macros.Add(macro);
+                m.Assignments.Insert(0, new KeyAssignment { Key = KeyCode.MouseButtonForward, AssignmentType = AssignmentType.Macro, MacroID = macro.ID, Path = "" });
+            }))[0];
+            Assert.Equal("0d01", start.Substring(18, 4));
         }
 
         /// <summary>
