@@ -38,8 +38,8 @@ namespace ValriRex.Devices.Headset
             ChatMixer = Utils.Bytes2Q8_8Float(response, 20);
             // Surround is bit 1 (0x02) of byte 12, and sidetone is bit 4 (0x10) of byte 14. The
             // headset reads its DSP mode from that same surround bit.
-            DSPStatus = (response[12] & 0x02) == 0x02;
             SurroundSound = (response[12] & 0x02) == 0x02;
+            DSPStatus = SurroundSound;
             Sidetone = (response[14] & 0x10) == 0x10;
         }
     }
